@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class BehaviourBase : MonoBehaviour {
+	public bool _paused;
+}
