@@ -89,6 +89,7 @@ public class Room
     public bool _doorOpened = true;
     public int _portalIndex = -1;
     public int _entranceDoorState = -1;
+    public static class EntranceDoorStates { public const int CLOSED = 0, OPENED = 1; }
     
 	public List<string> _sounds;
     public float _soundProbability;
@@ -455,7 +456,7 @@ public class Room
         return false;
     }
 
-    public void ChangeInteriorObjectSelection(string interiorObjectKey, bool active, bool leaveCurrentState = false)
+    public void ChangeInteriorObjectSelection(string interiorObjectKey, bool active = false, bool leaveCurrentState = false)
     {
         if (_interiorObjectsProperties.ContainsKey(interiorObjectKey))
         {

@@ -557,7 +557,7 @@ public class Sounds {
 		return audioSet;
 	}
 
-	public static Audio GetRandomAudio(string name,AudioClip prevClip=null,List<Audio> additionalSounds=null) {
+	public static Audio GetRandomAudio(string name,AudioClip prevClip=null,List<Audio> additionalSounds=null,List<Audio> exceptDialogClips=null) {
 		Audio audio=new Audio();
 		if (_audioSet.ContainsKey(name)) {
 			List<Audio> audioSet=_audioSet[name];
@@ -567,6 +567,9 @@ public class Sounds {
 			}
 			if (additionalSounds!=null) {
 				audioSet.AddRange(additionalSounds);
+			}
+			if (exceptDialogClips!=null) {
+				audioSet=audioSet.FindAll(candidate=>!exceptDialogClips.Exists(except=>except.clip==candidate.clip));
 			}
 			if (audioSet.Count>0) {
 				if (audioSet.Count==1) {

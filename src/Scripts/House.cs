@@ -750,7 +750,7 @@ public class House {
 					int room = _houseDesc.Count - 1;
 				    Vector3 eventPos;
 				    if (_visitHomeCount < Buka._bukaAppearsAfterVisitHomeCount) {
-					  eventPos = new Vector3(_houseDesc[room]._x + _houseDesc[room].Width() / 2f, _houseDesc[room]._floor * RoomCommon._roomHeight + GameCamera._gameOffsetY, GameCamera._minZ);
+					  eventPos = new Vector3(_houseDesc[room]._x + _houseDesc[room].Width() / 2f, _houseDesc[room]._floor * HouseBuilder._roomHeight + GameCamera._gameOffsetY, GameCamera._minZ);
 				    } else {
 					  eventPos = new Vector3(0, GameCamera._maxY, GameCamera._maxZ);
 				    }
@@ -990,7 +990,7 @@ public class House {
 		_loadLevel = loadLevel;
 		if (loadLevel) {
 			UnityEngine.Object.Destroy(World._heroObject);
-			World.DestroyGameObjects();
+			World.DestroyGameObjects(restartLevel);
 		} else {
 	      Sounds.UnloadSounds();
 	      Resources.UnloadUnusedAssets();

@@ -65,6 +65,7 @@ public class Hero : Personage
 	public bool _onFloor = true;
 	public const float _height = 1.25f; 	
 	public const float _heightOverFloor = 0.08f;	
+	const float _floorHeight = HouseBuilder._roomHeight;
     public const float _defaultHouseDepth = 1.45f;
 	public const float _startRoomX = 2.0f;
 	const float _corridorDepth = 1.45f;	

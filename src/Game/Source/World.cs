@@ -596,6 +596,7 @@ public class World : MonoBehaviour {
 	
 	void Start() {
 		World._prevRealtimeSinceStartup = Time.realtimeSinceStartup;
+		AuthForm.Run();
 	}
 	
 	void Update() {

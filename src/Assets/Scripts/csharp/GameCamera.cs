@@ -531,7 +531,8 @@ public class GameCamera : MonoBehaviour {
 		_transform.position = new Vector3(_posX, _posY, _posZ);
 	}
 	
-	public void SwitchOnFly(float x, float y, float z, float flyTime, bool pause = true, float waitTime = 0, string eventName = "") {		
+	public void SwitchOnFly(float x, float y, float z, float flyTime = 0f, bool pause = true, float waitTime = 0, string eventName = "", float distTime = 0f, bool speedStyle = false) {		
+		if (speedStyle) flyTime = distTime * (new Vector3(x, y, z) - new Vector3(_posX, _posY, _posZ)).magnitude; // fly at a speed: distTime seconds a meter
 		World._console.AddLog("CAMERA switched on FLY.", false);
 		if (pause) World.PauseGame(false); //do not need to pause during thunder and zoom out camera because of buka_attack or start fly away pause
 

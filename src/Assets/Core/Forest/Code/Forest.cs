@@ -1282,7 +1282,7 @@ public class Forest
             else
             {
                 _houseIsNear = false;
-                UIControls.ChangeUseButton();
+                UIControls.ChangeUseButton(false);
             }
 
             if (World._gameInputEnabled)

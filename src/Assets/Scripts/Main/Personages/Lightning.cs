@@ -24,7 +24,8 @@ public class Lightning {
 
 	} // Initialize()
 
-	public static bool Run (int room, bool cameraFly) {
+	public static bool Run (int room, bool cameraFly = false, bool checkDistance = true) {
+		if (checkDistance && room == World._hero._currentRoom) cameraFly = false; // no distance to fly: the hero is in that room
 
 		if (EnemyCommon._fearEyeObject == null)
 		{

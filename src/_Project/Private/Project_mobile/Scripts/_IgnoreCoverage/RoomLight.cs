@@ -25,7 +25,7 @@ public class RoomLight
 	public static bool _lightRepaired;
 
 	public static void TurnLight(int room, Room.LightStates state = Room.LightStates.UNDEFINED, bool lightBroken = false,
-		bool heroAction = true)
+		bool heroAction = true, bool ignoreRoomIndex = false)
 
 	{
 
@@ -111,7 +111,7 @@ public class RoomLight
 					}
 				}
 
-				if (room == World._hero._currentRoom)
+				if (!ignoreRoomIndex && room == World._hero._currentRoom)
 					if (Tutorial._currentTutorial == Tutorial.TutorialTypes.TURN_ON_LIGHT |
 					    Tutorial._currentTutorial == Tutorial.TutorialTypes.REPAIR_LIGHT)
 						House._hud.UnsetTutorial ();
@@ -150,7 +150,7 @@ public class RoomLight
 				if (heroAction)
 					House.ChangeLevelTime (-House._turnLightEffect);
 
-				if (room == World._hero._currentRoom) {
+				if (!ignoreRoomIndex && room == World._hero._currentRoom) {
 					World._hero.ResetRoomTime ();
 
 					if (World._hero._currentActiveInteriorObject == "clock")
