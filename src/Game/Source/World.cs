@@ -179,6 +179,9 @@ public class World : MonoBehaviour {
 				}
 			}
 			World._console.ShowLastCommands(World._consoleEnabled);
+			World.InitSocialPlatform();
+			World._steamObject = new GameObject("Steam");
+			World._achievements = World._steamObject.AddComponent<Achievements>();
 			
 			if (World._language == "JP") {
 				World._resourcesLanguage = "EN";
@@ -642,6 +645,11 @@ public class World : MonoBehaviour {
 		}
 		var realtimeDelta = Time.realtimeSinceStartup - World._prevRealtimeSinceStartup;
 		World._prevRealtimeSinceStartup = Time.realtimeSinceStartup;
+		World._joystickCheckTime -= realtimeDelta;
+		if (World._joystickCheckTime <= 0f) {
+			World._joystickCheckTime = _joystickCheckTimeConst;
+			this.CheckForControllers();
+		}
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 	}
 	
