@@ -252,6 +252,9 @@ public class Sounds {
             LoadAudioSet("radio_music", 6, 2, 0, FS);
             LoadAudioSet("repair_light", 4, 0, 0, FS);
             LoadAudioSet("thunder", 5, 0, 0, FS);
+            LoadAudio("clock_back_low", 0, FS);
+            LoadAudioSet("clock_back", 6, 0, 0, FS);
+            LoadAudioSet("interior_delayed_appear", 6, 0, 0, FS);
             if (House._level == 1)
             {
                 LoadAudioSet("murmur_home", 12, 0, 0, FS);
@@ -290,7 +293,6 @@ public class Sounds {
             {
                 LoadAudio("bed_wheel", 0, FS);
                 LoadAudio("bed_appeared_" + World._resourcesLanguage, 30, FS);
-                LoadAudio("clock_back_low", 0, FS);
                 LoadAudio("dashenka_cry", 0, FS);
                 LoadAudio("dybovsky_sigh", 0, FS);
                 LoadAudio("fear_eye_hum", 0, FS);
@@ -300,10 +302,8 @@ public class Sounds {
                 LoadAudio("spring_hide_" + World._resourcesLanguage, 30, FS);
                 LoadAudio("sunrise", 0, FS);
                 LoadAudio("wake_buka_dreamhouse", 0, FS);
-                LoadAudioSet("clock_back", 6, 0, 0, FS);
                 LoadAudioSet("footprints", 4, 0, 0, FS);
                 LoadAudioSet("hide_hum", 4, 2, 0, FS);
-                LoadAudioSet("interior_delayed_appear", 6, 0, 0, FS);
                 LoadAudioSet("interior_immediate_appear", 6, 0, 0, FS);
                 LoadAudioSet("murmur_dreamhouse", 50, 20, 0, FS);
                 LoadAudioSet("spring_laugh", 4, 2, 0, FS);
