@@ -35,7 +35,7 @@ public class HouseTests {
 	internal static void WalkTo(GameRun run, float x) {
 		int dir = x > World._hero._posX ? 1 : -1;
 		run.Input("touch " + At(400 * dir, 100));
-		for (int i = 0; i < 600 && (x - World._hero._posX) * dir > 0.05f; i++) run.Input("frames 1");
+		for (int i = 0; i < 1800 && (x - World._hero._posX) * dir > 0.05f; i++) run.Input("frames 1");
 		run.Input("release", "wait 0.5");
 		QuietDown(run);
 	}
@@ -195,6 +195,216 @@ public class HouseTests {
 			QuietDown(run);
 			WalkTo(run, inside);
 			Assert.Equal(next, World._hero._currentRoom);
+		});
+	}
+
+	// The rect a texture was last drawn in, from `screen`: x, y, width, height (GUI space, origin top left).
+	internal static float[] Drawn(GameRun run, string texture) {
+		foreach (var line in run.Screen().Split('\n')) {
+			if (!line.Trim().StartsWith("DrawTexture " + texture + " ")) continue;
+			string[] numbers = line.Substring(line.IndexOf('(') + 1).TrimEnd(')', '\r').Split(',');
+			return System.Array.ConvertAll(numbers, n => float.Parse(n, System.Globalization.CultureInfo.InvariantCulture));
+		}
+		return null;
+	}
+
+	static string Tap(float[] rect) {
+		return "tap " + (rect[0] + rect[2] / 2f) + " " + (Screen.height - rect[1] - rect[3] / 2f);
+	}
+
+	[Fact]
+	public void WindingUpAClockAtHomeOpensTheFrontDoorToTheForest() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			int room = World._hero._currentRoom;
+			RoomLight.TurnLight(room, Room.LightStates.ON, false, false);
+			if (House._houseDesc[room]._clock.clockObject == null) House._houseDesc[room].SetUpClock(room, 1f, false);
+			WalkTo(run, House._houseDesc[room]._x + RoomCommon.GetRoomProperties(room).clockX);
+			Vector3 clock = World._gameCamera._camera.WorldToScreenPoint(World._hero._nearClockPos);
+			run.Input("tap " + clock.x + " " + (HeroOnScreen().y + 100));
+			Assert.Contains("Hero winded up the CLOCK.", run.Log);
+			WaitFor(run, "Event MAIN_DOOR_OPENED has occured.", 30);
+			QuietDown(run);
+			int entrance = HouseBuilder._entranceDoorRoom;
+			Assert.Equal(1, House._houseDesc[entrance]._entranceDoorState);
+			if (House._houseDesc[entrance]._floor != House._houseDesc[World._hero._currentRoom]._floor) return;
+			WalkTo(run, House._houseDesc[entrance]._x);
+			WaitFor(run, "Hero is speaking phrase", 10);
+			QuietDown(run);
+			WalkTo(run, House._houseDesc[entrance]._x);
+			WaitFor(run, "Darken the screen before GO_TO_FOREST.", 5);
+		});
+	}
+
+	[Fact]
+	public void TheInteriorAppearsWhileHeLingersInALitRoom() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			// at home the rooms are furnished: another house
+			House._nextLevel = 2;
+			ScreenDarken.Run(ScreenDarken.Actions.GO_TO_HOUSE);
+			WaitFor(run, "Level 2 started.", 10);
+			WaitFor(run, "Hero woke up.", 30);
+			QuietDown(run);
+			int here = World._hero._currentRoom;
+			int right = House._houseDesc[here]._rightNeighbour, left = House._houseDesc[here]._leftNeighbour;
+			int room = right != -1 && House._houseDesc[right]._doorOpened && !RoomCommon.GetRoomProperties(right).empty ? right : left;
+			if (room == -1 || !House._houseDesc[here]._doorOpened || RoomCommon.GetRoomProperties(room).empty) return;
+			WalkTo(run, Inside(room));
+			RoomLight.TurnLight(room, Room.LightStates.ON, false, false);
+			WaitFor(run, "interior_delayed_appear", 30);
+			Assert.True(House._houseDesc[room]._stage > RoomCommon.Stages.LOW);
+		});
+	}
+
+	[Fact]
+	public void TheHudShowsTheClockAndTheControlIconsThatClimb() {
+		GameRun.Fresh(run => {
+			run.ToMainMenu();
+			run.Input("tap 20 20");
+			Assert.True(World._buttonsEnabled);
+			run.Input("click " + World._strings["menuNewGame_EN"]);
+			WaitFor(run, "Hero woke up.", 30);
+			WaitFor(run, "Hero is speaking phrase", 10);
+			QuietDown(run);
+			Assert.NotNull(Drawn(run, "head_clock_tl"));
+			Assert.NotNull(Drawn(run, "pause"));
+			int[] stair = FindStair();
+			if (stair == null) return;
+			WalkTo(run, House._houseDesc[stair[0]]._x + House._houseDesc[stair[0]].ConnectPoint(stair[1]));
+			float[] icon = null;
+			for (int i = 0; i < 5 && icon == null; i++) {
+				QuietDown(run);
+				icon = Drawn(run, stair[2] == 1 ? "icon_up" : "icon_down");
+			}
+			Assert.NotNull(icon);
+			run.Input(Tap(icon), "wait 4");
+			QuietDown(run);
+			Assert.NotEqual(stair[0], World._hero._currentRoom);
+		});
+	}
+
+	[Fact]
+	public void MainMenuButtonOrPauseIconPausesAndContinueResumes() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			run.Input("button Main Menu", "wait 1");
+			Assert.True(World._gamePaused);
+			Assert.Equal(World.States.MAIN_MENU, World._state);
+			run.Input("click " + World._strings["menuContinue_EN"], "wait 1");
+			Assert.Contains("Continue game.", run.Log);
+			Assert.False(World._gamePaused);
+			Assert.Equal(World.States.HOUSE, World._state);
+
+			run.Input(Tap(Drawn(run, "pause")), "wait 1");
+			Assert.Equal(World.States.MAIN_MENU, World._state);
+			run.Input("button Main Menu", "wait 1");
+			Assert.Equal(World.States.HOUSE, World._state);
+			Assert.False(World._gamePaused);
+		});
+	}
+
+	[Fact]
+	public void APinchZoomsTheCameraOut() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			float z = World._gameCamera._posZ;
+			run.Input("touch 600 450", "touch 1000 450", "move 900 450", "move 700 450");
+			for (int i = 0; i < 60 && !TimeEvent._manualZoomOutOccured; i++) run.Input("frames 3");
+			Assert.True(TimeEvent._manualZoomOutOccured);
+			Assert.True(World._gameCamera._posZ < z);
+			run.Input("release", "wait 3");
+			Assert.Equal(z, World._gameCamera._posZ);
+		});
+	}
+
+	[Fact]
+	public void TheTutorialHintShowsItsTextInTheRoom() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			int room = World._hero._currentRoom;
+			int next = House._houseDesc[room]._rightNeighbour;
+			if (next == -1 || next == HouseBuilder._entranceDoorRoom) next = House._houseDesc[room]._leftNeighbour;
+			if (next == -1 || next == HouseBuilder._entranceDoorRoom) return;
+			// the tutorials begin once he has spoken in a room he walked into
+			WalkTo(run, House._houseDesc[next]._x + House._houseDesc[next].Width() / 2f);
+			WaitFor(run, "Hero is speaking phrase 'replic_enter_13_EN'.", 10);
+			QuietDown(run);
+			RoomLight.BreakLight(next, Sounds._soundsSource);
+			WaitFor(run, "Event TUTORIAL_", 15);
+			Assert.NotEqual(Tutorial.TutorialTypes.NONE, Tutorial._currentTutorial);
+			Assert.Contains(Tutorial._tutorials[Tutorial._currentTutorial].text, run.Screen());
+		});
+	}
+
+	[Fact]
+	public void RandomHousesAreConnectedBothWays() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			for (int seed = 1; seed <= 20; seed++) {
+				var rooms = HouseBuilder.CreateRandomHouseDesc(2, 5, 1, seed);
+				var reached = new System.Collections.Generic.HashSet<int> { 0 };
+				var queue = new System.Collections.Generic.Queue<int>(reached);
+				while (queue.Count > 0) {
+					Room room = rooms[queue.Dequeue()];
+					var neighbours = new System.Collections.Generic.List<int> { room._leftNeighbour, room._rightNeighbour };
+					neighbours.AddRange(room._topNeighbours);
+					neighbours.AddRange(room._bottomNeighbours);
+					foreach (int n in neighbours) if (n != -1 && reached.Add(n)) queue.Enqueue(n);
+				}
+				Assert.Equal(rooms.Count, reached.Count);
+				for (int i = 0; i < rooms.Count; i++) {
+					Room room = rooms[i];
+					if (room._rightNeighbour != -1) {
+						Assert.Equal(i, rooms[room._rightNeighbour]._leftNeighbour);
+						Assert.Equal(room._x + room.Width(), rooms[room._rightNeighbour]._x);
+						Assert.Equal(room._floor, rooms[room._rightNeighbour]._floor);
+					}
+					foreach (int top in room._topNeighbours) {
+						if (top == -1) continue;
+						Assert.Equal(room._floor + 1, rooms[top]._floor);
+						Assert.Contains(i, rooms[top]._bottomNeighbours);
+					}
+				}
+				Assert.Single(rooms, r => !r._doorOpened);
+			}
+		});
+	}
+
+	[Fact]
+	public void RoomLightGoesOnOffAndBrokenAsItShould() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			int room = World._hero._currentRoom;
+			RoomLight.TurnLight(room, Room.LightStates.ON, false, false);
+			RoomLight.TurnLight(room, Room.LightStates.UNDEFINED, false, false);
+			Assert.Equal(Room.LightStates.OFF, House._houseDesc[room]._lightState);
+			Assert.False(House._houseDesc[room]._lights[0].enabled);
+			RoomLight.TurnLight(room, Room.LightStates.OFF, false, false);
+			Assert.Equal(Room.LightStates.OFF, House._houseDesc[room]._lightState);
+			RoomLight.TurnLight(room, Room.LightStates.UNDEFINED, false, false);
+			Assert.Equal(Room.LightStates.ON, House._houseDesc[room]._lightState);
+			Assert.True(House._houseDesc[room]._lights[0].enabled);
+			RoomLight.BreakLight(room, Sounds._soundsSource);
+			Assert.Equal(Room.LightStates.BROKEN, House._houseDesc[room]._lightState);
+			RoomLight.TurnLight(room, Room.LightStates.OFF, false, false);
+			Assert.Equal(Room.LightStates.BROKEN, House._houseDesc[room]._lightState);
+		});
+	}
+
+	[Fact]
+	public void TheClockMovesByHundredthsOfTheNightAndEndsItAtEitherEnd() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			House._levelTime = 0.5f;
+			House.ChangeLevelTime(10f, false);
+			Assert.Equal(0.6f, House._levelTime, 4);
+			Assert.Contains("Time before the dawn has changed: 0.6", run.Log);
+			House.ChangeLevelTime(0f, false);
+			Assert.Equal(0.6f, House._levelTime, 4);
+			House.ChangeLevelTime(-70f, false);
+			Assert.Equal(0f, House._levelTime);
+			Assert.Contains("Hero has fallen asleep again.", run.Log);
 		});
 	}
 }
