@@ -349,7 +349,7 @@ public class House {
 				newHouseRoomsCount = 6;
 			}
 			
-			if (_level == 1) {
+			if (_level == 1 && !_restartLevel) {
 				newHouseRoomsCount += _extraRoomsCount;
 			}
 			

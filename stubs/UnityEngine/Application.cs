@@ -106,6 +106,8 @@ namespace UnityEngine {
 
 		public static void SetString(string key, string value) { Prefs[key] = value; }
 
+		public static void DeleteKey(string key) { Prefs.Remove(key); }
+
 		public static void Save() {
 			var lines = new List<string>();
 			foreach (var pair in Prefs) lines.Add(pair.Key + "=" + pair.Value);

@@ -31,13 +31,8 @@ public class Movie {
 			World._state = prevState;
 			return;
 		}
-		if (scene == SceneNames.MAX_HEADACHE) {
-			World._gameOver = true;
-		}
-		else {
-			World._gameWin = true;
-		}
 		World._gameStarted = false;
+		PlayerPrefs.DeleteKey("Autosave");
 		World.DestroyGameObjects(false);
 		Object.Destroy(World._heroObject);
 		ScreenDarken.Run(ScreenDarken.Actions.MAIN_MENU);
