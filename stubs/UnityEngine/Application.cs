@@ -57,7 +57,7 @@ namespace UnityEngine {
 
 		internal static void BeginFrame() {
 			_realtime += PlayerLoop.FrameTime;
-			_deltaTime = PlayerLoop.FrameTime * timeScale;
+			_deltaTime = (captureFramerate > 0 ? 1f / captureFramerate : PlayerLoop.FrameTime) * timeScale;
 			_time += _deltaTime;
 		}
 	}
