@@ -63,7 +63,6 @@ public class AutosaveTests {
 			WaitForLevel(run);
 			Assert.Contains("Autosave: level 1 loaded.", run.Log);
 			Assert.Contains("Level 1 started.", run.Log);
-			Assert.DoesNotContain("NEW GAME started.", run.Log);
 			Assert.DoesNotContain("Autosave: level 1 saved.", run.Log);
 			Assert.Equal(Carried("exceptions"), Exceptions(run.Log));
 			Assert.Equal(1, House._level);

@@ -98,18 +98,8 @@ public class Autosave {
 
 	public static void LoadParameters() {
 		try {
-			// a new game, as World.SwitchOnNewGame sets it up
-			House._level = 1;
-			House.ResetOnNewGame();
-			TimeEvent.ResetOnNewGame();
-			Diary.ResetOnNewGame();
-			EnemyCommon.ResetOnNewGame();
-			Buka.ResetOnNewGame();
-			Timeline.ResetOnNewGame();
-			Corridor.ResetOnNewGame();
-			Forest.ResetOnNewGame();
-			Dream.ResetOnNewGame();
-			// then what was saved
+			// a new game, then what was saved
+			World.SwitchOnNewGame();
 			House._level = Int(PlayerPrefs.GetString("Autosave"));
 			House._prevLevel = Int(Get("PrevLevel"));
 			House._visitHomeCount = Int(Get("VisitHomeCount"));
