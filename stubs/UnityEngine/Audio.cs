@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's audio (UnityEngine.AudioClip, AudioSource): only the members the game
 // calls. Nothing is heard: a playing source's time advances with the frames, and a clip that does
-// not loop stops at its end.
+// not loop stops at its end, its time left there (the game waits for time to reach the clip's length).
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -52,7 +52,7 @@ namespace UnityEngine {
 				source.time += seconds;
 				if (source.time >= source.clip.length) {
 					if (source.loop) source.time -= source.clip.length;
-					else source.Stop();
+					else { source.Stop(); source.time = source.clip.length; }
 				}
 			}
 		}
