@@ -156,7 +156,7 @@ public class OutdoorsTests {
 			World._hero.GoInsane(95 - World._hero._insanity * 100, Corridor._hud, false);
 			WaitFor(run, end, "Play movie 'max_headache'.", 10);
 			WaitFor(run, end, "MAIN MENU opened.", 5);
-			Assert.True(World._gameOver);
+			Assert.False(World._gameStarted);
 			NoExceptionSince(run, "EVIL_CORRIDOR started.");
 		});
 	}
@@ -238,7 +238,7 @@ public class OutdoorsTests {
 			World._hero.GoInsane(95 - World._hero._insanity * 100, Forest._hud, false);
 			WaitFor(run, end, "Play movie 'max_headache'.", 20);
 			WaitFor(run, end, "MAIN MENU opened.", 5);
-			Assert.True(World._gameOver);
+			Assert.False(World._gameStarted);
 			NoExceptionSince(run, "EVIL_FOREST started.");
 		});
 	}
