@@ -258,6 +258,8 @@ public class Sounds {
             if (House._level == 1)
             {
                 LoadAudioSet("murmur_home", 12, 0, 0, FS);
+                LoadAudio("dybovsky_sigh", 0, FS);
+                LoadAudioSet("violin", 8, 0, 0, FS);
                 if (House._visitHomeCount == 3)
                 {
                     LoadAudio("diary_lost", 0, FS);

@@ -133,7 +133,7 @@ public class PoltergeistCommon
                         if (World._state == World.States.HOUSE && House._throwOutOfPoltergeistRoom)
                         {   // switch to the corridor level
                             House._throwOutOfRoomAfterCameraFly = true;
-                            World._gameCamera.SwitchOnFly(_ptgScripts[i]._posX, _ptgScripts[i]._posY + 1.18f, GameCamera._minZ, distTime: 1, speedStyle: true);
+                            World._gameCamera.SwitchOnFly(_ptgScripts[i]._posX, _ptgScripts[i]._posY + 1.18f, GameCamera._minZ, waitTime: PoltergeistBase._heroFadeTimeConst, distTime: 1, speedStyle: true);
                         }
                     }
                     else
