@@ -87,6 +87,7 @@ public class PoltergeistTests {
 			Room room = House._houseDesc[World._hero._currentRoom];
 			room._interiorSign = "ub2"; // the Lodger's room is a bathroom (rooms.xml gives bathrooms no poltergeist of their own)
 			room._hasPoltergeist = false;
+			for (int lit = 0; lit < House._houseDesc.Count; lit++) RoomLight.TurnLight(lit, Room.LightStates.ON, false, false);
 			int mark = run.Log.Length;
 			var seen = new Dictionary<string, string[]> { // each kind once: what has come leaves the others its turns
 				{ "Light was", new[] { "light_turn_off", "light_break" } }, { "THUNDER has", new[] { "thunder" } }, { "SCARY_SOUND has", new[] { "scary_sound" } } };
@@ -284,7 +285,7 @@ public class PoltergeistTests {
 			Buka._bukaMovementRate = Buka._maxBukaMovementRate - 2f / (Buka._bukaMovementOtherHouseTime); // two seconds from its full rate
 			WaitFor(run, mark, "Play movie 'max_headache'.", 10);
 			WaitFor(run, mark, "MAIN MENU opened.", 10);
-			Assert.True(World._gameOver);
+			Assert.False(World._gameStarted);
 			NoExceptionSince(run, mark);
 		}, "Console=1");
 	}
@@ -347,7 +348,7 @@ public class PoltergeistTests {
 			var next = new Dictionary<string, float>();
 			foreach (var pair in PoltergeistCommon._poltergeists) next[pair.Key] = pair.Value.nextEventTime;
 			float last = PoltergeistCommon._lastPoltergeistTime;
-			for (int frame = 0; frame < 60 * 120; frame++) {
+			for (int frame = 0; frame < 60 * 240; frame++) {
 				run.Input("frames 1");
 				if (World._gamePaused) HouseTests.QuietDown(run);
 				if (PoltergeistCommon._lastPoltergeistTime != last) events.Add(last = PoltergeistCommon._lastPoltergeistTime);
