@@ -255,11 +255,11 @@ public class Sounds {
             LoadAudio("clock_back_low", 0, FS);
             LoadAudioSet("clock_back", 6, 0, 0, FS);
             LoadAudioSet("interior_delayed_appear", 6, 0, 0, FS);
+            LoadAudio("dybovsky_sigh", 0, FS);
+            LoadAudioSet("violin", 8, 0, 0, FS);
             if (House._level == 1)
             {
                 LoadAudioSet("murmur_home", 12, 0, 0, FS);
-                LoadAudio("dybovsky_sigh", 0, FS);
-                LoadAudioSet("violin", 8, 0, 0, FS);
                 if (House._visitHomeCount == 3)
                 {
                     LoadAudio("diary_lost", 0, FS);
@@ -296,7 +296,6 @@ public class Sounds {
                 LoadAudio("bed_wheel", 0, FS);
                 LoadAudio("bed_appeared_" + World._resourcesLanguage, 30, FS);
                 LoadAudio("dashenka_cry", 0, FS);
-                LoadAudio("dybovsky_sigh", 0, FS);
                 LoadAudio("fear_eye_hum", 0, FS);
                 LoadAudio("portal_wind_hum", 0, FS);
                 LoadAudio("spider_step_a", 0, FS);
@@ -311,7 +310,6 @@ public class Sounds {
                 LoadAudioSet("spring_laugh", 4, 2, 0, FS);
                 LoadAudioSet("teleport", 2, 0, 0, FS);
                 LoadAudioSet("twin_appeared_" + World._resourcesLanguage, 4, 0, _minPhraseInterval, FS);
-                LoadAudioSet("violin", 8, 0, 0, FS);
 
                 string audioSetName;
                 if (House._visitHomeCount < Buka._bukaAppearsAfterVisitHomeCount)
