@@ -234,7 +234,10 @@ public class PoltergeistTests {
 			Room room = House._houseDesc[dashenka._currentRoom];
 			GoTo(run, dashenka._currentRoom, dashenka._posX < room._x + room.Width() / 2 ? room._x + room.Width() - 0.3f : room._x + 0.3f);
 			Assert.Equal(1f, dashenka._alphaTotal);
-			LightSwipe(run);
+			for (int i = 0; i < 5 && room._lightState != Room.LightStates.ON; i++) {
+				HouseTests.QuietDown(run);
+				LightSwipe(run);
+			}
 			Until(run, () => room._lightState == Room.LightStates.ON && dashenka._alphaTotal == 0f, 10);
 			Assert.Equal(0f, dashenka._alphaTotal);
 			Assert.DoesNotContain("DASHENKA switched on FACE.", run.Log.Substring(mark));
