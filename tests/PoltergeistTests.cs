@@ -351,7 +351,7 @@ public class PoltergeistTests {
 			var next = new Dictionary<string, float>();
 			foreach (var pair in PoltergeistCommon._poltergeists) next[pair.Key] = pair.Value.nextEventTime;
 			float last = PoltergeistCommon._lastPoltergeistTime;
-			for (int frame = 0; frame < 60 * 240 && House._levelTime < 0.95f; frame++) {
+			for (int frame = 0; frame < 60 * 240 && House._levelTime < 0.95f && House._levelTime > 0.02f; frame++) {
 				run.Input("frames 1");
 				if (World._gamePaused) HouseTests.QuietDown(run);
 				if (PoltergeistCommon._lastPoltergeistTime != last) events.Add(last = PoltergeistCommon._lastPoltergeistTime);
