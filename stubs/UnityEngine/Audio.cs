@@ -34,7 +34,7 @@ namespace UnityEngine {
 			_playing = false;
 		}
 
-		public void Stop() { _playing = _paused = false; time = 0f; }
+		internal void Stop() { _playing = _paused = false; time = 0f; }
 
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 
