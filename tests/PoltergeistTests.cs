@@ -36,11 +36,16 @@ public class PoltergeistTests {
 		HouseTests.QuietDown(run);
 	}
 
-	// Every light of the house off, no poltergeist of its own chance, the night a fifth over (so the clock
+	// Every light of the house off, no poltergeist of its own chance and no portal, the night a fifth over (so the clock
 	// can take a poltergeist's toll): what comes, comes from the test.
 	static void DarkNight() {
-		for (int room = 0; room < House._houseDesc.Count; room++) RoomLight.TurnLight(room, Room.LightStates.OFF, false, false);
+		for (int room = 0; room < House._houseDesc.Count; room++) {
+			RoomLight.TurnLight(room, Room.LightStates.ON, false, false); // a broken one too
+			RoomLight.TurnLight(room, Room.LightStates.OFF, false, false);
+		}
 		PoltergeistCommon._poltergeists.Clear();
+		PoltergeistCommon._lightBreakRoom = -1;
+		foreach (var portal in PortalCommon._portalScripts) portal.enabled = false; // no enemy to break a light
 		House.ChangeLevelTime(20, false, false);
 	}
 
@@ -234,7 +239,11 @@ public class PoltergeistTests {
 			Room room = House._houseDesc[dashenka._currentRoom];
 			GoTo(run, dashenka._currentRoom, dashenka._posX < room._x + room.Width() / 2 ? room._x + room.Width() - 0.3f : room._x + 0.3f);
 			Assert.Equal(1f, dashenka._alphaTotal);
-			for (int i = 0; i < 5 && room._lightState != Room.LightStates.ON; i++) {
+			for (int i = 0; i < 10 && room._lightState != Room.LightStates.ON; i++) {
+				if (World._hero._repairingLight) { // a broken light: he mends it first
+					run.Input("wait 1");
+					continue;
+				}
 				HouseTests.QuietDown(run);
 				LightSwipe(run);
 			}
