@@ -58,12 +58,17 @@ public static class Host {
 				InputDevice.ReleaseKey(Key(argument));
 				RunFrames(1);
 				break;
-			case "hold":
-				InputDevice.PressKey(Key(words[0]));
-				RunSeconds(Number(words[1]));
-				InputDevice.ReleaseKey(Key(words[0]));
+			case "hold": {
+				// a key, or else a virtual button ("Action")
+				string name = string.Join(" ", words, 0, words.Length - 1);
+				KeyCode key;
+				bool isKey = Enum.TryParse(name, true, out key);
+				if (isKey) InputDevice.PressKey(key); else InputDevice.PressButton(name);
+				RunSeconds(Number(words[words.Length - 1]));
+				if (isKey) InputDevice.ReleaseKey(key); else InputDevice.ReleaseButton(name);
 				RunFrames(1);
 				break;
+			}
 			case "button":
 				InputDevice.PressButton(argument);
 				RunFrames(1);

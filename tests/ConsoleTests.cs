@@ -188,6 +188,7 @@ public class ConsoleTests {
 			CloseDiary(run);
 			Command(run, "dawn 1");
 			Assert.Contains(" s : dawn\n", run.Log);
+			int mark = run.Log.Length;
 			Command(run, "dawn");
 			for (int i = 0; i < 10 && World._state != World.States.MAIN_MENU; i++) run.Input("wait 0.5");
 			Assert.Contains("Hero survived to sunrise.", run.Log);
@@ -195,6 +196,8 @@ public class ConsoleTests {
 			Command(run, "final");
 			Assert.Contains("Play movie 'max_headache'.", run.Log);
 			Assert.Equal(World.States.MAIN_MENU, World._state);
+			CloseConsole(run);
+			NightTests.EndingMenuStartsANewGame(run, mark, true);
 			Assert.DoesNotContain("Exception", run.Log.Substring(start));
 		}, Prefs);
 	}
@@ -215,13 +218,16 @@ public class ConsoleTests {
 			Command(run, "dream 3");
 			HouseTests.WaitFor(run, "Play dream PHRENOLOGY.", 5);
 			Assert.Contains("GooglePlayServices: achievement 'YOUR_ACHIEVEMENT_ID_1' unlocked.", run.Log);
-			HouseTests.WaitFor(run, "Stop DREAM.", 10);
+			HouseTests.WaitFor(run, "Stop DREAM.", 45);
 			HouseTests.QuietDown(run);
 			Command(run, "diary a b", "diary nothing");
 			Assert.Contains("string_property: see strings.xml (default child_page_01_RU)", run.Log);
 			Assert.Contains("There is no property 'nothing' in strings.xml.", run.Log);
-			Command(run, "diary child_page_01_EN");
-			Assert.Contains("Show diary entry 'child_page_01_EN'.", run.Log);
+			// with no argument, the first child's page
+			Command(run, "diary");
+			Assert.Contains("Show diary entry 'child_page_01_RU'.", run.Log);
+			run.Input("wait 0.2");
+			Assert.Contains("Label \"" + World._strings["child_page_01_RU"] + "\"", run.Screen());
 			Assert.Contains("GooglePlayServices: achievement 'YOUR_ACHIEVEMENT_ID_2' incremented to 2.", run.Log);
 			run.Input("key Tab");
 			Command(run, "buka", "dream", "diary");

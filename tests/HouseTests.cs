@@ -174,6 +174,22 @@ public class HouseTests {
 	}
 
 	[Fact]
+	public void AJoystickHeldActionRepairsABrokenLight() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			run.Input("joystick Gamepad", "wait 2");
+			int room = World._hero._currentRoom;
+			RoomLight.BreakLight(room, Sounds._soundsSource);
+			run.Input("wait 1", "hold Action 0.5");
+			Assert.False(World._hero._repairingLight);
+			Assert.Equal(Room.LightStates.BROKEN, House._houseDesc[room]._lightState);
+			run.Input("hold Action 15");
+			Assert.Contains("Hero repaired the LIGHT in room " + room + ".", run.Log);
+			Assert.Equal(Room.LightStates.ON, House._houseDesc[room]._lightState);
+		});
+	}
+
+	[Fact]
 	public void AClosedDoorStopsTheLodgerUntilHeOpensIt() {
 		GameRun.Fresh(run => {
 			NewGame(run);
@@ -208,8 +224,12 @@ public class HouseTests {
 		return null;
 	}
 
-	static string Tap(float[] rect) {
-		return "tap " + (rect[0] + rect[2] / 2f) + " " + (Screen.height - rect[1] - rect[3] / 2f);
+	// A tap in the middle of a drawn rect, which must lie on the screen.
+	internal static string Tap(float[] rect) {
+		float x = rect[0] + rect[2] / 2f, y = Screen.height - rect[1] - rect[3] / 2f;
+		Assert.InRange(x, 0f, Screen.width);
+		Assert.InRange(y, 0f, Screen.height);
+		return "tap " + x + " " + y;
 	}
 
 	[Fact]
@@ -261,7 +281,7 @@ public class HouseTests {
 	public void TheHudShowsTheClockAndTheControlIconsThatClimb() {
 		GameRun.Fresh(run => {
 			run.ToMainMenu();
-			run.Input("tap 20 20");
+			run.Input(Tap(Drawn(run, "icon_buttons")));
 			Assert.True(World._buttonsEnabled);
 			run.Input("click " + World._strings["menuNewGame_EN"]);
 			WaitFor(run, "Hero woke up.", 30);

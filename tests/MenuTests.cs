@@ -47,12 +47,11 @@ public class MenuTests {
 	public void MenuIconsOpenAchievementsAndToggleButtons() {
 		GameRun.Fresh(run => {
 			run.ToMainMenu();
-			run.Input("tap 20 880");
+			run.Input(HouseTests.Tap(HouseTests.Drawn(run, "achievements")));
 			Assert.Contains("GooglePlayServices: the achievements UI would open", run.Log);
-			run.Input("tap 20 20");
+			run.Input(HouseTests.Tap(HouseTests.Drawn(run, "icon_buttons")));
 			Assert.True(World._buttonsEnabled);
-			Assert.Contains("DrawTexture icon_buttons_on", run.Screen());
-			run.Input("tap 20 20");
+			run.Input(HouseTests.Tap(HouseTests.Drawn(run, "icon_buttons_on")));
 			Assert.False(World._buttonsEnabled);
 		});
 	}

@@ -35,6 +35,31 @@ public class NightTests {
 
 	static string Text(string name) { return World._strings[name + "_EN"]; }
 
+	// After an ending (from the mark): the game is lost or won and over, the menu is the one for a
+	// finished game, and its New game starts afresh at level 1, with nothing left of the ended one.
+	internal static void EndingMenuStartsANewGame(GameRun run, int mark, bool won) {
+		WaitFor(run, mark, "MAIN MENU opened.", 10);
+		run.Input("wait 2");
+		Assert.Equal(won, World._gameWin);
+		Assert.Equal(!won, World._gameOver);
+		Assert.False(World._gameStarted);
+		Assert.False(PlayerPrefs.HasKey("Autosave"));
+		string screen = run.Screen();
+		Assert.Contains("Button \"" + Text("menuNewGame") + "\"", screen);
+		Assert.DoesNotContain("Button \"" + Text("menuContinue") + "\"", screen);
+		Assert.DoesNotContain("Button \"" + Text("menuCredits") + "\"", screen);
+		var ended = new[] { House._houseObject, Corridor._corridorObject, Forest._forestObject, World._heroObject };
+		int start = run.Log.Length;
+		Assert.DoesNotContain("EXCEPTION", run.Log.Substring(mark));
+		run.Input("click " + Text("menuNewGame"));
+		WaitFor(run, start, "Level 1 started.", 10);
+		WaitFor(run, start, "Hero woke up.", 30);
+		Assert.False(World._gameWin || World._gameOver);
+		Assert.All(ended, gameObject => Assert.True(gameObject == null));
+		Assert.Single(Object.FindObjectsOfType(typeof(Hero)));
+		Assert.DoesNotContain("Exception", run.Log.Substring(mark));
+	}
+
 	[Fact]
 	public void OtherHousesComeByTheVisitCountsWithTheirLevelSettings() {
 		GameRun.Fresh(run => {
@@ -192,29 +217,27 @@ public class NightTests {
 	public void SurvivingToDawnAtHomeEndsTheGameThroughItsMovie() {
 		GameRun.Fresh(run => {
 			HouseTests.NewGame(run);
-			// as the clock's winding moves the night on
-			House.ChangeLevelTime(100, false, false);
-			Assert.Contains("Hero survived to sunrise.", run.Log);
+			// the night runs out while he waits
+			House._levelTime = 0.98f;
+			int mark = run.Log.Length;
+			WaitFor(run, mark, "Hero survived to sunrise.", 10);
 			Assert.Contains("Play movie 'stay_in_house'.", run.Log);
 			Assert.Contains("achievement 'ACHIEVEMENT_ID_STAY_IN_HOUSE' unlocked.", run.Log);
-			int mark = run.Log.Length;
-			WaitFor(run, mark, "MAIN MENU opened.", 5);
-			run.Input("wait 2");
-			string screen = run.Screen();
-			Assert.DoesNotContain("Button \"" + Text("menuContinue") + "\"", screen);
-			Assert.Contains("Button \"" + Text("menuNewGame") + "\"", screen);
-			Assert.Contains("Button \"" + Text("menuCredits") + "\"", screen);
-			Assert.False(PlayerPrefs.HasKey("Autosave"));
+			EndingMenuStartsANewGame(run, mark, true);
 
-			// the next game, with enough dreams seen
-			mark = run.Log.Length;
-			run.Input("click " + Text("menuNewGame"));
-			WaitFor(run, mark, "Level 1 started.", 10);
+			// the next game, with enough dreams seen: a light turned on at the last moment
+			HouseTests.QuietDown(run);
 			Dream._seenDreamsCount = Dream._dreamsCountWin;
-			House.ChangeLevelTime(100, false, false);
-			Assert.Contains("Play movie 'meet_girl'.", run.Log);
+			House._levelTime = 0.5f;
+			RoomLight.TurnLight(World._hero._currentRoom, Room.LightStates.ON, false, false);
+			HouseTests.Swipe(run);
+			House._levelTime = 0.99f;
+			mark = run.Log.Length;
+			HouseTests.Swipe(run);
+			Assert.Contains("Hero survived to sunrise.", run.Log.Substring(mark));
+			Assert.Contains("Play movie 'meet_girl'.", run.Log.Substring(mark));
 			Assert.Contains("achievement 'ACHIEVEMENT_ID_MEET_GIRL' unlocked.", run.Log);
-			Assert.DoesNotContain("Exception", run.Log);
+			EndingMenuStartsANewGame(run, mark, true);
 		});
 	}
 

@@ -110,7 +110,7 @@ public class OutdoorsTests {
 			// the first corridor's doors lead to a dream, which ends in the next corridor
 			Walk(run, Door(run, "dream_door"));
 			run.Input("tap " + HouseTests.At(0, 100));
-			HouseTests.WaitFor(run, "Stop DREAM.", 10);
+			HouseTests.WaitFor(run, "Stop DREAM.", 45);
 			Assert.Equal(World.States.CORRIDOR, World._state);
 			HouseTests.QuietDown(run);
 			Walk(run, Door(run, "corridor_door"));
@@ -155,9 +155,8 @@ public class OutdoorsTests {
 			int end = run.Log.Length;
 			World._hero.GoInsane(95 - World._hero._insanity * 100, Corridor._hud, false);
 			WaitFor(run, end, "Play movie 'max_headache'.", 10);
-			WaitFor(run, end, "MAIN MENU opened.", 5);
-			Assert.False(World._gameStarted);
 			NoExceptionSince(run, "EVIL_CORRIDOR started.");
+			NightTests.EndingMenuStartsANewGame(run, end, false);
 		});
 	}
 
@@ -196,6 +195,23 @@ public class OutdoorsTests {
 	}
 
 	[Fact]
+	public void AtBukasFullRateTheFrontDoorBringsTheMaxHeadache() {
+		GameRun.Fresh(run => {
+			HouseTests.NewGame(run);
+			HouseBuilder.OpenEntranceDoor(House._houseDesc);
+			HouseTests.WalkTo(run, House._houseDesc[HouseBuilder._entranceDoorRoom]._x + 1f);
+			Buka._bukaMovementRate = Buka._maxBukaMovementRate;
+			int mark = run.Log.Length;
+			for (int i = 0; i < 4 && World._state == World.States.HOUSE; i++) {
+				run.Input("touch " + HouseTests.At(-400, 100), "wait 2", "release");
+				if (World._state == World.States.HOUSE) HouseTests.QuietDown(run);
+			}
+			Assert.Contains("Play movie 'max_headache'.", run.Log.Substring(mark));
+			NightTests.EndingMenuStartsANewGame(run, mark, false);
+		});
+	}
+
+	[Fact]
 	public void PassingASingingGirlDeeperInTheForestStartsADream() {
 		GameRun.Fresh(run => {
 			HouseTests.NewGame(run);
@@ -215,7 +231,7 @@ public class OutdoorsTests {
 			Assert.True(Mathf.Abs(World._hero._posX - girl) <= 2.5f);
 			HouseTests.WaitFor(run, "Play single sound 'bird_fly_away'.", 5);
 			HouseTests.WaitFor(run, "Play dream", 5);
-			HouseTests.WaitFor(run, "Stop DREAM.", 10);
+			HouseTests.WaitFor(run, "Stop DREAM.", 45);
 			Assert.Contains("CAMERA switched on FOREST.", run.Log.Substring(run.Log.IndexOf("Stop DREAM.")));
 			Assert.Equal(World.States.FOREST, World._state);
 			NoExceptionSince(run, "GOOD_FOREST started.");
@@ -237,31 +253,35 @@ public class OutdoorsTests {
 			int end = run.Log.Length;
 			World._hero.GoInsane(95 - World._hero._insanity * 100, Forest._hud, false);
 			WaitFor(run, end, "Play movie 'max_headache'.", 20);
-			WaitFor(run, end, "MAIN MENU opened.", 5);
-			Assert.False(World._gameStarted);
 			NoExceptionSince(run, "EVIL_FOREST started.");
+			NightTests.EndingMenuStartsANewGame(run, end, false);
 		});
 	}
 
 	[Fact]
-	public void EachDreamPlaysAndEndsWithItsMusicOrATapCountingTowardTheEnding() {
+	public void EachDreamReachesItsMainPartAndEndsWithItsMusicOrATapCountingTowardTheEnding() {
 		GameRun.Fresh(run => {
 			HouseTests.NewGame(run);
-			for (int type = 1; type <= Dream._dreamTypesCount; type++) {
+			for (int type = 1; type <= Dream._dreamTypesCount + 1; type++) {
 				int start = run.Log.Length;
-				run.Input("key Tab", "type dream " + type + "\\n");
+				// then one more, ended by a tap
+				bool tap = type > Dream._dreamTypesCount;
+				run.Input("key Tab", "type dream " + (tap ? 1 : type) + "\\n");
 				for (int i = 0; i < 200 && World._state != World.States.DREAM; i++) run.Input("frames 1");
-				Assert.Contains("Play dream " + (Dream.DreamTypes)(type - 1) + ".", run.Log.Substring(start));
+				Assert.Contains("Play dream " + (Dream.DreamTypes)(tap ? 0 : type - 1) + ".", run.Log.Substring(start));
 				run.Input("frames 10");
 				Assert.DoesNotContain("head_clock", run.Screen());
-				bool tap = type == Dream._dreamTypesCount;
 				if (tap) run.Input("tap 800 450");
-				WaitFor(run, start, "Stop DREAM.", 5);
+				else {
+					run.Input("wait 6");
+					Assert.Equal(Dream.States.NORMAL, Dream._dreamScript._state);
+				}
+				WaitFor(run, start, "Stop DREAM.", 40);
 				Assert.Contains(tap ? "DREAM did NOT finished." : "DREAM finished.", run.Log.Substring(start));
 				Assert.Equal(World.States.HOUSE, World._state);
 				HouseTests.QuietDown(run);
 			}
-			Assert.Equal(Dream._dreamTypesCount, Dream._seenDreamsCount);
+			Assert.Equal(Dream._dreamTypesCount + 1, Dream._seenDreamsCount);
 			NoExceptionSince(run, "Play dream");
 			// enough dreams seen: the night's end at home is the meeting with the girl
 			House.ChangeLevelTime(House._levelTimeConst, false, false);

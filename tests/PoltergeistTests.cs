@@ -296,9 +296,7 @@ public class PoltergeistTests {
 			Assert.Contains("DrawTexture headache_tex", run.Screen());
 			Buka._bukaMovementRate = Buka._maxBukaMovementRate - 2f / (Buka._bukaMovementOtherHouseTime); // two seconds from its full rate
 			WaitFor(run, mark, "Play movie 'max_headache'.", 10);
-			WaitFor(run, mark, "MAIN MENU opened.", 10);
-			Assert.False(World._gameStarted);
-			NoExceptionSince(run, mark);
+			NightTests.EndingMenuStartsANewGame(run, mark, false);
 		}, "Console=1");
 	}
 

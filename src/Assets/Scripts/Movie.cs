@@ -31,10 +31,11 @@ public class Movie {
 			World._state = prevState;
 			return;
 		}
+		// the ending: the game is lost or won, and what is left of it goes in the darkness before the menu
+		World._gameOver = scene == SceneNames.MAX_HEADACHE;
+		World._gameWin = !World._gameOver;
 		World._gameStarted = false;
 		PlayerPrefs.DeleteKey("Autosave");
-		World.DestroyGameObjects(false);
-		Object.Destroy(World._heroObject);
 		ScreenDarken.Run(ScreenDarken.Actions.MAIN_MENU);
 	}
 }

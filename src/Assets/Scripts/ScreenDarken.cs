@@ -118,6 +118,11 @@ public class ScreenDarken : MonoBehaviour
                         Destroy(World._heroObject);
                         Destroy(Forest._forestObject);
                     }
+                    else if (_prevWorldState == World.States.MOVIE && _darknessAction == Actions.MAIN_MENU)
+                    {
+                        World.DestroyGameObjects(false);
+                        Destroy(World._heroObject);
+                    }
 
                     if (_darknessAction != Actions.CHANGE_CORRIDOR)
                         Sounds.StopAllAudioSources();
