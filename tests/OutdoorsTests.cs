@@ -129,6 +129,17 @@ public class OutdoorsTests {
 		});
 	}
 
+	// The front door opens once the clock, which comes by chance, is wound up: opened so, walked to
+	// and pushed against until he is out of the house.
+	static void ThroughTheFrontDoor(GameRun run) {
+		HouseBuilder.OpenEntranceDoor(House._houseDesc);
+		HouseTests.WalkTo(run, House._houseDesc[HouseBuilder._entranceDoorRoom]._x + 1f);
+		for (int i = 0; i < 4 && World._state == World.States.HOUSE; i++) {
+			run.Input("touch " + HouseTests.At(-400, 100), "wait 2", "release");
+			if (World._state == World.States.HOUSE) HouseTests.QuietDown(run);
+		}
+	}
+
 	[Fact]
 	public void TheEvilCorridorDrainsSanityWithPoltergeistsAndThePoemUntilTheMaxHeadache() {
 		GameRun.Fresh(run => {
@@ -164,13 +175,7 @@ public class OutdoorsTests {
 	public void TheForestIsReachedThroughTheFrontDoorAndLeadsDeeperAndIntoAHouse() {
 		GameRun.Fresh(run => {
 			HouseTests.NewGame(run);
-			// the front door opens once the clock, which comes by chance, is wound up
-			HouseBuilder.OpenEntranceDoor(House._houseDesc);
-			HouseTests.WalkTo(run, House._houseDesc[HouseBuilder._entranceDoorRoom]._x + 1f);
-			for (int i = 0; i < 4 && World._state == World.States.HOUSE; i++) {
-				run.Input("touch " + HouseTests.At(-400, 100), "wait 2", "release");
-				HouseTests.QuietDown(run);
-			}
+			ThroughTheFrontDoor(run);
 			HouseTests.WaitFor(run, "GOOD_FOREST started.", 5);
 			HouseTests.WaitFor(run, "Hero is speaking phrase 'replic_enter_forest_1_EN'.", 10);
 			HouseTests.QuietDown(run);
@@ -198,14 +203,9 @@ public class OutdoorsTests {
 	public void AtBukasFullRateTheFrontDoorBringsTheMaxHeadache() {
 		GameRun.Fresh(run => {
 			HouseTests.NewGame(run);
-			HouseBuilder.OpenEntranceDoor(House._houseDesc);
-			HouseTests.WalkTo(run, House._houseDesc[HouseBuilder._entranceDoorRoom]._x + 1f);
 			Buka._bukaMovementRate = Buka._maxBukaMovementRate;
 			int mark = run.Log.Length;
-			for (int i = 0; i < 4 && World._state == World.States.HOUSE; i++) {
-				run.Input("touch " + HouseTests.At(-400, 100), "wait 2", "release");
-				if (World._state == World.States.HOUSE) HouseTests.QuietDown(run);
-			}
+			ThroughTheFrontDoor(run);
 			Assert.Contains("Play movie 'max_headache'.", run.Log.Substring(mark));
 			NightTests.EndingMenuStartsANewGame(run, mark, false);
 		});
