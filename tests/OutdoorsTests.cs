@@ -32,12 +32,14 @@ public class OutdoorsTests {
 		run.Input("release", "wait 0.5");
 	}
 
-	// The nearest shown corridor door of this kind ("dream_door", "corridor_door", "house_door"), walking left for one.
+	// The nearest shown corridor door of this kind ("dream_door", "corridor_door", "house_door"), walking left for one;
+	// only the doors of the corridor's points now (those drawn before stay where they were, and lead nowhere).
 	static float Door(GameRun run, string name) {
 		for (int i = 0; i < 90; i++) {
 			Transform door = null;
+			List<float> points = Points(typeof(Corridor), "_doors")[0];
 			foreach (Transform t in UnityEngine.Object.FindObjectsOfType(typeof(Transform)))
-				if (t.name == name && (door == null || Mathf.Abs(t.position.x - World._hero._posX) < Mathf.Abs(door.position.x - World._hero._posX))) door = t;
+				if (t.name == name && points.Contains(t.position.x) && (door == null || Mathf.Abs(t.position.x - World._hero._posX) < Mathf.Abs(door.position.x - World._hero._posX))) door = t;
 			if (door != null) return door.position.x;
 			run.Input("touch " + HouseTests.At(-400, 100), "wait 1", "release");
 		}
@@ -126,6 +128,27 @@ public class OutdoorsTests {
 			Assert.Equal(World.States.HOUSE, World._state);
 			Assert.NotEqual(1, House._level);
 			NoExceptionSince(run, "GOOD_CORRIDOR started.");
+		});
+	}
+
+	[Fact]
+	public void LeavingTheHouseByAClockTheLodgerStillWalksLeftInTheCorridor() {
+		GameRun.Fresh(run => {
+			HouseTests.NewGame(run);
+			int room = World._hero._currentRoom;
+			RoomLight.TurnLight(room, Room.LightStates.ON, false, false);
+			if (House._houseDesc[room]._clock.clockObject == null) House._houseDesc[room].SetUpClock(room, 1f, false);
+			HouseTests.WalkTo(run, House._houseDesc[room]._x + RoomCommon.GetRoomProperties(room).clockX);
+			Assert.True(World._hero._clockIsNear);
+			ScreenDarken.Run(ScreenDarken.Actions.GO_TO_CORRIDOR);
+			HouseTests.WaitFor(run, "GOOD_CORRIDOR started.", 5);
+			HouseTests.WaitFor(run, "Hero is speaking phrase 'replic_enter_corridor_1_EN'.", 10);
+			HouseTests.QuietDown(run);
+			// the clock stays in the house: no touch here is taken for a tap on it
+			Assert.Equal(Vector3.zero, World._hero._nearClockPos);
+			float x = World._hero._posX;
+			run.Input("touch " + HouseTests.At(-400, 100), "wait 1", "release");
+			Assert.True(World._hero._posX < x - 1f);
 		});
 	}
 

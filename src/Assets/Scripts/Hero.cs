@@ -333,6 +333,7 @@ public class Hero : Personage
 		
 		_location = location;		
 		_horDir = 1;
+		_nearClockPos = Vector3.zero;
 
 		if (_location == Locations.HOUSE)
 		{		
