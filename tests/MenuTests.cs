@@ -51,6 +51,7 @@ public class MenuTests {
 			Assert.Contains("GooglePlayServices: the achievements UI would open", run.Log);
 			run.Input(HouseTests.Tap(HouseTests.Drawn(run, "icon_buttons")));
 			Assert.True(World._buttonsEnabled);
+			Assert.Contains("DrawTexture icon_buttons_on", run.Screen());
 			run.Input(HouseTests.Tap(HouseTests.Drawn(run, "icon_buttons_on")));
 			Assert.False(World._buttonsEnabled);
 		});
