@@ -325,6 +325,22 @@ public class HouseTests {
 	}
 
 	[Fact]
+	public void AFanGoesOnTurningWhereItStoppedWhenThePauseEnds() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			Room room = House._houseDesc[World._hero._currentRoom];
+			room._interiorSign = "us2"; // a small room below ground, with its fan
+			room.CreateInteriorObjects(World._hero._currentRoom, room._interiorTransform);
+			Transform fan = room._interiorStageObjects.specialObject.transform;
+			run.Input("wait 1", "button Main Menu", "wait 1");
+			float angle = fan.eulerAngles.z;
+			run.Input("click " + World._strings["menuContinue_EN"], "frames 2");
+			Assert.False(World._gamePaused);
+			Assert.InRange((fan.eulerAngles.z - angle + 360f) % 360f, 1f, 10f);
+		});
+	}
+
+	[Fact]
 	public void APinchZoomsTheCameraOut() {
 		GameRun.Fresh(run => {
 			NewGame(run);

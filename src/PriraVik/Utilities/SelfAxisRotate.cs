@@ -28,5 +28,9 @@ public class SelfAxisRotate : BehaviourBase
             Vector3 angleDelta = _eulerAngles * _degreesPerSecond * deltaTime;
             _transform.Rotate(angleDelta);
         }
+        else
+        {
+            _prevRealtimeSinceStartup = Time.realtimeSinceStartup;
+        }
     }
 }
