@@ -560,7 +560,7 @@ public class Sounds {
 	public static Audio GetRandomAudio(string name,AudioClip prevClip=null,List<Audio> additionalSounds=null,List<Audio> exceptDialogClips=null) {
 		Audio audio=new Audio();
 		if (_audioSet.ContainsKey(name)) {
-			List<Audio> audioSet=_audioSet[name];
+			List<Audio> audioSet=new List<Audio>(_audioSet[name]);
 			if (name=="scary_house") {
 				audioSet.AddRange(_audioSet["invasion"]);
 				audioSet.Add(_audio["door_open_close"]);

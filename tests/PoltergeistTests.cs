@@ -116,6 +116,21 @@ public class PoltergeistTests {
 	}
 
 	[Fact]
+	public void AScarySoundLeavesTheHouseSetOfScarySoundsAsItWas() {
+		GameRun.Fresh(run => {
+			ToHouse(run, 3, 1);
+			foreach (string kind in new List<string>(PoltergeistCommon._poltergeists.Keys)) {
+				if (kind != "scary_sound") PoltergeistCommon._poltergeists.Remove(kind);
+			}
+			int count = Sounds._audioSet["scary_house"].Count;
+			int mark = run.Log.Length;
+			Until(run, () => run.Log.IndexOf("Poltergeist SCARY_SOUND has occured.", mark) >= 0, 180);
+			Assert.Contains("Poltergeist SCARY_SOUND has occured.", run.Log.Substring(mark));
+			Assert.Equal(count, Sounds._audioSet["scary_house"].Count);
+		}, "Console=1");
+	}
+
+	[Fact]
 	public void ALeafBallRollsIntoTheLodgerTakesItsTollAndFades() {
 		GameRun.Fresh(run => {
 			ToHouse(run, 1, 3);
