@@ -809,8 +809,10 @@ public class Sounds {
 			_extraBgFadeDir=0;
 		}
 		else if (_extraBgFadeDir==-1) {
-			_extraBgSource.volume=0;
-			_extraBgSource.clip=null;
+			_extraBgSource.volume=_extraBgFadeVolume;
+			if (_extraBgFadeVolume==0) {
+				_extraBgSource.clip=null;
+			}
 			
 			_extraBgFadeDir=0;
 			
