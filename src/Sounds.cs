@@ -684,6 +684,7 @@ public class Sounds {
 		Audio audio=GetRandomAudio(audioName);
 		if (Time.realtimeSinceStartup-_audioSet[audioName][0].lastPlayTime>_audioSet[audioName][0].minInterval) {
 			PlaySingleSound(source,audio,volume);
+			audio=_audioSet[audioName][0];
 			audio.lastPlayTime=Time.realtimeSinceStartup;
 			_audioSet[audioName][0]=audio;
 		}
