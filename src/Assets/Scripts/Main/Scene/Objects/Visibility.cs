@@ -19,8 +19,8 @@ public class Visibility : TransformBase {
 	public float _visGrowTime;
 	public float _visGrowTimeConst = 1.0f;
 
-	public Shader _defaultShader = Shader.Find("Transparent/Cutout/Diffuse");
-	public Shader _transparentShader = Shader.Find("Transparent/Diffuse");
+	public Shader _defaultShader;
+	public Shader _transparentShader;
 
 	private float _prevRealtimeSinceStartup2;
 
@@ -147,6 +147,9 @@ public class Visibility : TransformBase {
 		if (!_renderer.enabled)
 			_renderer.enabled = true;
 
+		if (_defaultShader == null)
+			_defaultShader = Shader.Find("Transparent/Cutout/Diffuse");
+
 		for (int i = 0; i < _renderer.materials.Length; ++i) {
 			if (_renderer.materials[i].shader != _defaultShader) {
 				_renderer.materials[i].shader = _defaultShader;
@@ -238,6 +241,9 @@ public class Visibility : TransformBase {
 
 		if (!_renderer.enabled)
 			_renderer.enabled = true;
+
+		if (_transparentShader == null)
+			_transparentShader = Shader.Find("Transparent/Diffuse");
 
 		for (int i = 0; i < _renderer.materials.Length; ++i) {
 			if (_renderer.materials[i].shader != _transparentShader) {
