@@ -118,6 +118,8 @@ public class Visibility : TransformBase {
 				OnInvisible();
 			else if (_alphaTotal == 1.0f)
 				OnVisible();
+			else
+				OnTransparent();
 
 			_visState = VisibilityStates.STABLE;
 
