@@ -398,6 +398,7 @@ public class MeshSubdivision : MonoBehaviour {
 	}
 	
 	void ApplyMesh () {
+		Destroy(_mesh);
 		_mesh = new Mesh();
 		_mesh.vertices = verts;
 		_mesh.uv = uvs;
