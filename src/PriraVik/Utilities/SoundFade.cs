@@ -49,7 +49,7 @@ public class SoundFade : MonoBehaviour
             }
         }
         
-        if (_audioSource.clip == null)
+        if (_audioSource.clip == null && fadeToVolume != 0.0f)
         {
             _audioSource.clip = _audio.clip;
             _audioSource.Play();
