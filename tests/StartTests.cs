@@ -22,6 +22,17 @@ public class StartTests {
 		});
 	}
 
+	[Fact]
+	public void FirstLaunchOffAndroidStartsInEnglish() {
+		GameRun.Fresh(run => {
+			Assert.Contains("EXCEPTION: an error occured while trying to read 'Language' setting.", run.Log);
+			Assert.Contains("Current language = EN.", run.Log);
+			Assert.DoesNotContain("an error occured while trying to run the application", run.Log);
+			run.Input("click OK");
+			Assert.Contains("The serial number is invalid.", run.Screen());
+		}, platform: "LinuxPlayer");
+	}
+
 	static string Encrypt(string xml) {
 		byte[] bytes = Encoding.UTF8.GetBytes(xml);
 		byte[] key = Encryption._resourcesKeyBytes;

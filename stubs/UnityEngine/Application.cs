@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's application services (UnityEngine.Application, Debug, Time, Screen,
 // PlayerPrefs, SystemInfo, QualitySettings, RenderSettings, LayerMask, Handheld, AndroidJavaClass and
 // AndroidJavaObject): only the members the game calls. The log goes to standard output, PlayerPrefs
-// to a file of key=value lines, and the Android Java calls answer java.util.Locale from this machine.
+// to a file of key=value lines, and the Android Java calls answer java.util.Locale from this machine
+// (the platform is Android unless a test sets another; off Android there is no Java to call).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,7 +19,7 @@ namespace UnityEngine {
 		internal static LogCallback _logCallback;
 
 		public static string dataPath { get; set; }
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static bool isEditor { get { return false; } }
 		public static int targetFrameRate { get; set; }
 
@@ -174,6 +175,7 @@ namespace UnityEngine {
 		string _className;
 
 		public AndroidJavaClass(string className) {
+			if (Application.platform != RuntimePlatform.Android) throw new Exception("JNI: there is no Java VM off Android.");
 			if (className != "java/util/Locale" && className != "java.util.Locale") throw new Exception("java.lang.ClassNotFoundException: " + className);
 			_className = className;
 		}

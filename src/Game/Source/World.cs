@@ -132,8 +132,8 @@ public class World : MonoBehaviour {
 				}
 			}
 			catch (System.Exception exception) {
-				World._console.AddLog("EXCEPTION: an error occured while trying to read 'Language' setting.");
-				World._console.AddLog(exception.Message);
+				Debug.Log("EXCEPTION: an error occured while trying to read 'Language' setting.");
+				Debug.Log(exception.Message);
 				World._language = "EN";
 			}
 			
