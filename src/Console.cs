@@ -319,7 +319,7 @@ public class Console: MonoBehaviour
 				{
 					if (_logStreamWriter != null)
 					{
-						_logStreamWriter.WriteLine(text + "\r\n");
+						_logStreamWriter.WriteLine(text);
 					}
 					else
 					{
@@ -821,9 +821,9 @@ public class Console: MonoBehaviour
 				else if (commandParams.Count == 1)
 				{
 					int t = Convert.ToInt32(commandParams[0], World._culture);
-					if ((t < 0) || (t > 4))
+					if ((t < 0) || (t > 2))
 					{
-						AddLog("Final type can vary only from 0 to 4.");
+						AddLog("Final type can vary only from 0 to 2.");
 
 						HelpFinal(false);
 
@@ -1316,6 +1316,10 @@ public class Console: MonoBehaviour
 		{
 			AddLog(e.Message);
 		}
+		catch (OverflowException e)
+		{
+			AddLog(e.Message);
+		}
 	}
 
 	//HELP №1: light.
@@ -1371,7 +1375,7 @@ public class Console: MonoBehaviour
 		else
 		{
 			AddLog("hud [0|1|2]");
-			AddLog("view_type: 0 - all, 1 - only pockets/subtitles, 2 - nothing");
+			AddLog("view_type: 0 - nothing, 1 - only pockets/subtitles, 2 - all");
 		}
 	}
 

@@ -176,7 +176,7 @@ public class ConsoleTests {
 			Assert.Equal(World.States.HOUSE, World._state);
 			Command(run, "final 1 2", "final 5");
 			Assert.Contains("type: 0 - pain, 1 - stay_in_house, 2 - meet_girl (default 0)", run.Log);
-			Assert.Contains("Final type can vary only from 0 to 4.", run.Log);
+			Assert.Contains("Final type can vary only from 0 to 2.", run.Log);
 			Command(run, "final 2");
 			Assert.Contains("Play movie 'meet_girl'.", run.Log);
 			Assert.Equal(World.States.HOUSE, World._state);
@@ -262,7 +262,7 @@ public class ConsoleTests {
 			HouseTests.NewGame(run);
 			int start = run.Log.Length;
 			Command(run, "hud 1 2", "hud x", "hud 4");
-			Assert.Contains("view_type: 0 - all, 1 - only pockets/subtitles, 2 - nothing", run.Log);
+			Assert.Contains("view_type: 0 - nothing, 1 - only pockets/subtitles, 2 - all", run.Log);
 			Assert.Contains("The input string 'x' was not in a correct format.", run.Log);
 			Assert.Contains("View type can vary only from 0 to 3.", run.Log);
 			Command(run, "hud 1");
