@@ -68,7 +68,7 @@ public class HeadPhones : GUIBase
                 }
             }
 
-            if (!World._console._consoleRunning)
+            if (!_stopped && !World._console._consoleRunning)
             {
                 if (_waitForButtonUp)
                 {

@@ -63,7 +63,7 @@ public class Disclaimer : GUIBase
             Stop();
         }
 
-        if (!World._console._consoleRunning)
+        if (_state == States.RUN && !World._console._consoleRunning)
         {
             if (_waitForButtonUp)
             {
