@@ -66,6 +66,7 @@ public class HUD : GUIBase
 	private float _tutorialY;
 
     private float _prevRealtimeSinceStartup;
+    private float _prevPinchRealtimeSinceStartup;
 
     /** Diary **********************/
     private Texture2D _diaryPageTexture;
@@ -545,8 +546,8 @@ public class HUD : GUIBase
                 TapOnControlIcons();
                 if (_tutorial == Tutorial.TutorialTypes.MOBILE_ZOOM_OUT)
                 {
-					float deltaTime = Time.realtimeSinceStartup - _prevRealtimeSinceStartup;
-					_prevRealtimeSinceStartup = Time.realtimeSinceStartup;
+					float deltaTime = Time.realtimeSinceStartup - _prevPinchRealtimeSinceStartup;
+					_prevPinchRealtimeSinceStartup = Time.realtimeSinceStartup;
                     if (_pinchGestureTime > 0.0f)
                     {
                         _pinchGestureTime -= deltaTime;
@@ -620,7 +621,7 @@ public class HUD : GUIBase
             }
 
             _ladderUpIconOn = _ladderDownIconOn = _openDoorIconOn = _breakOpeningDoorIconOn = _hideIconOn = false;
-            if (World._gameInputEnabled && !World._joystickConnected)
+            if (World._mobile && World._gameInputEnabled && !World._joystickConnected)
             {                
                 GUI.DrawTexture(_pauseIconRect, _pauseIcon);
                 if (World._buttonsEnabled)
@@ -862,10 +863,10 @@ public class HUD : GUIBase
             {            
                 GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset2, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
                     "Time: " + Mathf.Floor(Corridor._corridorTime) + " s", World._styles[World.Styles.LABELS].style);
-                GUI.Label(new Rect(_originalScreenLeftOffsetX, _screenTopOffset2, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
+                GUI.Label(new Rect(_screenLeftOffsetX, _screenTopOffset2, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
                     "Insanity: " + Mathf.RoundToInt(World._hero._insanity * _originalScreenTopOffset3), World._styles[World.Styles.LABELS].style);
             }
-            if (World._gameInputEnabled && !World._joystickConnected)
+            if (World._mobile && World._gameInputEnabled && !World._joystickConnected)
             {
                 // Controls
                 GUI.DrawTexture(_pauseIconRect, _pauseIcon);
@@ -917,7 +918,7 @@ public class HUD : GUIBase
                 GUI.Label(new Rect(_screenLeftOffsetX, _screenTopOffset2, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
                     "Insanity: " + Mathf.RoundToInt(World._hero._insanity * _originalScreenTopOffset3), World._styles[World.Styles.LABELS].style);
             }
-            if (World._gameInputEnabled && !World._joystickConnected)
+            if (World._mobile && World._gameInputEnabled && !World._joystickConnected)
             {
                 // Controls
                 GUI.DrawTexture(_pauseIconRect, _pauseIcon);
@@ -1071,7 +1072,7 @@ public class HUD : GUIBase
         else if (tutorialName == "tutorial_zoom_out_mobile")
         {
             _tutorial = Tutorial.TutorialTypes.MOBILE_ZOOM_OUT;
-            _prevRealtimeSinceStartup = Time.realtimeSinceStartup;
+            _prevPinchRealtimeSinceStartup = Time.realtimeSinceStartup;
             _pinchGestureTime = _pinchGestureTimeConst;
             _pinch1Gesture = true;
         }
