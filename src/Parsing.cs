@@ -90,7 +90,7 @@ public class Parsing {
 	// parse items string into dictionary
 	public static Dictionary<string, float> ParseItemsString( string itemsString, float defaultValue = 100 ) {
 		Dictionary<string, float> itemsInfo = new Dictionary<string, float>();
-		string[] items = itemsString.Split(';');
+		string[] items = itemsString.Split(new char[] {';'}, StringSplitOptions.RemoveEmptyEntries);
 		foreach( string item in items ) {
 			string[] itemInfo = item.Split(',');
 			if ( itemInfo.Length == 2 ) {
@@ -299,7 +299,7 @@ public class Parsing {
 
 	//Convert string with segments marked with # into list of segments
 	public static List<string> ParseCreditsList( string stringToParse ) {
-		string[] segments = stringToParse.Split(new string[] {"###"}, StringSplitOptions.RemoveEmptyEntries);
+		string[] segments = stringToParse.Split(new string[] {"###"}, StringSplitOptions.None);
 		List<string> list = new List<string>();
 		int start = 0;
 		int end = segments.Length;

@@ -5,8 +5,10 @@ public class Credits : GUIBase
 {
 	float _textWidth, _textX;
 	const float _originalTextWidth = 600f;
-	static float _scrollSpeed = 60f;
-	static float _fastScrollSpeed = 360f;
+	const float _scrollSpeedConst = 60f;
+	const float _fastScrollSpeedConst = 360f;
+	static float _scrollSpeed = _scrollSpeedConst;
+	static float _fastScrollSpeed = _fastScrollSpeedConst;
 	static List<string> _credits;
 	List<CreditsItem> _creditsList;
 	Texture2D _paperBackTex, _treeTex;
@@ -27,8 +29,8 @@ public class Credits : GUIBase
 	void Awake()
 	{
 		UpdateScale();
-		_scrollSpeed = _scrollSpeed * Screen.height / _originalScreenHeight;
-		_fastScrollSpeed = _fastScrollSpeed * Screen.height / _originalScreenHeight;
+		_scrollSpeed = _scrollSpeedConst * Screen.height / _originalScreenHeight;
+		_fastScrollSpeed = _fastScrollSpeedConst * Screen.height / _originalScreenHeight;
 		_paperBackTex = Resources.Load("Credits/paper_texture") as Texture2D;
 		
 		_creditsList = new List<CreditsItem>();
