@@ -261,7 +261,7 @@ public class TouchControl : MonoBehaviour {
 					_horSwipeFingerID = -1;
 				}
 				
-				if (_touchInfoByID.Count == 1 && World._hero != null)
+				if (_touchInfoByID.Count == 1 && World._hero != null && _touchInfoByID.ContainsKey(touch.fingerId))
 				{
 					var started = _touchInfoByID[touch.fingerId];
 					var from = started.beginPos;

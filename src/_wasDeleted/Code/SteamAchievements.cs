@@ -214,6 +214,7 @@ public class Achievements : MonoBehaviour
 
             // Invalidate the interface so that nothing uses it after shutdown
             SteamInterface = null;
+            _inited = false;
         }
     }
 }
