@@ -695,7 +695,7 @@ public class Timeline : GUIBase
             }
         }
 
-        if (!World._console._consoleRunning && World._state == World.States.TIMELINE)
+        if (_state == States.NORMAL && !World._console._consoleRunning && World._state == World.States.TIMELINE)
         {
             if (_waitForButtonUp)
             {

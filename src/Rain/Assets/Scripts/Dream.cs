@@ -347,14 +347,14 @@ public class Dream : BehaviourBase
                     
                     if (World._joystickConnected)
                     {
-                        if (Input.GetAxis("Vertical") < 0.0f || Input.GetButtonDown("Use") || Input.GetButtonDown("Action"))
+                        if (_state != States.SCREEN_DARKEN && (Input.GetAxis("Vertical") < 0.0f || Input.GetButtonDown("Use") || Input.GetButtonDown("Action")))
 						{
 							BreakDream();
                         }
                     }
                     else
                     {
-                        if (Input.anyKeyDown)
+                        if (_state != States.SCREEN_DARKEN && Input.anyKeyDown)
                         {
                             BreakDream();
                         }
