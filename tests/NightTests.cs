@@ -136,6 +136,28 @@ public class NightTests {
 	}
 
 	[Fact]
+	public void APhraseLessLikelyEachTimeItPlaysOnALevelIsAsLikelyAsAtFirstOnTheNext() {
+		GameRun.Fresh(run => {
+			HouseTests.NewGame(run);
+			// the first waking phrase as phrases.xml gives it with <playcount type="reduce_per_level">2</playcount>
+			string name = null;
+			foreach (var pair in TimeEvent._phrases) if (pair.Value.strings.ContainsKey("replic_wake_1")) name = pair.Key;
+			TimeEvent.Phrase phrase = TimeEvent._phrases[name];
+			phrase.playcount = phrase.playcountConst = new TimeEvent.Playcount { type = TimeEvent.PlaycountTypes.REDUCE_PER_LEVEL, val = 2 };
+			TimeEvent._phrases[name] = phrase;
+			// the night runs out twice: he wakes with the phrase at half its chance, then it has its whole chance again
+			foreach (float chance in new[] { 50f, 100f }) {
+				int mark = run.Log.Length;
+				House.ChangeLevelTime(-100);
+				TapUntil(run, mark, "Level 1 started.", 30);
+				if (chance == 50f) WaitFor(run, mark, "Hero is speaking phrase 'replic_wake_1_EN'.", 20);
+				Assert.Equal(chance, TimeEvent._phrases[name].events["wake"]);
+				HouseTests.QuietDown(run);
+			}
+		});
+	}
+
+	[Fact]
 	public void TheTimelineClosesOnATapOnlyAfterItsAnimation() {
 		GameRun.Fresh(run => {
 			HouseTests.NewGame(run);

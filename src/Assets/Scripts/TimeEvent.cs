@@ -21,6 +21,7 @@ public class TimeEvent
         public PhraseTypes phraseType;
         public Dictionary<string, float> strings; // string - probability of phrase
         public Dictionary<string, float> events; // unity event name - probability of phrase during this event
+        public Dictionary<string, float> eventsConst;
         public Playcount playcountConst;
         public Playcount playcount;
         public PhraseHouse house;
@@ -150,7 +151,10 @@ public class TimeEvent
                 }
             }
             else if (settingName == "events")
+            {
                 newPhrase.events = Parsing.ParseItemsString(entry.Value, 100f);
+                newPhrase.eventsConst = new Dictionary<string, float>(newPhrase.events);
+            }
             else if (settingName == "playcount")
             {
                 string type = string.Empty;
@@ -494,6 +498,7 @@ public class TimeEvent
                 var newPlaycount = newPhrase.playcount;
                 newPlaycount.val = _phrases.Values.ElementAt(i).playcountConst.val;
                 newPhrase.playcount = newPlaycount;
+                newPhrase.events = new Dictionary<string, float>(newPhrase.eventsConst);
 
                 _phrases[_phrases.Keys.ElementAt(i)] = newPhrase;
             }
@@ -523,6 +528,8 @@ public class TimeEvent
             var newPhrase = _phrases.Values.ElementAt(i);
             newPhrase.played = false;
             newPhrase.playcount.val = _phrases.Values.ElementAt(i).playcountConst.val;
+            if (newPhrase.playcount.type == PlaycountTypes.REDUCE || newPhrase.playcount.type == PlaycountTypes.REDUCE_PER_LEVEL)
+                newPhrase.events = new Dictionary<string, float>(newPhrase.eventsConst);
             _phrases[_phrases.Keys.ElementAt(i)] = newPhrase;
         }
 
