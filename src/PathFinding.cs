@@ -365,7 +365,7 @@ public class PathFinding {
 						endPoint.x = endX;
 					} else {
 						if ( (initialDirection == 0) && (houseDesc[startPoint.room]._leftNeighbour != -1) ) {
-							direction = -1;
+							direction = initialDirection = -1;
 							endIndex = startIndex;
 							endScreenX = houseDesc[startPoint.room]._x + startPoint.x - radius;
 							currentPoint = startPoint;
@@ -386,7 +386,7 @@ public class PathFinding {
 						endPoint.x = endX;
 					} else {
 						if ( (initialDirection == 0) && (houseDesc[startPoint.room]._rightNeighbour != -1) ) {
-							direction = 1;
+							direction = initialDirection = 1;
 							endIndex = startIndex;
 							endScreenX = houseDesc[startPoint.room]._x + startPoint.x + radius;
 							currentPoint = startPoint;

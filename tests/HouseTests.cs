@@ -392,6 +392,18 @@ public class HouseTests {
 	}
 
 	[Fact]
+	public void APointFartherThanBothEndsOfTheFloorIsSoughtOnEachSideOnce() {
+		GameRun.Fresh(run => {
+			NewGame(run);
+			int room = House._houseDesc.FindIndex(r => r._leftNeighbour != -1 && r._rightNeighbour != -1);
+			var start = new HouseBuilder.RoomPoint(room, 1f);
+			// no side forced (as for a ball of leaves): the search turns at one end of the floor and ends at the other
+			var search = System.Threading.Tasks.Task.Run(() => PathFinding.FindRoomPointInRadius(House._houseDesc, start, 100f, 0.4f, 0));
+			Assert.True(search.Wait(10000), "the search goes on");
+		});
+	}
+
+	[Fact]
 	public void RoomLightGoesOnOffAndBrokenAsItShould() {
 		GameRun.Fresh(run => {
 			NewGame(run);
