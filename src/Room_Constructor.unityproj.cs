@@ -460,7 +460,7 @@ public class Room
     {
         if (_interiorObjectsProperties.ContainsKey(interiorObjectKey))
         {
-            if (leaveCurrentState)
+            if (leaveCurrentState && _interiorObjectsProperties[interiorObjectKey].selection != null)
                 active = _interiorObjectsProperties[interiorObjectKey].selection.activeSelf;
             if (_interiorObjectsProperties[interiorObjectKey].selection != null)
             {
@@ -634,9 +634,13 @@ public class Room
 
     public void CreateInteriorObjects(int index, Transform parentTransform)
     {
-        Texture2D transparent = new Texture2D(2, 2);
-        transparent.SetPixels(new Color[4] { Color.grey, Color.grey, Color.grey, Color.grey });
-        transparent.Apply();
+        Texture2D transparent = null;
+        if (!World._houseTexturesEnabled)
+        {
+            transparent = new Texture2D(2, 2);
+            transparent.SetPixels(new Color[4] { Color.grey, Color.grey, Color.grey, Color.grey });
+            transparent.Apply();
+        }
 
         _interiorStageObjects = new InteriorStageObjects();
         _interiorStageObjects.objects = new Dictionary<RoomCommon.Stages, GameObject>();
