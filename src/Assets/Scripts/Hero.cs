@@ -1542,6 +1542,7 @@ public class Hero : Personage
         	_openingDoor = RoomDoor.OpenDoor(_currentRoom, openTime);
 		}
 		_waitForFingerUp = true;
+		_waitForOpenDoorButtonUp = true;
 		if (_openingDoor != -1 && _actionObject == null)
 		{
 			House._hud.UnsetTutorial();
