@@ -212,18 +212,16 @@ public class RoomDoor
         {
             if (House._houseDesc[World._hero._currentRoom]._leftNeighbour != -1 && House._houseDesc[World._hero._currentRoom]._rightNeighbour == -1)
             {
-                if (heroPosRoomX >= 0.8f)
+                if (heroPosRoomX >= 0.8f && CloseDoor(World._hero._currentRoom))
                 {
-                    CloseDoor(World._hero._currentRoom);
                     TimeEvent.AddEvent(TimeEvent.EventTypes.PHRASE, "door_closed", 0f);
                     return;
                 }
             }
             else if (House._houseDesc[World._hero._currentRoom]._rightNeighbour != -1 && House._houseDesc[World._hero._currentRoom]._leftNeighbour == -1)
             {
-                if (heroPosRoomX <= House._houseDesc[World._hero._currentRoom].Width() - 0.8f)
+                if (heroPosRoomX <= House._houseDesc[World._hero._currentRoom].Width() - 0.8f && CloseDoor(House._houseDesc[World._hero._currentRoom]._rightNeighbour))
                 {
-                    CloseDoor(House._houseDesc[World._hero._currentRoom]._rightNeighbour);
                     TimeEvent.AddEvent(TimeEvent.EventTypes.PHRASE, "door_closed", 0f);
                     return;
                 }
@@ -263,14 +261,12 @@ public class RoomDoor
             if (floorPath.Count >= 3)
             {
                 int heroPathIndex = PathFinding.FindPathIndexByRoom(new HouseBuilder.RoomPoint(World._hero._currentRoom, 0f), floorPath);
-                if (heroPathIndex >= 2 && heroPosRoomX <= 0.8f)
+                if (heroPathIndex >= 2 && heroPosRoomX <= 0.8f && CloseDoor(floorPath[heroPathIndex - 1].room))
                 {
-                    CloseDoor(floorPath[heroPathIndex - 1].room);
                     TimeEvent.AddEvent(TimeEvent.EventTypes.PHRASE, "door_closed", 0f);
                 }
-                if (heroPathIndex <= floorPath.Count - 3 && heroPosRoomX >= House._houseDesc[World._hero._currentRoom].Width() - 0.8f)
+                if (heroPathIndex <= floorPath.Count - 3 && heroPosRoomX >= House._houseDesc[World._hero._currentRoom].Width() - 0.8f && CloseDoor(floorPath[heroPathIndex + 2].room))
                 {
-                    CloseDoor(floorPath[heroPathIndex + 2].room);
                     TimeEvent.AddEvent(TimeEvent.EventTypes.PHRASE, "door_closed", 0f);
                 }
             }
