@@ -178,12 +178,12 @@ public class RoomLight
 
 			// Play sound
 			Sounds.PlaySingleSound (audio, Sounds.GetRandomAudio ("light_break"));
+
+			House.ChangeLevelTime (-House._turnLightEffect);
 		}
 
 		House._houseDesc [room]._lightState = Room.LightStates.BROKEN;
 		House._houseDesc [room]._lightHealth = 0;
-
-		House.ChangeLevelTime (-House._turnLightEffect);
 
 		if (room == World._hero._currentRoom)
 			ResetBrokenLight ();
