@@ -526,6 +526,9 @@ public class House {
 			
             // game start
             StartLevel(_level);
+            if (!World._gameStarted) {
+              return;
+            }
 			
 			if (_dashenkaEnabled) {
 			  CreateOriginalObject("dashenka", "Personage/Dashenka/dashenka");
@@ -900,7 +903,7 @@ public class House {
 		} else if (_levelTime <= 0) {
 			// level restart
 			_levelTime = 0;
-			surplus = levelTimeWas;
+			surplus = -levelTimeWas;
 			
 			_nextLevel = _level;
 			
