@@ -389,6 +389,46 @@ public class OutdoorsTests {
 		});
 	}
 
+	// The house and the girl he sees on these levels, and every poltergeist point and figure, stand past x.
+	static void PlacedPast(float x, params int[] levels) {
+		foreach (int level in levels) {
+			Assert.True(OnLevel("house", level).position.x > x);
+			Assert.True(OnLevel("girl", level).position.x > x);
+		}
+		foreach (var level in Points(typeof(Forest), "_realPoltergeistPoints"))
+			foreach (float point in level.Value) Assert.True(point > x);
+		foreach (PoltergeistStatic poltergeist in UnityEngine.Object.FindObjectsOfType(typeof(PoltergeistStatic)))
+			Assert.True(poltergeist.transform.position.x > x);
+	}
+
+	[Fact]
+	public void PastTheirRangeTheForestPlacesItsHousesGirlsAndPoltergeistsAnew() {
+		GameRun.Fresh(run => {
+			HouseTests.NewGame(run);
+			House._visitHomeCount = Buka._bukaAppearsAfterVisitHomeCount;
+			ScreenDarken.Run(ScreenDarken.Actions.GO_TO_FOREST);
+			HouseTests.WaitFor(run, "EVIL_FOREST started.", 5);
+			HouseTests.QuietDown(run);
+			// all three are placed within half their range around the start, then again around each range further on
+			float edge = Setting("housesDistance") / 2;
+			Assert.Equal(edge, Setting("girlsDistance") / 2);
+			Assert.Equal(edge, Setting("forestPoltergeistsDistance") / 2);
+			run.Input("touch " + HouseTests.At(400, 100));
+			for (int i = 0; i < 200 && World._hero._posX < edge + 5; i++) {
+				World._hero.GoInsane(-100, Forest._hud, false);
+				run.Input("wait 1");
+			}
+			run.Input("release", "wait 1");
+			int level = Forest._heroLevel;
+			PlacedPast(edge, level, level - 1, level - 2);
+			// and so on the level he goes back to
+			Drag(run, -1);
+			Assert.Equal(level + 1, Forest._heroLevel);
+			PlacedPast(edge, level + 1);
+			NoExceptionSince(run, "EVIL_FOREST started.");
+		});
+	}
+
 	[Fact]
 	public void TheForestLetsTheLodgerDeeperOnlyBetweenTheTreesAndBackAnywhere() {
 		GameRun.Fresh(run => {

@@ -2102,6 +2102,7 @@ public class Forest
         _housePoints[2] = new List<ForestPoint>();
         _housePoints[3] = new List<ForestPoint>();
         _housePoints[4] = new List<ForestPoint>();
+        _realHousePoints.Clear();
 
         DefineHousePoints(_heroLevel, _realLevel);
         DefineHousePoints(prevLevelNumber, _realLevel - 1);
@@ -2125,6 +2126,7 @@ public class Forest
         _girlPoints[2] = new List<ForestPoint>();
         _girlPoints[3] = new List<ForestPoint>();
         _girlPoints[4] = new List<ForestPoint>();
+        _realGirlPoints.Clear();
 
         DefineGirlPoints(_heroLevel, _realLevel);
         DefineGirlPoints(prevLevelNumber, _realLevel - 1);
@@ -2148,6 +2150,10 @@ public class Forest
         _poltergeistPoints[2] = new List<ForestPoint>();
         _poltergeistPoints[3] = new List<ForestPoint>();
         _poltergeistPoints[4] = new List<ForestPoint>();
+        foreach (List<ForestPoint> fPoints in _realPoltergeistPoints.Values)
+            foreach (ForestPoint p in fPoints)
+                UnityEngine.Object.Destroy(p.fObject.obj);
+        _realPoltergeistPoints.Clear();
 
         DefinePoltergeistPoints(_heroLevel, _realLevel);
         DefinePoltergeistPoints(prevLevelNumber, _realLevel - 1);
