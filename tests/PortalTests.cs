@@ -395,6 +395,23 @@ public class PortalTests {
 		});
 	}
 
+	[Fact]
+	public void AnIdleEnemysAlertRisesByItsRatePerSecond() {
+		GameRun.Fresh(run => {
+			ToOtherHouse(run);
+			foreach (Portal portal in PortalCommon._portalScripts) portal._appearTime = 1000f;
+			int room = -1;
+			for (int i = 0; i < House._houseDesc.Count; i++) if (House._houseDesc[i]._floor != House._houseDesc[World._hero._currentRoom]._floor) room = i;
+			EnemyBase enemy = EnemyCommon.CreateEnemy(EnemyCommon.EnemyTypes.GHOST, room, House._houseDesc[room]._x + 1f, PortalCommon._portalScripts[0]._settings);
+			run.Input("frames 1");
+			float alert = enemy._alertLevel;
+			run.Input("wait 4");
+			Assert.Equal(EnemyBase.Behaviours.BH_IDLE, enemy._behaviour);
+			// half a percent a second and its minimal rate a second
+			Assert.Equal(4 * (0.005f + enemy._minAlertSpeed), enemy._alertLevel - alert, 4);
+		});
+	}
+
 	static EnemyBase.Behaviours Detect(GameRun run, int room, float x, int horDir, Dictionary<string, string> settings) {
 		House._levelTime = 0.5f;
 		EnemyBase enemy = EnemyCommon.CreateEnemy(EnemyCommon.EnemyTypes.GHOST, room, x, settings);

@@ -790,7 +790,7 @@ public class EnemyBase : Personage
     void UpdateAlertLevel()
     {
         if (!World._hero._ghost)
-            _alertLevel += 0.005f * Time.deltaTime + _minAlertSpeed;
+            _alertLevel += (0.005f + _minAlertSpeed) * Time.deltaTime;
     }
 
     /// <summary>
