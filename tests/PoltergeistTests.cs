@@ -135,6 +135,26 @@ public class PoltergeistTests {
 	}
 
 	[Fact]
+	public void ALeafBallStopsWhenTheLodgerHardlyMovesAndPausesEachTime() {
+		GameRun.Fresh(run => {
+			ToHouse(run, 1, 3);
+			DarkNight();
+			for (int ball = 0; ball < 2; ball++) {
+				PoltergeistBase ptg = Ptg(run, 2);
+				for (int i = 0; i < 600 && ptg._behaviour != PoltergeistBase.Behaviours.ROLL; i++) run.Input("frames 1");
+				// a step each way (one may be a wall) within its first second of rolling
+				run.Input("touch " + HouseTests.At(-400, 100), "frames 30", "release", "touch " + HouseTests.At(400, 100), "frames 30", "release");
+				for (int i = 0; i < 60 && ptg._behaviour == PoltergeistBase.Behaviours.ROLL; i++) run.Input("frames 1");
+				Assert.Equal(PoltergeistBase.Behaviours.STOP, ptg._behaviour);
+				run.Input("wait 2.5");
+				Assert.Equal(PoltergeistBase.Behaviours.STOP, ptg._behaviour);
+				Until(run, () => PoltergeistCommon._ptgScripts.Count == 0, 10);
+				Assert.Empty(PoltergeistCommon._ptgScripts);
+			}
+		}, "Console=1");
+	}
+
+	[Fact]
 	public void TheLodgerBumpsIntoAStaticFigureItTakesItsTollAndFades() {
 		GameRun.Fresh(run => {
 			ToHouse(run, 1, 3);

@@ -209,6 +209,7 @@ public class PoltergeistBall : PoltergeistBase {
 	private void SwitchOnStop () {
 
 		Destroy(_rotate);
+		_lifeTime = _stopTime;
 		_state = States.AI_FINISHED;
 		_behaviour = Behaviours.STOP;
 
@@ -216,8 +217,8 @@ public class PoltergeistBall : PoltergeistBase {
 
 	private void UpdateStop () {
 		
-		if (_stopTime > 0.0f) {
-			_stopTime -= Time.deltaTime;
+		if (_lifeTime > 0.0f) {
+			_lifeTime -= Time.deltaTime;
 		} else {
 			SwitchOnDisappear(_defaultFadeTimeConst, false, true);
 		}
