@@ -116,8 +116,8 @@ public class Buka : MonoBehaviour
 		if (_halfBukaMovementRate < _bukaMovementRate && _bukaMovementRate <= _maxBukaMovementRate)
 		{
 			
-			float changeZ = _bukaMovementRate * (_middleZ - _forwardZ);
-			float changeScale = _bukaMovementRate * (_middleScale - _forwardScale);
+			float changeZ = (_bukaMovementRate - _halfBukaMovementRate) * (_middleZ - _forwardZ) / (_maxBukaMovementRate - _halfBukaMovementRate);
+			float changeScale = (_bukaMovementRate - _halfBukaMovementRate) * (_middleScale - _forwardScale) / (_maxBukaMovementRate - _halfBukaMovementRate);
 			
 			bukaZ = _middleZ - changeZ; 
 			bukaScale = _middleScale - changeScale;
