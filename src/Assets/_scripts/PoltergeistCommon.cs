@@ -297,6 +297,7 @@ public class PoltergeistCommon
     private static bool PtgThunder()
     {
         if (Lightning.Run(World._hero._currentRoom, checkDistance: false)) World._console.AddLog("Poltergeist THUNDER has occured.", false);
+        else return false;
         return true;
     }
 
@@ -341,7 +342,7 @@ public class PoltergeistCommon
             HouseBuilder.RoomPoint room = PathFinding.FindRoomPointInRadius(House._houseDesc, heroRoomPoint,
                 poltergeistDist, width, 0);
 
-            if (room.room != -1 && !CheckInRoom(World._hero._currentRoom, true))
+            if (room.room != -1 && !CheckInRoom(room.room, true))
             {   // create the poltergeist
                 World._console.AddLog("Poltergeist " + ptgName.ToUpper() + " has occured (room " + room.room.ToString(World._culture) + ").", false);
                 Vector3 pos = new Vector3(House._houseDesc[room.room]._x + room.x, House._houseDesc[room.room]._floor * 2.5f + width, PoltergeistBase._defaultDepth);
