@@ -1951,7 +1951,7 @@ public class EnemyBase : Personage
                 foreach (var item in _roomObjects)
                 {
                     float value = item.Value.material.GetFloat("_Opacity");
-                    item.Value.material.SetFloat("_Opacity", value - Time.deltaTime * _teleportSpeed);
+                    item.Value.material.SetFloat("_Opacity", value - Time.deltaTime * _deathSpeed);
                 }
             }
 		}
