@@ -552,7 +552,7 @@ public class Corridor
 				DefinePoltergeistPoints(_realLevel);
 			}
 			
-			float buka = (float) (House._visitHomeCount - 1) / (float) _sanityDamageSpeedCount;
+			float buka = Math.Min((float) (House._visitHomeCount - 1) / (float) _sanityDamageSpeedCount, 1f);
 			_sanityDamageSpeed = _sanityDamageSpeedBegin + ((_sanityDamageSpeedEnd - _sanityDamageSpeedBegin) * buka);
 		}
 		

@@ -670,7 +670,7 @@ public class Forest
         {
             _evil = true;
             World._console.AddLog(("EVIL_FOREST started."));
-            float d = (House._visitHomeCount - 1) * 1.0f / _sanityDamageSpeedCount;
+            float d = Math.Min((House._visitHomeCount - 1) * 1.0f / _sanityDamageSpeedCount, 1f);
             _sanityDamageSpeed = _sanityDamageSpeedBegin + (_sanityDamageSpeedEnd - _sanityDamageSpeedBegin) * d;
         }
         if (_evil)
