@@ -790,7 +790,7 @@ public class EnemyBase : Personage
     void UpdateAlertLevel()
     {
         if (!World._hero._ghost)
-            _alertLevel += 0.005f * Time.deltaTime + _minAlertSpeed;
+            _alertLevel += (0.005f + _minAlertSpeed) * Time.deltaTime;
     }
 
     /// <summary>
@@ -1951,7 +1951,7 @@ public class EnemyBase : Personage
                 foreach (var item in _roomObjects)
                 {
                     float value = item.Value.material.GetFloat("_Opacity");
-                    item.Value.material.SetFloat("_Opacity", value - Time.deltaTime * _teleportSpeed);
+                    item.Value.material.SetFloat("_Opacity", value - Time.deltaTime * _deathSpeed);
                 }
             }
 		}
