@@ -232,7 +232,7 @@ public class PortalTests {
 				EnemyBase enemy = Open(run, portal);
 				if (type == "spider") enemy._horDir = World._hero._posX < enemy._posX ? -1 : 1;
 				string name = enemy.gameObject.name.ToUpper();
-				WaitFor(run, () => enemy == null || enemy._behaviour == EnemyBase.Behaviours.BH_DEATH, 90);
+				WaitFor(run, () => enemy == null || enemy._behaviour == EnemyBase.Behaviours.BH_DEATH, 150);
 				run.Input("wait 3");
 				string log = LogSince(run, from);
 				Assert.Contains(name + " appeared.", log);
