@@ -139,7 +139,7 @@ public class NightTests {
 	public void APhraseLessLikelyEachTimeItPlaysOnALevelIsAsLikelyAsAtFirstOnTheNext() {
 		GameRun.Fresh(run => {
 			HouseTests.NewGame(run);
-			// the first waking phrase as phrases.xml gives it with <playcount type="reduce_per_level">2</playcount>
+			// the first waking phrase, as if phrases.xml gave it <playcount type="reduce_per_level">2</playcount>
 			string name = null;
 			foreach (var pair in TimeEvent._phrases) if (pair.Value.strings.ContainsKey("replic_wake_1")) name = pair.Key;
 			TimeEvent.Phrase phrase = TimeEvent._phrases[name];
