@@ -411,10 +411,12 @@ public class HouseTests {
 	public void APointFartherThanBothEndsOfTheFloorIsSoughtOnEachSideOnce() {
 		GameRun.Fresh(run => {
 			NewGame(run);
-			int room = House._houseDesc.FindIndex(r => r._leftNeighbour != -1 && r._rightNeighbour != -1);
+			// a whole home house, as a new game draws it (of one seed, not the clock's)
+			var house = HouseBuilder.CreateRandomHouseDesc(1, 30, 0, 1);
+			int room = house.FindIndex(r => r._leftNeighbour != -1 && r._rightNeighbour != -1);
 			var start = new HouseBuilder.RoomPoint(room, 1f);
 			// no side forced (as for a ball of leaves): the search turns at one end of the floor and ends at the other
-			var search = System.Threading.Tasks.Task.Run(() => PathFinding.FindRoomPointInRadius(House._houseDesc, start, 100f, 0.4f, 0));
+			var search = System.Threading.Tasks.Task.Run(() => PathFinding.FindRoomPointInRadius(house, start, 100f, 0.4f, 0));
 			Assert.True(search.Wait(10000), "the search goes on");
 		});
 	}
