@@ -115,7 +115,7 @@ public class PortalTests {
 			Assert.NotEqual(World._hero._currentRoom, room);
 			Assert.NotEqual(Room.LightStates.ON, House._houseDesc[room]._lightState);
 			Assert.Equal(1, PortalCommon.GetActivePortalsCount());
-			Assert.Equal(House._houseTime + portal._growTime, PoltergeistCommon._nextPoltergeistTime, 2);
+			Assert.Equal(House._houseTime + portal._growTime, PoltergeistCommon._nextPortalEventTime, 2);
 
 			WaitFor(run, () => portal._state == Portal.States.BEFORE_OPEN, 25);
 			Assert.Contains("PORTAL_0 has grown in room " + room + ".", run.Log);

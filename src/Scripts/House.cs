@@ -670,7 +670,7 @@ public class House {
 			PoltergeistCommon._animatedPoltergeistsCount = 0;
 			PoltergeistCommon._lastPoltergeistTime = 
 			PoltergeistCommon._lastAnimatedPoltergeistTime = -1000;
-			PoltergeistCommon._nextPoltergeistTime = 1000;
+			PoltergeistCommon._nextPortalEventTime = 1000;
 			GameObject poltergeists = new GameObject("Poltergeists");
 			PoltergeistCommon._poltergeistsTransform = poltergeists.transform;
 			PoltergeistCommon._poltergeistsTransform.parent = _houseTransform;

@@ -27,7 +27,7 @@ public class PoltergeistCommon
     public static float _poltergeistsInterval; // house-time interval between different poltergeists
     public static float _beforeLightBreakTime; // remaining time before light breaking in a room (played before - sound)
     public static float _lastPoltergeistTime; // house time of a last poltergeist event
-    public static float _nextPoltergeistTime; // nearest portal event (grow, before open, restore)
+    public static float _nextPortalEventTime; // nearest portal event (grow, before open, restore)
     public static int _animatedPoltergeistsCount; // current number of animated poltergeists in the level
     public static int _animatedPoltergeistsCountConst; // maximum number of animated poltergeist in the level
     public static float _animatedPoltergeistsCooldown; // cooldown time for static objects poltergeists
@@ -102,16 +102,16 @@ public class PoltergeistCommon
     // create poltergeists list
     public static void CreatePoltergeists()
     {
-        foreach (KeyValuePair<string, string> poltergeinsChars in _ptgProperties)
+        foreach (KeyValuePair<string, string> ptgProperty in _ptgProperties)
         {
-            string[] poltergeistsProps = poltergeinsChars.Value.Split(',');
+            string[] poltergeistsProps = ptgProperty.Value.Split(',');
             int houseLevel = House._level - 1;
             if (houseLevel >= _ptgProbCoef.Length) houseLevel = _ptgProbCoef.Length - 1;
             float probability = Convert.ToSingle(poltergeistsProps[0], World._culture) * _ptgProbCoef[houseLevel];
             if (probability > 0f)
             {
                 float cooldown = Convert.ToSingle(poltergeistsProps[1], World._culture);
-                _poltergeists[poltergeinsChars.Key] = new Poltergeist(poltergeinsChars.Key, probability, cooldown);
+                _poltergeists[ptgProperty.Key] = new Poltergeist(ptgProperty.Key, probability, cooldown);
             }
         }
     }
@@ -151,16 +151,16 @@ public class PoltergeistCommon
     }
 
     // define next portal restore time
-    public static void DefineNextPtgTime()
+    public static void DefineNextPortalEventTime()
     {
-        _nextPoltergeistTime = 1000f;
+        _nextPortalEventTime = 1000f;
 
         // search grow time
         for (int i = 0; i < PortalCommon._portalScripts.Count; i++)
             if (PortalCommon._portalScripts[i]._state == Portal.States.GROW)
             {   // calc. grow time
                 float growTime = House._houseTime + PortalCommon._portalScripts[i]._growTime;
-                if (growTime < PoltergeistCommon._nextPoltergeistTime) PoltergeistCommon._nextPoltergeistTime = growTime;
+                if (growTime < PoltergeistCommon._nextPortalEventTime) PoltergeistCommon._nextPortalEventTime = growTime;
             }
 
         // search before open stage
@@ -168,7 +168,7 @@ public class PoltergeistCommon
             if (PortalCommon._portalScripts[i]._state == Portal.States.BEFORE_OPEN)
             {   // calc. before open time
                 float beforeOpenTime = House._houseTime + PortalCommon._portalScripts[i]._beforeOpenTime;
-                if (beforeOpenTime < PoltergeistCommon._nextPoltergeistTime) PoltergeistCommon._nextPoltergeistTime = beforeOpenTime;
+                if (beforeOpenTime < PoltergeistCommon._nextPortalEventTime) PoltergeistCommon._nextPortalEventTime = beforeOpenTime;
             }
 
         // search restore time
@@ -176,7 +176,7 @@ public class PoltergeistCommon
             if (PortalCommon._portalScripts[i]._state == Portal.States.RESTORE)
             {   // calc. restore time
                 float restoreTime = House._houseTime + PortalCommon._portalScripts[i]._restoreTime;
-                if (restoreTime < PoltergeistCommon._nextPoltergeistTime) PoltergeistCommon._nextPoltergeistTime = restoreTime;
+                if (restoreTime < PoltergeistCommon._nextPortalEventTime) PoltergeistCommon._nextPortalEventTime = restoreTime;
             }
     }
 
@@ -184,7 +184,7 @@ public class PoltergeistCommon
     public static void Update()
     {
         if (House._houseTime > _poltergeistsStartTime && ((House._houseTime - _lastPoltergeistTime) > _poltergeistsInterval) &&
-            (_nextPoltergeistTime < House._houseTime || _nextPoltergeistTime - House._houseTime > _poltergeistsInterval)
+            (_nextPortalEventTime < House._houseTime || _nextPortalEventTime - House._houseTime > _poltergeistsInterval)
             )
         {   // is it time to check possibility for new poltergeist?
             _timeForPoltergeist = true;
@@ -283,9 +283,9 @@ public class PoltergeistCommon
             }
             else
             {   // sometimes breaks the light with glass sound effect after note about invasion
-                Sounds.Audio onoucementAudio = Sounds.GetRandomAudio("invasion");
-                Sounds.PlaySingleSound(Sounds._soundsSource, onoucementAudio);
-                PoltergeistCommon._beforeLightBreakTime = onoucementAudio.clip.length; // remaining before break
+                Sounds.Audio announcementAudio = Sounds.GetRandomAudio("invasion");
+                Sounds.PlaySingleSound(Sounds._soundsSource, announcementAudio);
+                PoltergeistCommon._beforeLightBreakTime = announcementAudio.clip.length; // remaining before break
                 PoltergeistCommon._lightBreakRoom = rndRoomIndex; // room index for the next update
             }
         }

@@ -124,7 +124,7 @@ public class Portal : BehaviourBase {
 		
 		_growTime = _growTimeConst;
 		_state = States.GROW;
-		PoltergeistCommon.DefineNextPtgTime();
+		PoltergeistCommon.DefineNextPortalEventTime();
 		World._console.AddLog(Name() + " appeared in room " + room.ToString(World._culture) + ".");
 	}
 	
@@ -132,7 +132,7 @@ public class Portal : BehaviourBase {
 		_breachTransform.localScale = Vector3.one;
 		_beforeOpenTime = _beforeOpenTimeConst;
 		_state = States.BEFORE_OPEN;
-		PoltergeistCommon.DefineNextPtgTime();
+		PoltergeistCommon.DefineNextPortalEventTime();
 	}
 	
 	void Open() {
@@ -148,7 +148,7 @@ public class Portal : BehaviourBase {
 		}
 		_restoreTime = _restoreTimeConst;
 		_state = States.RESTORE;
-		PoltergeistCommon.DefineNextPtgTime();
+		PoltergeistCommon.DefineNextPortalEventTime();
 	}
 	
 	void RunSmoke() {
@@ -191,7 +191,7 @@ public class Portal : BehaviourBase {
 		_breachVisibility._destroyGameObject = true;
 		_breachVisibility.SetAlphaDelayed(Visibility.Layers.LAYER_AI, 0f, _fadeTimeConst);
 		Sounds.PlaySingleSound(Sounds._soundsSource, Sounds.GetRandomAudio("poltergeist_disappear"));
-		PoltergeistCommon.DefineNextPtgTime();
+		PoltergeistCommon.DefineNextPortalEventTime();
 		
 		House.ChangeLevelTime(House._portalClosedEffect);
 		
