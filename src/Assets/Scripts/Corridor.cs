@@ -290,7 +290,7 @@ public class Corridor
 	private static int _realLevel; //The level we use in corridor
 	private static int _heroLevel; //The level where the hero is placed
 	
-	private static int _doorsFrequenty;
+	private static int _doorsFrequency;
 	private static float _doorsDistance;
 	private static float _doorsHalfDistance;
 	private static float _doorsInterval;
@@ -319,7 +319,7 @@ public class Corridor
 	private static float _poltergeistSleepTime;
 	private static float _poltergeistSanityDamage;
 
-	private static int _poltergeistsFrequenty;
+	private static int _poltergeistsFrequency;
 	private static float _poltergeistsDistance;
 	private static float _poltergeistsHalfDistance;
 	private static float _poltergeistsInterval;
@@ -338,7 +338,7 @@ public class Corridor
 	
 	public static void Initialize()
     {
-		_doorsFrequenty = Convert.ToInt32(World._settings["doorsFrequenty"], World._culture);
+		_doorsFrequency = Convert.ToInt32(World._settings["doorsFrequenty"], World._culture);
 		_doorsDistance = Convert.ToSingle(World._settings["doorsDistance"], World._culture);
 		_doorsInterval = Convert.ToSingle(World._settings["doorsInterval"], World._culture);
         
@@ -356,7 +356,7 @@ public class Corridor
 		_sanityDamageSpeedEnd = Convert.ToSingle(World._settings["corridorSanityDamageSpeedEnd"], World._culture);
 		_sanityDamageSpeedCount = Convert.ToInt32(World._settings["corridorSanityDamageSpeedCount"], World._culture);
 		
-		_poltergeistsFrequenty = Convert.ToInt32(World._settings["corridorPoltergeistsFrequenty"], World._culture);
+		_poltergeistsFrequency = Convert.ToInt32(World._settings["corridorPoltergeistsFrequenty"], World._culture);
 		_poltergeistsDistance = Convert.ToSingle(World._settings["corridorPoltergeistsDistance"], World._culture);
 		_poltergeistsInterval = Convert.ToSingle(World._settings["corridorPoltergeistsInterval"], World._culture);
         
@@ -552,8 +552,8 @@ public class Corridor
 				DefinePoltergeistPoints(_realLevel);
 			}
 			
-			float buka = Math.Min((float) (House._visitHomeCount - 1) / (float) _sanityDamageSpeedCount, 1f);
-			_sanityDamageSpeed = _sanityDamageSpeedBegin + ((_sanityDamageSpeedEnd - _sanityDamageSpeedBegin) * buka);
+			float progress = Math.Min((float) (House._visitHomeCount - 1) / (float) _sanityDamageSpeedCount, 1f);
+			_sanityDamageSpeed = _sanityDamageSpeedBegin + ((_sanityDamageSpeedEnd - _sanityDamageSpeedBegin) * progress);
 		}
 		
 		World.CreateMobileControlType();
@@ -766,7 +766,7 @@ public class Corridor
 		
 		heroPoints.Add(new CorridorPoint(World._hero._posX, 0.65f));
 		
-		for (int i = 0; i < _doorsFrequenty; ++i)
+		for (int i = 0; i < _doorsFrequency; ++i)
         {
 			float lowX = _doorPointsX1 + _emptyDistOnEdge;
 			float highX = _doorPointsX2 - _emptyDistOnEdge;
@@ -790,7 +790,7 @@ public class Corridor
 		
 		heroPoints.Add(new CorridorPoint(World._hero._posX, 0.65f));
 		
-		for (int i = 0; i < _poltergeistsFrequenty; ++i)
+		for (int i = 0; i < _poltergeistsFrequency; ++i)
         {
 			float lowX = _poltergeistPointsX1 + _poltergeistsHalfInterval;
 			float highX = _poltergeistPointsX2 - _poltergeistsHalfInterval;

@@ -283,8 +283,8 @@ public class Forest
     public static bool _houseIsNear = false;
     /*** свойства домов ***/
     // частота домов
-    private static int _housesFrequenty;
-    private static int _currentHousesFrequenty;
+    private static int _housesFrequency;
+    private static int _currentHousesFrequency;
     // расстояние, на котором генерируются дома
     private static float _housesDistance;
     // полурасстояние, на котором генерируются дома
@@ -296,7 +296,7 @@ public class Forest
     private static float _housePointsX2;
     /*** свойства людей ***/
     // частота людей
-    private static int _girlsFrequenty;
+    private static int _girlsFrequency;
     // расстояние, на котором генерируются люди
     private static float _girlsDistance;
     // полурасстояние, на котором генерируются люди
@@ -308,7 +308,7 @@ public class Forest
     private static float _girlPointsX2;
     /*** свойства привидений ***/
     // частота привидений
-    private static int _poltergeistsFrequenty;
+    private static int _poltergeistsFrequency;
     // расстояние, на котором генерируются привидения
     private static float _poltergeistsDistance;
     // полурасстояние, на котором генерируются привидения
@@ -590,12 +590,12 @@ public class Forest
         _sanityDamageSpeedEnd = Convert.ToSingle(World._settings["forestSanityDamageSpeedEnd"], World._culture);
         _sanityDamageSpeedCount = Convert.ToInt32(World._settings["forestSanityDamageSpeedCount"], World._culture);
 
-        _housesFrequenty = Convert.ToInt32(World._settings["housesFrequenty"], World._culture);
+        _housesFrequency = Convert.ToInt32(World._settings["housesFrequenty"], World._culture);
         _housesDistance = Convert.ToSingle(World._settings["housesDistance"], World._culture);
         _housesInterval = Convert.ToSingle(World._settings["housesInterval"], World._culture);
         _housesHalfDistance = _housesDistance / 2;
         
-        _girlsFrequenty = Convert.ToInt32(World._settings["girlsFrequenty"], World._culture);
+        _girlsFrequency = Convert.ToInt32(World._settings["girlsFrequenty"], World._culture);
         _girlsDistance = Convert.ToSingle(World._settings["girlsDistance"], World._culture);
         _girlsInterval = Convert.ToSingle(World._settings["girlsInterval"], World._culture);
         _girlsHalfDistance = _girlsDistance / 2;
@@ -603,7 +603,7 @@ public class Forest
         _forestDreamProbability = Convert.ToSingle(World._settings["forestDreamProbability"], World._culture) / 100;
         _girlDreamProbability = Convert.ToSingle(World._settings["girlDreamProbability"], World._culture) / 100;
 
-        _poltergeistsFrequenty = Convert.ToInt32(World._settings["forestPoltergeistsFrequenty"], World._culture);
+        _poltergeistsFrequency = Convert.ToInt32(World._settings["forestPoltergeistsFrequenty"], World._culture);
         _poltergeistsDistance = Convert.ToSingle(World._settings["forestPoltergeistsDistance"], World._culture);
         _poltergeistsInterval = Convert.ToSingle(World._settings["forestPoltergeistsInterval"], World._culture);
         _poltergeistsHalfDistance = _poltergeistsDistance / 2;
@@ -670,8 +670,8 @@ public class Forest
         {
             _evil = true;
             World._console.AddLog(("EVIL_FOREST started."));
-            float d = Math.Min((House._visitHomeCount - 1) * 1.0f / _sanityDamageSpeedCount, 1f);
-            _sanityDamageSpeed = _sanityDamageSpeedBegin + (_sanityDamageSpeedEnd - _sanityDamageSpeedBegin) * d;
+            float progress = Math.Min((House._visitHomeCount - 1) * 1.0f / _sanityDamageSpeedCount, 1f);
+            _sanityDamageSpeed = _sanityDamageSpeedBegin + (_sanityDamageSpeedEnd - _sanityDamageSpeedBegin) * progress;
         }
         if (_evil)
         {
@@ -684,15 +684,15 @@ public class Forest
         _forestObject = new GameObject("Forest");
         _forestTransform = _forestObject.transform;
 
-        String str;
+        String leavesPrefab;
         if (_evil)
-            str = "LeavesWindyParticleSystem";
+            leavesPrefab = "LeavesWindyParticleSystem";
         else
-            str = "LeavesParticleSystem1";
-        GameObject c = UnityEngine.Object.Instantiate(Resources.Load("Forest/Leaves/" + str),
+            leavesPrefab = "LeavesParticleSystem1";
+        GameObject leavesObject = UnityEngine.Object.Instantiate(Resources.Load("Forest/Leaves/" + leavesPrefab),
             Vector3.zero, Quaternion.identity) as GameObject;
-        c.name = "leaves";
-        _leavesTransform = c.transform;
+        leavesObject.name = "leaves";
+        _leavesTransform = leavesObject.transform;
         _leavesTransform.parent = _forestTransform;
 
         if (!_credits || World._mobile)
@@ -704,9 +704,9 @@ public class Forest
         }
 
         if (House._visitHomeCount == 1)
-            _currentHousesFrequenty = _housesFrequenty * 2;
+            _currentHousesFrequency = _housesFrequency * 2;
         else
-            _currentHousesFrequenty = _housesFrequenty;
+            _currentHousesFrequency = _housesFrequency;
 
         GameObject levelObject1 = new GameObject("Level1");
         Transform transform1 = levelObject1.transform;
@@ -866,13 +866,13 @@ public class Forest
             _houseObjects[5] = new ForestObject("house", 5);
             _houseObjects[6] = new ForestObject("house", 6);
 
-            float i = _housesDistance * 2;
-            _houseBehaviours[1] = new ForestBehaviour(_houseObjects, 1, new ForestPoint(ObjectTypes.HOUSE, i), _forestPos[1].houseY, _forestPos[1].houseZ, true, 0);
-            _houseBehaviours[2] = new ForestBehaviour(_houseObjects, 2, new ForestPoint(ObjectTypes.HOUSE, i), _forestPos[2].houseY, _forestPos[2].houseZ, true, 0);
-            _houseBehaviours[3] = new ForestBehaviour(_houseObjects, 3, new ForestPoint(ObjectTypes.HOUSE, i), _forestPos[3].houseY, _forestPos[3].houseZ, true, 1);
-            _houseBehaviours[4] = new ForestBehaviour(_houseObjects, 4, new ForestPoint(ObjectTypes.HOUSE, i), _forestPos[4].houseY, _forestPos[4].houseZ, true, 1);
-            _houseBehaviours[5] = new ForestBehaviour(_houseObjects, 5, new ForestPoint(ObjectTypes.HOUSE, i), _forestPos[5].houseY, _forestPos[5].houseZ, true, 1);
-            _houseBehaviours[6] = new ForestBehaviour(_houseObjects, 6, new ForestPoint(ObjectTypes.HOUSE, i), _forestPos[6].houseY, _forestPos[6].houseZ, true, 0);
+            float housePosX = _housesDistance * 2;
+            _houseBehaviours[1] = new ForestBehaviour(_houseObjects, 1, new ForestPoint(ObjectTypes.HOUSE, housePosX), _forestPos[1].houseY, _forestPos[1].houseZ, true, 0);
+            _houseBehaviours[2] = new ForestBehaviour(_houseObjects, 2, new ForestPoint(ObjectTypes.HOUSE, housePosX), _forestPos[2].houseY, _forestPos[2].houseZ, true, 0);
+            _houseBehaviours[3] = new ForestBehaviour(_houseObjects, 3, new ForestPoint(ObjectTypes.HOUSE, housePosX), _forestPos[3].houseY, _forestPos[3].houseZ, true, 1);
+            _houseBehaviours[4] = new ForestBehaviour(_houseObjects, 4, new ForestPoint(ObjectTypes.HOUSE, housePosX), _forestPos[4].houseY, _forestPos[4].houseZ, true, 1);
+            _houseBehaviours[5] = new ForestBehaviour(_houseObjects, 5, new ForestPoint(ObjectTypes.HOUSE, housePosX), _forestPos[5].houseY, _forestPos[5].houseZ, true, 1);
+            _houseBehaviours[6] = new ForestBehaviour(_houseObjects, 6, new ForestPoint(ObjectTypes.HOUSE, housePosX), _forestPos[6].houseY, _forestPos[6].houseZ, true, 0);
 
             _housePointsX = 0;
             _housePointsX1 = _housePointsX - _housesHalfDistance;
@@ -894,13 +894,13 @@ public class Forest
             _girlObjects[5] = new ForestObject("girl", 5);
             _girlObjects[6] = new ForestObject("girl", 6);
 
-            float j = _girlsDistance * 2;
-            _girlBehaviours[1] = new ForestBehaviour(_girlObjects, 1, new ForestPoint(ObjectTypes.GIRL, j), _forestPos[1].personageY, _forestPos[1].personageZ, true, 0);
-            _girlBehaviours[2] = new ForestBehaviour(_girlObjects, 2, new ForestPoint(ObjectTypes.GIRL, j), _forestPos[2].personageY, _forestPos[2].personageZ, true, 0);
-            _girlBehaviours[3] = new ForestBehaviour(_girlObjects, 3, new ForestPoint(ObjectTypes.GIRL, j), _forestPos[3].personageY, _forestPos[3].personageZ, true,1);
-            _girlBehaviours[4] = new ForestBehaviour(_girlObjects, 4, new ForestPoint(ObjectTypes.GIRL, j), _forestPos[4].personageY, _forestPos[4].personageZ, true,1);
-            _girlBehaviours[5] = new ForestBehaviour(_girlObjects, 5, new ForestPoint(ObjectTypes.GIRL, j), _forestPos[5].personageY, _forestPos[5].personageZ, true, 0);
-            _girlBehaviours[6] = new ForestBehaviour(_girlObjects, 6, new ForestPoint(ObjectTypes.GIRL, j), _forestPos[6].personageY, _forestPos[6].personageZ, true, 0);
+            float girlPosX = _girlsDistance * 2;
+            _girlBehaviours[1] = new ForestBehaviour(_girlObjects, 1, new ForestPoint(ObjectTypes.GIRL, girlPosX), _forestPos[1].personageY, _forestPos[1].personageZ, true, 0);
+            _girlBehaviours[2] = new ForestBehaviour(_girlObjects, 2, new ForestPoint(ObjectTypes.GIRL, girlPosX), _forestPos[2].personageY, _forestPos[2].personageZ, true, 0);
+            _girlBehaviours[3] = new ForestBehaviour(_girlObjects, 3, new ForestPoint(ObjectTypes.GIRL, girlPosX), _forestPos[3].personageY, _forestPos[3].personageZ, true,1);
+            _girlBehaviours[4] = new ForestBehaviour(_girlObjects, 4, new ForestPoint(ObjectTypes.GIRL, girlPosX), _forestPos[4].personageY, _forestPos[4].personageZ, true,1);
+            _girlBehaviours[5] = new ForestBehaviour(_girlObjects, 5, new ForestPoint(ObjectTypes.GIRL, girlPosX), _forestPos[5].personageY, _forestPos[5].personageZ, true, 0);
+            _girlBehaviours[6] = new ForestBehaviour(_girlObjects, 6, new ForestPoint(ObjectTypes.GIRL, girlPosX), _forestPos[6].personageY, _forestPos[6].personageZ, true, 0);
 
             _girlPointsX = 0;
             _girlPointsX1 = _girlPointsX - _girlsHalfDistance;
@@ -1345,7 +1345,7 @@ public class Forest
     private static ForestTree? GetClosestTreeToHero()
     {
         float distFromHeroToLeftSide = World._hero._posX - _forestLevels[_heroLevel][1].x1;
-        int segmentNumber = CheckPointInSegmentsList1(distFromHeroToLeftSide, _levelTreeSegments[_heroLevel]);
+        int segmentNumber = FindSegmentIndexOfPoint(distFromHeroToLeftSide, _levelTreeSegments[_heroLevel]);
 
         if (segmentNumber == -1)
         {
@@ -1366,7 +1366,7 @@ public class Forest
     }
 
     // отображения слоёв деревьев (преобразование комбинаций level + layer + tree в индекус)
-    private static int? ConvertNnumberOnLevelToBackerIndex(int forestLevel, int numberOnLevel)
+    private static int? ConvertNumberOnLevelToBackerIndex(int forestLevel, int numberOnLevel)
     {
         numberOnLevel += 21;
         if (numberOnLevel < 0 || numberOnLevel >= 42)
@@ -1390,7 +1390,7 @@ public class Forest
         }
         else
         {
-            _creditsBackerIndex = ConvertNnumberOnLevelToBackerIndex(_heroLevel, closestTree.Value.numberOnLevel);
+            _creditsBackerIndex = ConvertNumberOnLevelToBackerIndex(_heroLevel, closestTree.Value.numberOnLevel);
         }
 
         World._styles[World.Styles.TREE_PLEDGERS].RecalcSize();
@@ -1444,21 +1444,21 @@ public class Forest
 
             for (int j = 0; j < closestTrees.Count; j++)
             {
-                int? j1 = ConvertNnumberOnLevelToBackerIndex(i, closestTrees[j].numberOnLevel);
+                int? backerIndex = ConvertNumberOnLevelToBackerIndex(i, closestTrees[j].numberOnLevel);
                 Material m = null;
                 if (closestTrees[j].layerNumber == 1)
                     m = _forestLevels[i][2].visibility1._renderer.materials[closestTrees[j].numberOnLayer - 1];
                 else
                     m = _forestLevels[i][2].visibility2._renderer.materials[closestTrees[j].numberOnLayer - 1];
-                if (j1 == null)
+                if (backerIndex == null)
                 {
                     m.mainTextureOffset = new Vector2(1.0f * 15 / 16, 1.0f * 1 / 8);
                     m.mainTextureScale = new Vector2(1.0f / 16, -1.0f * 1 / 8);
                 }
                 else
                 {
-                    int backerNumberInUV = j1.Value % 16;
-                    int backerRowInUV = j1.Value / 16;
+                    int backerNumberInUV = backerIndex.Value % 16;
+                    int backerRowInUV = backerIndex.Value / 16;
                     m.mainTextureOffset = new Vector2(1.0f * backerNumberInUV / 16, 1 - 1.0f * backerRowInUV / 8);
                     m.mainTextureScale = new Vector2(1.0f / 16, -1.0f * 1 / 8);
                 }
@@ -1796,7 +1796,7 @@ public class Forest
             List<ForestPoint> firstPoints = new List<ForestPoint>();
             firstPoints.Add(new ForestPoint(World._hero._posX, 0.65f));
 
-            for (int i = 0; i < _currentHousesFrequenty; i++)
+            for (int i = 0; i < _currentHousesFrequency; i++)
             {
                 float minPoint = _housePointsX1 + _emptyDistOnEdge;
                 float maxPoint = _housePointsX2 - _emptyDistOnEdge;
@@ -1860,7 +1860,7 @@ public class Forest
             List<ForestPoint> firstPoints = new List<ForestPoint>();
             firstPoints.Add(new ForestPoint(World._hero._posX, 0.65f));
 
-            for (int i = 0; i < _girlsFrequenty; i++)
+            for (int i = 0; i < _girlsFrequency; i++)
             {
                 float minPoint = _girlPointsX1 + _emptyDistOnEdge;
                 float maxPoint = _girlPointsX2 - _emptyDistOnEdge;
@@ -1925,7 +1925,7 @@ public class Forest
             List<ForestPoint> firstPoints = new List<ForestPoint>();
             firstPoints.Add(new ForestPoint(World._hero._posX, 0.65f));
 
-            for (int i = 0; i < _poltergeistsFrequenty; i++)
+            for (int i = 0; i < _poltergeistsFrequency; i++)
             {
                 float minPoint = _poltergeistPointsX1 + _emptyDistOnEdge;
                 float maxPoint = _poltergeistPointsX2 - _emptyDistOnEdge;
@@ -2346,7 +2346,7 @@ public class Forest
     }
 
     // проверка, попадает ли точка "позиция героя" в один из сегментов (с нумерацией)
-    private static int CheckPointInSegmentsList1(float point, List<Vector2> segments)
+    private static int FindSegmentIndexOfPoint(float point, List<Vector2> segments)
     {
         for (int i = 0; i < segments.Count; i++)
         {
