@@ -437,7 +437,7 @@ public class Corridor
 		_hud = _hudObject.AddComponent<HUD>();
 		_hud.SwitchOnCorridor();
 		
-		_heroLevel = UnityEngine.Random.Range(1, 4);
+		_heroLevel = UnityEngine.Random.Range(1, _levelsCount + 1);
 		_corridorLevels = new Dictionary<int, CorridorLevel>();
 		_corridorLevels[1] = new CorridorLevel(1);
         _corridorLevels[2] = new CorridorLevel(2);

@@ -164,7 +164,7 @@ public class Dashenka : Personage {
 		}
 
 		_posX = House._houseDesc[_currentRoom]._x + posLeft;
-		_posY = House._houseDesc[_currentRoom]._floor * 2.5f;
+		_posY = House._houseDesc[_currentRoom]._floor * HouseBuilder._roomHeight;
 		_posZ = _defaultDepth;
 
 		_transform.position = new Vector3(_posX, _posY, _posZ);

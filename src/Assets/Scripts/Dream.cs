@@ -120,7 +120,7 @@ public class Dream : BehaviourBase
 
         if (_dreamType == DreamTypes.MOON_HORN_BERRIES)
         {
-            _dreamImageObject = Instantiate(Resources.Load("Dreams/Dream1/dream1"), new Vector3(0, -500.0f, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
+            _dreamImageObject = Instantiate(Resources.Load("Dreams/Dream1/dream1"), new Vector3(0, GameCamera._blackBgOffsetY, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
             _dreamImageObject.name = "DreamImage";
             _dreamImageTransform = _dreamImageObject.transform;
             //animation
@@ -154,7 +154,7 @@ public class Dream : BehaviourBase
         }
         else if (_dreamType == DreamTypes.HEAD_CLOUDS_GEARS)
         {
-            _dreamImageObject = Instantiate(Resources.Load("Dreams/new_man_dream/new_man_dream"), new Vector3(0, -500.0f, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
+            _dreamImageObject = Instantiate(Resources.Load("Dreams/new_man_dream/new_man_dream"), new Vector3(0, GameCamera._blackBgOffsetY, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
             _dreamImageObject.name = "DreamImage";
             _dreamImageTransform = _dreamImageObject.transform;
 
@@ -192,7 +192,7 @@ public class Dream : BehaviourBase
 
             //animation
 			_animationTime = 5.0f;
-            _eyeBlickDelayTime = UnityEngine.Random.Range(5.0f, 10.0f);
+            _eyeBlickDelayTime = UnityEngine.Random.Range(_eyeBlickDelayTimeMin, _eyeBlickDelayTimeMax);
             _eyeBlickTime = _eyeBlickTimeConst;
 
             //animation
@@ -200,7 +200,7 @@ public class Dream : BehaviourBase
         }
         else if(_dreamType == DreamTypes.PHRENOLOGY)
         {
-			_dreamImageObject = Instantiate(Resources.Load("Dreams/phrenology_dream/phrenology_dream"), new Vector3(0, -500.0f, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
+			_dreamImageObject = Instantiate(Resources.Load("Dreams/phrenology_dream/phrenology_dream"), new Vector3(0, GameCamera._blackBgOffsetY, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
             _dreamImageObject.name = "DreamImage";
 
             //animation
@@ -209,7 +209,7 @@ public class Dream : BehaviourBase
         }
         else if (_dreamType == DreamTypes.CUPOLA_INSCRIPTIONS)
         {
-			_dreamImageObject = Instantiate(Resources.Load("Dreams/Cupola1/cupol1"), new Vector3(0, -500.0f, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
+			_dreamImageObject = Instantiate(Resources.Load("Dreams/Cupola1/cupol1"), new Vector3(0, GameCamera._blackBgOffsetY, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
 			_dreamImageObject.name = "DreamImage";
 
             //animation
@@ -230,7 +230,7 @@ public class Dream : BehaviourBase
         }
         else if (_dreamType == DreamTypes.CUPOLA_FORMULAS)
         {
-			_dreamImageObject = Instantiate(Resources.Load("Dreams/Cupola2/cupol2"), new Vector3(0, -500.0f, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
+			_dreamImageObject = Instantiate(Resources.Load("Dreams/Cupola2/cupol2"), new Vector3(0, GameCamera._blackBgOffsetY, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
 			_dreamImageObject.name = "DreamImage";
 
             //animation
@@ -246,7 +246,7 @@ public class Dream : BehaviourBase
         }
         else if (_dreamType == DreamTypes.COURT)
         {
-			_dreamImageObject = Instantiate(Resources.Load("Dreams/Court/dvorik"), new Vector3(0, -500.0f, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
+			_dreamImageObject = Instantiate(Resources.Load("Dreams/Court/dvorik"), new Vector3(0, GameCamera._blackBgOffsetY, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
             _dreamImageObject.name = "DreamImage";
             _dreamImageTransform = _dreamImageObject.transform;
 
@@ -256,7 +256,7 @@ public class Dream : BehaviourBase
         }
         else if (_dreamType == DreamTypes.HOUSE)
         {
-            _dreamImageObject = Instantiate(Resources.Load("Dreams/House/dom_endless"), new Vector3(0, -500.0f, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
+            _dreamImageObject = Instantiate(Resources.Load("Dreams/House/dom_endless"), new Vector3(0, GameCamera._blackBgOffsetY, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
             _dreamImageObject.name = "DreamImage";
             _dreamImageTransform = _dreamImageObject.transform;
             _leftLeafPosX = -_leafDeltaX * 2.0f / 3.0f;
@@ -268,7 +268,7 @@ public class Dream : BehaviourBase
         }
         else if (_dreamType == DreamTypes.ANIMALS)
         {
-            _dreamImageObject = Instantiate(Resources.Load("Dreams/Animals/animals"), new Vector3(0, -500.0f, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
+            _dreamImageObject = Instantiate(Resources.Load("Dreams/Animals/animals"), new Vector3(0, GameCamera._blackBgOffsetY, 0), Quaternion.AngleAxis(180.0f, new Vector3(0, 1, 0))) as GameObject;
             _dreamImageObject.name = "DreamImage";
 			_dreamImageTransform = _dreamImageObject.transform;
             _giraffeTransform = _dreamImageTransform.FindChild("animals_back2/animals_giraffe/animals_giraffe_head");
@@ -395,7 +395,7 @@ public class Dream : BehaviourBase
             GameObject fishObject = Instantiate(Resources.Load("Dreams/Court/dvorik_fish")) as GameObject;
             _fishTransform = fishObject.transform;
 			_fishTransform.parent = _dreamImageTransform;
-            _fishTransform.position = new Vector3(_fishSwimHorDist, -500.0f, _fishSwimPosZ);
+            _fishTransform.position = new Vector3(_fishSwimHorDist, GameCamera._blackBgOffsetY, _fishSwimPosZ);
             SetFishRandomValues();
         }
         else if (_dreamType == DreamTypes.HOUSE)
@@ -414,7 +414,7 @@ public class Dream : BehaviourBase
     void SetFishRandomValues()
     {
         _fishSwimDelay = UnityEngine.Random.Range(_fishSwimDelayMin, _fishSwimDelayMax);
-        _fishSwimPosY = -500.0f + UnityEngine.Random.Range(-_fishSwimVerDist, _fishSwimVerDist);
+        _fishSwimPosY = GameCamera._blackBgOffsetY + UnityEngine.Random.Range(-_fishSwimVerDist, _fishSwimVerDist);
         float scaleValue = UnityEngine.Random.Range(_fishScaleMin, _fishScaleMax);
 
         if (UnityEngine.Random.value >= 0.5f)
@@ -445,7 +445,7 @@ public class Dream : BehaviourBase
             type = UnityEngine.Random.Range(1, 4);
         }
         _prevCloudType = type;
-        float posY = -500.0f + UnityEngine.Random.Range(-_cloudFlyVerDist, _cloudFlyVerDist);
+        float posY = GameCamera._blackBgOffsetY + UnityEngine.Random.Range(-_cloudFlyVerDist, _cloudFlyVerDist);
 
         int rndInt = UnityEngine.Random.Range(1, 4);
         float posZ;
@@ -493,7 +493,7 @@ public class Dream : BehaviourBase
         move._moveBeginPosX = posX;
         move._moveEndPosX = posX - _leafFlyHorDist;
         move._moveBeginPosY = posY;
-        move._moveEndPosY = -500.0f - _leafFlyVerDist;
+        move._moveEndPosY = GameCamera._blackBgOffsetY - _leafFlyVerDist;
         move._moveBeginPosZ = move._moveEndPosZ = _leafPosZ;
         move._moveTimeConst = _leafFlyTimeConst;
 
@@ -527,7 +527,7 @@ public class Dream : BehaviourBase
         InterpolatedMove move = sparkleObject.AddComponent<InterpolatedMove>();
         move._moveBeginPosX = move._moveEndPosX = posX;
         move._moveBeginPosY = posY;
-        move._moveEndPosY = -500.0f - _sparkleFlyVerDist;
+        move._moveEndPosY = GameCamera._blackBgOffsetY - _sparkleFlyVerDist;
         move._moveBeginPosZ = move._moveEndPosZ = _sparklePosZ;
         move._moveTimeConst = _sparkleFlyTimeConst;
     }

@@ -647,7 +647,7 @@ public class EnemyBase : Personage
                 }
                 else
                 {
-                    _endY = House._houseDesc[_pathNextRoom]._floor * 2.5f + _heightOverFloor;
+                    _endY = House._houseDesc[_pathNextRoom]._floor * HouseBuilder._roomHeight + _heightOverFloor;
                     if (_endY > _posY)
                         _verDir = 1;
                     else
@@ -1330,7 +1330,7 @@ public class EnemyBase : Personage
             else
                 posZ = _footprintsDepth;
             _transform.position = new Vector3(posX,
-                House._houseDesc[_currentRoom]._floor * 2.5f + _heightOverFloor, posZ);
+                House._houseDesc[_currentRoom]._floor * HouseBuilder._roomHeight + _heightOverFloor, posZ);
 
             _posX = _transform.position.x;
             _posY = _transform.position.y;
@@ -1685,7 +1685,7 @@ public class EnemyBase : Personage
             float pos = _verDir * Time.deltaTime * _moveSpeed * _speedCoef;
             _posY += pos;
             // Change to next room according to coordinate
-            if (_posY >= House._houseDesc[_pathNextRoom]._floor * 2.5f && _posY <= (House._houseDesc[_pathNextRoom]._floor + 1) * 2.5f && _currentRoom != _pathNextRoom)
+            if (_posY >= House._houseDesc[_pathNextRoom]._floor * HouseBuilder._roomHeight && _posY <= (House._houseDesc[_pathNextRoom]._floor + 1) * HouseBuilder._roomHeight && _currentRoom != _pathNextRoom)
             {
                 ChangeCurrentRoom(_pathNextRoom);
             }
@@ -1696,7 +1696,7 @@ public class EnemyBase : Personage
                 if ((House._houseDesc[_nextRoom]._floor != House._houseDesc[_currentRoom]._floor) ||
                     (House._houseDesc[_previousRoom]._floor != House._houseDesc[_currentRoom]._floor))
                 {
-                    float pos2 = House._houseDesc[_currentRoom]._floor * 2.5f + 2.5f;
+                    float pos2 = House._houseDesc[_currentRoom]._floor * HouseBuilder._roomHeight + HouseBuilder._roomHeight;
                     if (_posY >= pos2 - 0.5f && _posY <= pos2)
                     {
                         if (_verDir == 1)

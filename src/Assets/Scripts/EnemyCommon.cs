@@ -60,7 +60,7 @@ public class EnemyCommon
 		if (enemyType == EnemyTypes.INVALID)
 		{
 			GameObject enemyObject = (GameObject)GameObject.Instantiate(House._originals["invalid"],
-				new Vector3(x, House._houseDesc[room]._floor * 2.5f, 1.55f),
+				new Vector3(x, House._houseDesc[room]._floor * HouseBuilder._roomHeight, EnemyBase._defaultDepth),
 				Quaternion.AngleAxis(180f, new Vector3(0f, 1f, 0f)));
 			enemyObject.name = "invalid_" + _enemies.Count.ToString(World._culture);
 			enemyObject.transform.parent = _enemiesTransform;
@@ -73,7 +73,7 @@ public class EnemyCommon
 		else if (enemyType == EnemyTypes.GHOST)
 		{
 			GameObject enemyObject = (GameObject)GameObject.Instantiate(House._originals["ghost"],
-				new Vector3(x, House._houseDesc[room]._floor * 2.5f, 1.55f),
+				new Vector3(x, House._houseDesc[room]._floor * HouseBuilder._roomHeight, EnemyBase._defaultDepth),
 				Quaternion.AngleAxis(180f, new Vector3(0f, 1f, 0f)));
 			enemyObject.name = "ghost_" + _enemies.Count.ToString(World._culture);
 			enemyObject.transform.parent = _enemiesTransform;
@@ -86,7 +86,7 @@ public class EnemyCommon
 		else if (enemyType == EnemyTypes.SPIDER)
 		{
 			GameObject enemyObject = (GameObject)GameObject.Instantiate(House._originals["spider"],
-				new Vector3(x, House._houseDesc[room]._floor * 2.5f, 1.55f),
+				new Vector3(x, House._houseDesc[room]._floor * HouseBuilder._roomHeight, EnemyBase._defaultDepth),
 				World._mostlyUsedQuaternion);
 			enemyObject.transform.localRotation = Quaternion.AngleAxis(180f, new Vector3(0f, 1f, 0f));
 			enemyObject.name = "spider_" + _enemies.Count.ToString(World._culture);
@@ -100,7 +100,7 @@ public class EnemyCommon
 		else if (enemyType == EnemyTypes.CANDLES)
 		{
 			GameObject enemyObject = (GameObject)GameObject.Instantiate(House._originals["candles"],
-				new Vector3(x, House._houseDesc[room]._floor * 2.5f, 1.55f),
+				new Vector3(x, House._houseDesc[room]._floor * HouseBuilder._roomHeight, EnemyBase._defaultDepth),
 				Quaternion.AngleAxis(180f, new Vector3(0f, 1f, 0f)));
 			enemyObject.name = "candles_" + _enemies.Count.ToString(World._culture);
 			enemyObject.transform.parent = _enemiesTransform;
@@ -113,7 +113,7 @@ public class EnemyCommon
 		else if (enemyType == EnemyTypes.TWIN)
 		{
 			GameObject enemyObject = (GameObject)GameObject.Instantiate(House._originals["twin"],
-				new Vector3(x, House._houseDesc[room]._floor * 2.5f, 1.55f),
+				new Vector3(x, House._houseDesc[room]._floor * HouseBuilder._roomHeight, EnemyBase._defaultDepth),
 				Quaternion.AngleAxis(180f, new Vector3(0f, 1f, 0f)));
 			enemyObject.name = "twin_";
 			enemyObject.transform.parent = _enemiesTransform;
@@ -135,7 +135,7 @@ public class EnemyCommon
 		else if (enemyType == EnemyTypes.BED)
 		{
 			GameObject enemyObject = (GameObject)GameObject.Instantiate(House._originals["bed"],
-				new Vector3(x, House._houseDesc[room]._floor * 2.5f, 1.55f),
+				new Vector3(x, House._houseDesc[room]._floor * HouseBuilder._roomHeight, EnemyBase._defaultDepth),
 				World._mostlyUsedQuaternion);
 			enemyObject.name = "bed_" + _enemies.Count.ToString(World._culture);
 			enemyObject.transform.parent = _enemiesTransform;
@@ -160,7 +160,7 @@ public class EnemyCommon
 				x = House._houseDesc[room]._x + House._houseDesc[room].Width();
 			}
 			Transform tr = enemyObject.transform;
-			tr.position = new Vector3(x, House._houseDesc[room]._floor * 2.5f, 1.5f);
+			tr.position = new Vector3(x, House._houseDesc[room]._floor * HouseBuilder._roomHeight, EnemyBase._footprintsDepth);
 			tr.parent = _enemiesTransform;
 			
 			EnemyBase enemyScript = enemyObject.AddComponent<EnemyBase>();

@@ -1354,13 +1354,13 @@ public class Forest
 
         ForestTree tree = new ForestTree();
 
-        if (segmentNumber < 6 * 2)
+        if (segmentNumber < _layerTreesCount)
             tree.numberOnLayer = segmentNumber + 1;
         else
         {
-            tree.numberOnLayer = segmentNumber - 6 * 2 + 1;
+            tree.numberOnLayer = segmentNumber - _layerTreesCount + 1;
         }
-        tree.numberOnLevel = (Mathf.FloorToInt(_forestLevels[_heroLevel][1].x1 / _forestLevels[_heroLevel][1].width) * 6 * 2 + segmentNumber);
+        tree.numberOnLevel = (Mathf.FloorToInt(_forestLevels[_heroLevel][1].x1 / _forestLevels[_heroLevel][1].width) * _layerTreesCount + segmentNumber);
 
         return tree;
     }
@@ -1647,7 +1647,7 @@ public class Forest
                             ForestBehaviour f = _poltergeistBehaviours[newRealLevel][i];
                             if (f.point.fObject.obj != null)
                             {
-                                float endPoltergeistY = f.point.fObject.transform.position.y + 6 * f.point.fObject.deltaY * direction;
+                                float endPoltergeistY = f.point.fObject.transform.position.y + _levelsCount * f.point.fObject.deltaY * direction;
                                 float endPoltergeistZ = f.point.fObject.transform.position.z + _levelsDeltaZ * _levelsCount * direction;
                                 f.point.fObject.transform.position = new Vector3(f.point.fObject.transform.position.x, endPoltergeistY, endPoltergeistZ);
                             }
@@ -2193,7 +2193,7 @@ public class Forest
     private static float GetNearestSpareLevelPoint(int levelNumber)
     {
         float nearestSpareLevelPoint = -1;
-        float distanceToHero = 2147483647;
+        float distanceToHero = int.MaxValue;
 
         float segmentMinX, segmentMaxX;
 
@@ -2285,7 +2285,7 @@ public class Forest
     private static float GetNearestPoint(float point, List<Vector2> segments, String side)
     {
         float newPoint = point;
-        float minDistanceToHero = 2147483647;
+        float minDistanceToHero = int.MaxValue;
         foreach (Vector2 seg in segments)
         {
             if (side == "left" && seg.x >= point)
@@ -2314,7 +2314,7 @@ public class Forest
     private static ForestPoint GetNearestForestPoint(float point, List<ForestPoint> points)
     {
         ForestPoint newPoint = new ForestPoint(point, 0);
-        float minDistanceToHero = 2147483647;
+        float minDistanceToHero = int.MaxValue;
 
         foreach (ForestPoint fPoint in points)
         {

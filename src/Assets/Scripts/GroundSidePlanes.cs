@@ -31,14 +31,14 @@ public class GroundSidePlanes : GroundSpacesBase
 			for (int freeSegmentsCounter = 0; freeSegmentsCounter < freeRoomSegments.Count; freeSegmentsCounter++)
 			{		
 				float x = freeRoomSegments[freeSegmentsCounter].x1;
-				float y =  - floorCounter * 2.5f;
+				float y =  - floorCounter * HouseBuilder._roomHeight;
 				
 				//0
 				_rectangular.Add(new Vector3(x, y, 0f));
 				_uvs.Add(new Vector2((x-_undergroundSegment[0].x1)/_textureSizeX, y/_textureSizeY));
 				
 				//1
-				y = y+2.5f;
+				y = y+HouseBuilder._roomHeight;
 				_rectangular.Add(new Vector3(x, y, 0f));
 				_uvs.Add(new Vector2((x-_undergroundSegment[0].x1)/_textureSizeX, y/_textureSizeY));
 				
@@ -47,7 +47,7 @@ public class GroundSidePlanes : GroundSpacesBase
 				_rectangular.Add(new Vector3(x, y, 0f));
 				_uvs.Add(new Vector2((x-_undergroundSegment[0].x1)/_textureSizeX, y/_textureSizeY));
 				//3
-				y = y-2.5f;
+				y = y-HouseBuilder._roomHeight;
 				_rectangular.Add(new Vector3(x, y, 0f));
 				_uvs.Add(new Vector2((x-_undergroundSegment[0].x1)/_textureSizeX, y/_textureSizeY));
 			}

@@ -133,7 +133,7 @@ public class PoltergeistCommon
                         if (World._state == World.States.HOUSE && House._throwOutOfPoltergeistRoom)
                         {   // switch to the corridor level
                             House._throwOutOfRoomAfterCameraFly = true;
-                            World._gameCamera.SwitchOnFly(_ptgScripts[i]._posX, _ptgScripts[i]._posY + 1.18f, GameCamera._minZ, waitTime: PoltergeistBase._heroFadeTimeConst, distTime: 1, speedStyle: true);
+                            World._gameCamera.SwitchOnFly(_ptgScripts[i]._posX, _ptgScripts[i]._posY + GameCamera._heroOffsetY, GameCamera._minZ, waitTime: PoltergeistBase._heroFadeTimeConst, distTime: 1, speedStyle: true);
                         }
                     }
                     else
@@ -345,7 +345,7 @@ public class PoltergeistCommon
             if (room.room != -1 && !CheckInRoom(room.room, true))
             {   // create the poltergeist
                 World._console.AddLog("Poltergeist " + ptgName.ToUpper() + " has occured (room " + room.room.ToString(World._culture) + ").", false);
-                Vector3 pos = new Vector3(House._houseDesc[room.room]._x + room.x, House._houseDesc[room.room]._floor * 2.5f + width, PoltergeistBase._defaultDepth);
+                Vector3 pos = new Vector3(House._houseDesc[room.room]._x + room.x, House._houseDesc[room.room]._floor * HouseBuilder._roomHeight + width, PoltergeistBase._defaultDepth);
                 GameObject obj = (GameObject)UnityEngine.Object.Instantiate(House._originals[ptgName], pos, Quaternion.AngleAxis(90f, new Vector3(1f, 0f, 0f)));
                 obj.transform.parent = PoltergeistCommon._poltergeistsTransform; // inside of poltergeists gameobject
                 obj.name = "ptg_ball";
@@ -389,7 +389,7 @@ public class PoltergeistCommon
             if (room.room != -1 && !(CheckInRoom(room.room, true)))
             {   // create the poltergeist
                 World._console.AddLog("Poltergeist " + ptgName.ToUpper() + " has occured (room " + room.room.ToString(World._culture) + ").", false);
-                Vector3 pos = new Vector3(House._houseDesc[room.room]._x + room.x, House._houseDesc[room.room]._floor * 2.5f + PoltergeistStatic._heightOverFloor, PoltergeistBase._defaultDepth);
+                Vector3 pos = new Vector3(House._houseDesc[room.room]._x + room.x, House._houseDesc[room.room]._floor * HouseBuilder._roomHeight + PoltergeistStatic._heightOverFloor, PoltergeistBase._defaultDepth);
                 GameObject obj = (GameObject)UnityEngine.Object.Instantiate(House._originals[ptgName], pos, World._mostlyUsedQuaternion) as GameObject;
                 obj.transform.parent = PoltergeistCommon._poltergeistsTransform; // inside of poltergeists gameobject
                 obj.name = ptgName;

@@ -202,7 +202,7 @@ public class Portal : BehaviourBase {
 		if (House._throwOutOfPortalRoom && World._state == World.States.HOUSE && _room == World._hero._currentRoom) {
 			TimeEvent.ClearEvents(House._houseTime);
 			House._throwOutOfRoomAfterCameraFly = true;
-			World._gameCamera.SwitchOnFly(House._houseDesc[_room].Middle(), House._houseDesc[_room].Height() + 1.18f, GameCamera._minZ, _throwOutFlyTimeConst, true, _throwOutFlyTimeConst);
+			World._gameCamera.SwitchOnFly(House._houseDesc[_room].Middle(), House._houseDesc[_room].Height() + GameCamera._heroOffsetY, GameCamera._minZ, _throwOutFlyTimeConst, true, _throwOutFlyTimeConst);
 		}
 	}
 }
