@@ -1635,7 +1635,7 @@ public class EnemyBase : Personage
         }
         if (_evil && House._houseDesc[_currentRoom]._floor == House._houseDesc[World._hero._currentRoom]._floor)
         {
-            if (Mathf.Abs(World._hero._posX - _posX) <= _detectHeroDist * _footprintsDepth ||
+            if (Mathf.Abs(World._hero._posX - _posX) <= _detectHeroDist * 1.5f ||
                 Mathf.Abs(World._hero._posX - _posX) <= House._houseDesc[_currentRoom].Width() * 0.33f)
             {
                 if (House._houseDesc[_currentRoom]._lightState != Room.LightStates.BROKEN)

@@ -751,7 +751,7 @@ public class Forest
         layers3.Add(layer7);
         ForestLayer layer8 = new ForestLayer(44f, 2.5f, 6.5f, 0.5f, 1.1f, "tree2", transform3, 0.3f, 1);
         layers4.Add(layer8);
-        ForestLayer layer9 = new ForestLayer(45f, 2.2f, _houseHalfWidth, 0.5f, 0f, "tree3", transform4, 0.3f, 1);
+        ForestLayer layer9 = new ForestLayer(45f, 2.2f, 3.5f, 0.5f, 0f, "tree3", transform4, 0.3f, 1);
         layers5.Add(layer9);
         ForestLayer layer10 = new ForestLayer(44f, 1.9f, 0.5f, 0.5f, 0f, "tree1", transform5, 0.3f, 1);
         layers6.Add(layer10);
@@ -771,7 +771,7 @@ public class Forest
             layers3.Add(layer13);
             ForestLayer layer14 = new ForestLayer(44f, 2.5f, 6.5f, 0.5f, 1.1f, "credits2", transform3, 0.3f, 1, 3);
             layers4.Add(layer14);
-            ForestLayer layer15 = new ForestLayer(45f, 2.2f, _houseHalfWidth, 0.5f, 0f, "credits3", transform4, 0.3f, 1, 4);
+            ForestLayer layer15 = new ForestLayer(45f, 2.2f, 3.5f, 0.5f, 0f, "credits3", transform4, 0.3f, 1, 4);
             layers5.Add(layer15);
             ForestLayer layer16 = new ForestLayer(44f, 1.9f, 0.5f, 0.5f, 0f, "credits1", transform5, 0.3f, 1, 5);
             layers6.Add(layer16);
