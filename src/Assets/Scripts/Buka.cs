@@ -47,9 +47,9 @@ public class Buka : MonoBehaviour
 			_bukaMovementCorridorTime = devTime;
 		}
 
-		_bukaMovementForestTime 		+= _bukaMovementForestTime * 0.100000024f; //correlation delta
-		_bukaMovementCorridorTime 		+= _bukaMovementCorridorTime * 0.100000024f;
-		_bukaMovementOtherHouseTime 	+= _bukaMovementOtherHouseTime * 0.100000024f;
+		_bukaMovementForestTime 		+= _bukaMovementForestTime * 0.1f; //correlation delta
+		_bukaMovementCorridorTime 		+= _bukaMovementCorridorTime * 0.1f;
+		_bukaMovementOtherHouseTime 	+= _bukaMovementOtherHouseTime * 0.1f;
 	}
 
 	public static void ResetOnNewGame()

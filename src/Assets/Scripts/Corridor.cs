@@ -193,7 +193,7 @@ public class Corridor
         {
 			if (cObject.obj == null)
             {
-				GameObject poltergeist = UnityEngine.Object.Instantiate((_poltergeistObjects[cObject.type].obj), new Vector3(posX, 0, PoltergeistBase._defaultDepth), World._mostlyUsedQuaternion) as GameObject;
+				GameObject poltergeist = UnityEngine.Object.Instantiate(_poltergeistObjects[cObject.type].obj, new Vector3(posX, 0, PoltergeistBase._defaultDepth), World._mostlyUsedQuaternion) as GameObject;
 				poltergeist.SetActive(true);
                 poltergeist.name = levelNumber.ToString(World._culture) + "_" + _poltergeistObjects[cObject.type].name;
 				cObject = new CorridorObject(poltergeist,
@@ -510,35 +510,35 @@ public class Corridor
 			
 			_poltergeistObjects = new List<CorridorPoltergeist>();
 			
-			if (((int) World._timeline["box_man"]) <= House._visitHomeCount)
+			if (World._timeline["box_man"] <= House._visitHomeCount)
             {
 				_poltergeistObjects.Add(new CorridorPoltergeist("BoxMan/pugalka_yashik", "box_man", 0.8f));
 			}
-			if (((int) World._timeline["hive"]) <= House._visitHomeCount)
+			if (World._timeline["hive"] <= House._visitHomeCount)
             {
 				_poltergeistObjects.Add(new CorridorPoltergeist("Hive/pugalka_uley", "hive", 0.8f));
 			}
-			if (((int) World._timeline["leaves_man_1"]) <= House._visitHomeCount)
+			if (World._timeline["leaves_man_1"] <= House._visitHomeCount)
             {
 				_poltergeistObjects.Add(new CorridorPoltergeist("LeavesMan/pugalka_someone1", "leaves_man1", 0.8f));
 			}
-			if (((int) World._timeline["leaves_man_2"]) <= House._visitHomeCount)
+			if (World._timeline["leaves_man_2"] <= House._visitHomeCount)
             {
 				_poltergeistObjects.Add(new CorridorPoltergeist("LeavesMan/pugalka_someone2", "leaves_man2", 0.8f));
 			}
-			if (((int) World._timeline["leaves_man_3"]) <= House._visitHomeCount)
+			if (World._timeline["leaves_man_3"] <= House._visitHomeCount)
             {
 				_poltergeistObjects.Add(new CorridorPoltergeist("LeavesMan/pugalka_someone3", "leaves_man3", 1f));
 			}
-			if (((int) World._timeline["leaves_man_4"]) <= House._visitHomeCount)
+			if (World._timeline["leaves_man_4"] <= House._visitHomeCount)
             {
 				_poltergeistObjects.Add(new CorridorPoltergeist("LeavesMan/pugalka_someone4", "leaves_man4", 1.2f));
 			}
-			if (((int) World._timeline["leaves_man_5"]) <= House._visitHomeCount)
+			if (World._timeline["leaves_man_5"] <= House._visitHomeCount)
             {
 				_poltergeistObjects.Add(new CorridorPoltergeist("LeavesMan/pugalka_someone5", "leaves_man5", 0.8f));
 			}
-			if (((int) World._timeline["sack_man"]) <= House._visitHomeCount)
+			if (World._timeline["sack_man"] <= House._visitHomeCount)
             {
 				_poltergeistObjects.Add(new CorridorPoltergeist("SackMan/pugalki_sack", "sack_man", 1));
 			}
@@ -552,7 +552,7 @@ public class Corridor
 				DefinePoltergeistPoints(_realLevel);
 			}
 			
-			float progress = Math.Min((float) (House._visitHomeCount - 1) / (float) _sanityDamageSpeedCount, 1f);
+			float progress = Math.Min((float) (House._visitHomeCount - 1) / _sanityDamageSpeedCount, 1f);
 			_sanityDamageSpeed = _sanityDamageSpeedBegin + ((_sanityDamageSpeedEnd - _sanityDamageSpeedBegin) * progress);
 		}
 		

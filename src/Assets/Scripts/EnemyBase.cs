@@ -71,8 +71,7 @@ public class EnemyBase : Personage
             obj.transform.localScale = new Vector3(horDir, 1, 1);
             obj.transform.parent = EnemyCommon._enemiesTransform;
             obj.name = name + "_" + room.ToString(World._culture);
-            Renderer renderer;
-            renderer = obj.renderer;
+            Renderer renderer = obj.renderer;
             renderer.receiveShadows = renderer.castShadows = false;
             material = renderer.material;
             material.SetFloat("_Threshold", 0.0f);
@@ -178,10 +177,6 @@ public class EnemyBase : Personage
     /// <param name="settings"> settings from XML </param>
     public void Initialize(EnemyCommon.EnemyTypes enemyType, int startRoom, Dictionary<string, string> settings)
     {
-        int j;
-        float val;
-        float alpha;
-
         // Global
         _transform = transform;
         _stayByLadder = false;
@@ -261,7 +256,7 @@ public class EnemyBase : Personage
             _transparentShader = Shader.Find("Transparent/Diffuse");
             _ignoreHorDir = true;
 
-            for (j = 1; j <= 8; j++)
+            for (int j = 1; j <= 8; j++)
             {
                 _flameObjects.Add(_transform.FindChild("cry_bone00" + j.ToString(World._culture) + "/candle0" + j.ToString(World._culture) + "/cf" + j.ToString(World._culture)).gameObject);
             }
@@ -296,8 +291,7 @@ public class EnemyBase : Personage
 
             _flameObjects.Add(_transform.Find("hero_bone02/hero_bone03/hero_bone09/hero_bone10/hero_bone11/candle_fire_point").gameObject);
 
-            val = UnityEngine.Random.value;
-            if (val <= EnemyCommon._evilTwinProbability)
+            if (UnityEngine.Random.value <= EnemyCommon._evilTwinProbability)
                 _evil = true;
             else
                 _evil = false;
@@ -387,10 +381,7 @@ public class EnemyBase : Personage
             else if (World._gameCamera._coefZ == 0.0f)
                 SetAlphaDelayed(Visibility.Layers.LAYER_WORLD, 1.0f, 1.0f);
             else if (World._gameCamera._coefZ < House._invisibleCoefZ)
-            {
-                alpha = House.CalcEnemyAlpha();
-                SetAlphaDelayed(Visibility.Layers.LAYER_WORLD, alpha, 1.0f);
-            }
+                SetAlphaDelayed(Visibility.Layers.LAYER_WORLD, House.CalcEnemyAlpha(), 1.0f);
             else
                 OnInvisible();
         }

@@ -661,15 +661,15 @@ public class Forest
         {
             _evil = false;
             if (!_credits)
-                World._console.AddLog(("GOOD_FOREST started."));
+                World._console.AddLog("GOOD_FOREST started.");
             else
-                World._console.AddLog(("CREDITS_FOREST started."));
+                World._console.AddLog("CREDITS_FOREST started.");
             _sanityDamageSpeed = 0;
         }
         else
         {
             _evil = true;
-            World._console.AddLog(("EVIL_FOREST started."));
+            World._console.AddLog("EVIL_FOREST started.");
             float progress = Math.Min((House._visitHomeCount - 1) * 1.0f / _sanityDamageSpeedCount, 1f);
             _sanityDamageSpeed = _sanityDamageSpeedBegin + (_sanityDamageSpeedEnd - _sanityDamageSpeedBegin) * progress;
         }
@@ -1373,8 +1373,7 @@ public class Forest
             return null;
 
         int levelByModulo = (forestLevel - 1) % 3;
-        int newLevelByModule = levelByModulo;
-        int backerIndex = newLevelByModule * 42 + numberOnLevel;
+        int backerIndex = levelByModulo * 42 + numberOnLevel;
         if (backerIndex >= _pledgers.Count || backerIndex < 0)
             return null;
         return backerIndex;

@@ -15,7 +15,7 @@ public class Lightning {
 				int[] alphas = Parsing.StringToIntArray(textValue.Value);
 				List<float> alphasF = new List<float>();
 				for (int i = 0; i < alphas.Length; ++i) {
-					float alpha = (float)alphas[i] * 8.0f / 255.0f;
+					float alpha = alphas[i] * 8.0f / 255.0f;
 					alphasF.Add(alpha);
 				}
 				_lightnings.Add(alphasF);
