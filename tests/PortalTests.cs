@@ -214,7 +214,9 @@ public class PortalTests {
 			int start = run.Log.Length;
 			EnemyCommon._evilTwinProbability = 1f;
 			foreach (string type in new[] { "ghost", "spider", "candles", "twin", "bed", "footprints", "invalid" }) {
-				House._levelTime = 0.5f;
+				// a night of 160 s at least, longer than the wait below: an enemy that never meets him follows only
+				// when its alert reaches the threshold, about 98 s after it appeared
+				House._levelTime = 0.2f;
 				// it breaks into a room with another on its floor; the Lodger waits in the farthest of them (the
 				// spider faces him in its room: with frames of exactly 1/60 s its follow can stall by a ladder)
 				int room = World._hero._currentRoom, heroRoom = room;
@@ -230,6 +232,7 @@ public class PortalTests {
 				if (heroRoom == room) PutLodgerAt(House._houseDesc[room]._x + 0.4f);
 				int from = run.Log.Length;
 				EnemyBase enemy = Open(run, portal);
+				portal._restoreTime = 1000f; // no second enemy from it before it is closed below
 				if (type == "spider") enemy._horDir = World._hero._posX < enemy._posX ? -1 : 1;
 				string name = enemy.gameObject.name.ToUpper();
 				WaitFor(run, () => enemy == null || enemy._behaviour == EnemyBase.Behaviours.BH_DEATH, 150);
