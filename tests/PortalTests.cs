@@ -404,8 +404,14 @@ public class PortalTests {
 			ToOtherHouse(run);
 			foreach (Portal portal in PortalCommon._portalScripts) portal._appearTime = 1000f;
 			int room = -1;
-			for (int i = 0; i < House._houseDesc.Count; i++) if (House._houseDesc[i]._floor != House._houseDesc[World._hero._currentRoom]._floor) room = i;
-			EnemyBase enemy = EnemyCommon.CreateEnemy(EnemyCommon.EnemyTypes.GHOST, room, House._houseDesc[room]._x + 1f, PortalCommon._portalScripts[0]._settings);
+			float x = 0f;
+			for (int i = 0; i < House._houseDesc.Count; i++) if (House._houseDesc[i]._floor != House._houseDesc[World._hero._currentRoom]._floor) { room = i; x = House._houseDesc[i]._x + 1f; }
+			// a house of one floor: the end of another room farthest from him, beyond the ghost's reach
+			bool oneFloor = room == -1;
+			for (int i = 0; i < House._houseDesc.Count && oneFloor; i++)
+				foreach (float end in new[] { House._houseDesc[i]._x + 0.5f, House._houseDesc[i]._x + House._houseDesc[i].Width() - 0.5f })
+					if (i != World._hero._currentRoom && (room == -1 || Mathf.Abs(end - World._hero._posX) > Mathf.Abs(x - World._hero._posX))) { room = i; x = end; }
+			EnemyBase enemy = EnemyCommon.CreateEnemy(EnemyCommon.EnemyTypes.GHOST, room, x, PortalCommon._portalScripts[0]._settings);
 			run.Input("frames 1");
 			float alert = enemy._alertLevel;
 			run.Input("wait 4");
