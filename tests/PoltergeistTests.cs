@@ -394,12 +394,14 @@ public class PoltergeistTests {
 			foreach (var pair in PoltergeistCommon._poltergeists) next[pair.Key] = pair.Value.nextEventTime;
 			float last = PoltergeistCommon._lastPoltergeistTime;
 			for (int frame = 0; frame < 60 * 240 && House._levelTime < 0.95f && House._levelTime > 0.02f; frame++) {
+				float before = House._houseTime;
 				run.Input("frames 1");
-				if (World._gamePaused) HouseTests.QuietDown(run);
+				if (World._gamePaused) HouseTests.QuietDown(run); // its seconds may come after a new time was drawn
 				if (PoltergeistCommon._lastPoltergeistTime != last) events.Add(last = PoltergeistCommon._lastPoltergeistTime);
 				foreach (var pair in PoltergeistCommon._poltergeists) {
 					if (pair.Value.nextEventTime == next[pair.Key]) continue;
-					Assert.True(pair.Value.nextEventTime - House._houseTime > pair.Value.cooldown, pair.Key + " " + pair.Value.nextEventTime + " " + House._houseTime);
+					float drawn = Math.Max(before, next[pair.Key]); // it was drawn no sooner than its old time and this step
+					Assert.True(pair.Value.nextEventTime - drawn > pair.Value.cooldown, pair.Key + " " + pair.Value.nextEventTime + " " + drawn + " " + House._houseTime);
 					next[pair.Key] = pair.Value.nextEventTime;
 				}
 			}
