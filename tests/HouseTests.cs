@@ -56,6 +56,24 @@ public class HouseTests {
 		return desc._x < World._hero._posX ? desc._x + desc.Width() - 1f : desc._x + 1f;
 	}
 
+	// Into a room the way the house leads there: along the floor and up or down each stair on the way
+	// (rooms side by side on a floor may have a wall between them, the one reached from the other only by stairs).
+	internal static void GoToRoom(GameRun run, int room) {
+		var path = PathFinding.FindPathByRooms(House._houseDesc, World._hero._currentRoom, room);
+		for (int i = 1; i < path.Count; i++) {
+			Room here = House._houseDesc[path[i - 1]];
+			int up = System.Array.IndexOf(here._topNeighbours, path[i]), down = System.Array.IndexOf(here._bottomNeighbours, path[i]);
+			if (up == -1 && down == -1) {
+				WalkTo(run, Inside(path[i]));
+				continue;
+			}
+			WalkTo(run, here._x + here.ConnectPoint(up != -1 ? up : down));
+			Drag(run, up != -1 ? 1 : -1);
+			run.Input("wait 4");
+			QuietDown(run);
+		}
+	}
+
 	[Fact]
 	public void LodgerWakesUpAndATapSkipsHisSubtitle() {
 		GameRun.Fresh(run => {
@@ -247,7 +265,7 @@ public class HouseTests {
 			QuietDown(run);
 			int entrance = HouseBuilder._entranceDoorRoom;
 			Assert.Equal(1, House._houseDesc[entrance]._entranceDoorState);
-			if (House._houseDesc[entrance]._floor != House._houseDesc[World._hero._currentRoom]._floor) return;
+			GoToRoom(run, entrance);
 			WalkTo(run, House._houseDesc[entrance]._x);
 			WaitFor(run, "Hero is speaking phrase", 10);
 			QuietDown(run);

@@ -156,6 +156,7 @@ public class OutdoorsTests {
 	// and pushed against until he is out of the house.
 	static void ThroughTheFrontDoor(GameRun run) {
 		HouseBuilder.OpenEntranceDoor(House._houseDesc);
+		HouseTests.GoToRoom(run, HouseBuilder._entranceDoorRoom);
 		HouseTests.WalkTo(run, House._houseDesc[HouseBuilder._entranceDoorRoom]._x + 1f);
 		for (int i = 0; i < 4 && World._state == World.States.HOUSE; i++) {
 			run.Input("touch " + HouseTests.At(-400, 100), "wait 2", "release");
