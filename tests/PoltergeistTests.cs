@@ -92,6 +92,8 @@ public class PoltergeistTests {
 			Room room = House._houseDesc[World._hero._currentRoom];
 			room._interiorSign = "ub2"; // the Lodger's room is a bathroom (rooms.xml gives bathrooms no poltergeist of their own)
 			room._hasPoltergeist = false;
+			// no portals: none comes within 10 s of a portal event, and their round can keep one away till dawn
+			foreach (var portal in PortalCommon._portalScripts) portal.enabled = false;
 			for (int lit = 0; lit < House._houseDesc.Count; lit++) RoomLight.TurnLight(lit, Room.LightStates.ON, false, false);
 			int mark = run.Log.Length;
 			var seen = new Dictionary<string, string[]> { // each kind once: what has come leaves the others its turns
