@@ -697,7 +697,7 @@ public class Room
             _interiorStageObjects.specialObject.layer = _layer;
             _interiorStageObjects.specialObjectVisibility = _interiorStageObjects.specialObject.AddComponent<Visibility>();
             _interiorStageObjects.specialObjectVisibility._renderer = _interiorStageObjects.specialObject.renderer;
-            _interiorStageObjects.specialObjectVisibility._disactivateGameObject = true;
+            _interiorStageObjects.specialObjectVisibility._deactivateGameObject = true;
             if (_interiorSign == "b1" && _stage >= RoomCommon.Stages.FULL || _interiorSign == "s3" && _stage >= RoomCommon.Stages.HIGH || _interiorSign == "us2" && _stage >= RoomCommon.Stages.HIGH)
             {
                 _interiorStageObjects.specialObjectVisibility.SetAlphaImmediate(Visibility.Layers.LAYER_WORLD, 1);
@@ -741,7 +741,7 @@ public class Room
     {
         _interiorStageObjects.objectsVisibility[stage] = _interiorStageObjects.objects[stage].AddComponent<Visibility>();
         _interiorStageObjects.objectsVisibility[stage]._renderer = _interiorStageObjects.objects[stage].renderer;
-        _interiorStageObjects.objectsVisibility[stage]._disactivateGameObject = true;
+        _interiorStageObjects.objectsVisibility[stage]._deactivateGameObject = true;
         if (_stage == stage)
             _interiorStageObjects.objectsVisibility[stage].SetAlphaImmediate(Visibility.Layers.LAYER_WORLD, 1);
         else
@@ -857,7 +857,7 @@ public class Room
         interiorObject.selectionVisibility._renderer = interiorObject.selection.renderer;
         interiorObject.selectionVisibility._transparentShader = interiorObject.selectionVisibility._defaultShader = Shader.Find("Custom/Selection");
         interiorObject.selectionVisibility._visGrowTimeConst = 0.2f;
-        interiorObject.selectionVisibility._disactivateGameObject = true;
+        interiorObject.selectionVisibility._deactivateGameObject = true;
         interiorObject.selectionVisibility._alphaAI = 1;
         interiorObject.selectionVisibility._alphaWorld = 0;
         interiorObject.selectionVisibility._alphaTotal = interiorObject.selectionVisibility._alphaAI * interiorObject.selectionVisibility._alphaWorld;

@@ -467,7 +467,7 @@ public class HouseBuilder {
           activeObj.selectionVisibility._renderer = renderer;
           activeObj.selectionVisibility._transparentShader = activeObj.selectionVisibility._defaultShader = Shader.Find("Custom/Selection");
           activeObj.selectionVisibility._visGrowTimeConst = 0.2f;
-          activeObj.selectionVisibility._disactivateGameObject = true;
+          activeObj.selectionVisibility._deactivateGameObject = true;
           activeObj.selectionVisibility._alphaAI = 1f;
           activeObj.selectionVisibility._alphaWorld = 0f;
           activeObj.selectionVisibility._alphaTotal = activeObj.selectionVisibility._alphaAI * activeObj.selectionVisibility._alphaWorld;
@@ -743,7 +743,7 @@ public class HouseBuilder {
       houseDesc[room]._poltergeistObjects.inactiveObject = poltergeist;
       houseDesc[room]._poltergeistObjects.inactiveVisibility = poltergeist.AddComponent<Visibility>();
       houseDesc[room]._poltergeistObjects.inactiveVisibility._renderer = poltergeist.renderer;
-      houseDesc[room]._poltergeistObjects.inactiveVisibility._disactivateGameObject = true;
+      houseDesc[room]._poltergeistObjects.inactiveVisibility._deactivateGameObject = true;
       houseDesc[room]._poltergeistObjects.inactiveVisibility.SetAlphaImmediate(Visibility.Layers.LAYER_WORLD, 0f);
     }
     poltergeist.SetActive(false);

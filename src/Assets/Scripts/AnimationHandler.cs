@@ -27,7 +27,7 @@ public class AnimationHandler : MonoBehaviour
 
     void Update()
     {
-        var _deltaTime = Time.realtimeSinceStartup - _prevRealtimeSinceStartup;
+        _deltaTime = Time.realtimeSinceStartup - _prevRealtimeSinceStartup;
         _updateAnimationTime += _deltaTime * _animationSpeed;
         if (_animationState.normalizedTime < 1.0f)
         {

@@ -168,7 +168,7 @@ public class Corridor
 				cObject.selectionVisibility._renderer = rd;
 				cObject.selectionVisibility._transparentShader = cObject.selectionVisibility._defaultShader = Shader.Find("Custom/Selection");
 				cObject.selectionVisibility._visGrowTimeConst = 0.2f;
-				cObject.selectionVisibility._disactivateGameObject = true;
+				cObject.selectionVisibility._deactivateGameObject = true;
 				cObject.selectionVisibility._alphaAI = 1;
 				cObject.selectionVisibility._alphaWorld = 0;
 				cObject.selectionVisibility._alphaTotal = cObject.selectionVisibility._alphaAI * cObject.selectionVisibility._alphaWorld;

@@ -250,10 +250,10 @@ public class GameCamera : MonoBehaviour {
 	}
 
 	public void RecalculateHouseDimensions() {
-		var g = HouseBuilder.CalculateBoundingBox(House._houseDesc);
-		_houseCenterY = (g[1] + g[3]) / 2f;
-		_houseWidth = g[2] - g[0];
-		_houseHeight = g[3] - g[1];
+		var boundingBox = HouseBuilder.CalculateBoundingBox(House._houseDesc);
+		_houseCenterY = (boundingBox[1] + boundingBox[3]) / 2f;
+		_houseWidth = boundingBox[2] - boundingBox[0];
+		_houseHeight = boundingBox[3] - boundingBox[1];
 		
 		_houseSizeX = _houseWidth;
 		if (_houseSizeX < 20)
@@ -418,15 +418,15 @@ public class GameCamera : MonoBehaviour {
 	
 	int ShowNextRoom() {
 		int switchType = 0; //normal
-		float w = World._hero._posX - House._houseDesc[World._hero._currentRoom]._x;
-		float _leftHandValue = _closedRoomOffsetX;
-		float _rightHandValue = House._houseDesc[World._hero._currentRoom].Width() - _closedRoomOffsetX;
+		float heroOffsetX = World._hero._posX - House._houseDesc[World._hero._currentRoom]._x;
+		float leftBorder = _closedRoomOffsetX;
+		float rightBorder = House._houseDesc[World._hero._currentRoom].Width() - _closedRoomOffsetX;
 		
-		if (w >= _rightHandValue && House._houseDesc[World._hero._currentRoom]._rightNeighbour != -1 && !House._houseDesc[House._houseDesc[World._hero._currentRoom]._rightNeighbour]._doorOpened) {
+		if (heroOffsetX >= rightBorder && House._houseDesc[World._hero._currentRoom]._rightNeighbour != -1 && !House._houseDesc[House._houseDesc[World._hero._currentRoom]._rightNeighbour]._doorOpened) {
 			switchType = 1; //neighbour
 		}
 
-		if (w <= _leftHandValue && House._houseDesc[World._hero._currentRoom]._leftNeighbour != -1 && !House._houseDesc[World._hero._currentRoom]._doorOpened) {
+		if (heroOffsetX <= leftBorder && House._houseDesc[World._hero._currentRoom]._leftNeighbour != -1 && !House._houseDesc[World._hero._currentRoom]._doorOpened) {
 			if (switchType == 1) {
 				switchType = 2; //both
 			}
@@ -441,18 +441,18 @@ public class GameCamera : MonoBehaviour {
 	public void UpdateRoomsView() {
 		if (_posZ == _minZ) {
 			int switchType = ShowNextRoom();
-			float f;
+			float targetX;
 			if (switchType == 0) {
-				f = World._hero._posX;
+				targetX = World._hero._posX;
 			} else if (switchType == 1) {
-				f = House._houseDesc[World._hero._currentRoom]._x + House._houseDesc[World._hero._currentRoom].Width() - _closedRoomOffsetX;
+				targetX = House._houseDesc[World._hero._currentRoom]._x + House._houseDesc[World._hero._currentRoom].Width() - _closedRoomOffsetX;
 			} else if (switchType == -1) {
-				 f = House._houseDesc[World._hero._currentRoom]._x + _closedRoomOffsetX;
+				 targetX = House._houseDesc[World._hero._currentRoom]._x + _closedRoomOffsetX;
 			} else {
-				 f = House._houseDesc[World._hero._currentRoom].Middle();
+				 targetX = House._houseDesc[World._hero._currentRoom].Middle();
 			}
-			if (_posX != f) {
-				SwitchOnFly(f, _posY, _posZ, 0.25f, false);
+			if (_posX != targetX) {
+				SwitchOnFly(targetX, _posY, _posZ, 0.25f, false);
 			}
 		}
 	}

@@ -1390,7 +1390,7 @@ public class Hero : Personage
 		ec.count++;
 		TimeEvent._runEventCount["clock_wind_up"] = ec;
 		_currentActiveInteriorObject = string.Empty;
-		House._houseDesc[_currentRoom]._interiorObjectsProperties["clock"].selectionVisibility._disactivateGameObject = false;
+		House._houseDesc[_currentRoom]._interiorObjectsProperties["clock"].selectionVisibility._deactivateGameObject = false;
 		House._houseDesc[_currentRoom]._interiorObjectsProperties["clock"].selectionVisibility._destroyGameObject = true;
 		House._houseDesc[_currentRoom].ChangeInteriorObjectSelection("clock");
 		House._houseDesc[_currentRoom]._interiorObjectsProperties.Remove("clock");

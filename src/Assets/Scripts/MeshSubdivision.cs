@@ -13,18 +13,18 @@ public class MeshSubdivision : MonoBehaviour {
 		UpdateMesh();
 
 		if (name.Contains("floor")) {
-			SubdivideMy(0.5f);
+			SubdivideLargeTriangles(0.5f);
 			if (!World._weakSystem) {
-				SubdivideMy(0.5f);
-				SubdivideMy(0.5f);
+				SubdivideLargeTriangles(0.5f);
+				SubdivideLargeTriangles(0.5f);
 			}			
 		} else {
-			SubdivideMy(0.5f);
-			SubdivideMy(0.5f);
+			SubdivideLargeTriangles(0.5f);
+			SubdivideLargeTriangles(0.5f);
 			if (!World._weakSystem)
 			{
-				SubdivideMy(0.5f);
-				SubdivideMy(0.5f);
+				SubdivideLargeTriangles(0.5f);
+				SubdivideLargeTriangles(0.5f);
 			}			
 		}
 		
@@ -81,7 +81,7 @@ public class MeshSubdivision : MonoBehaviour {
 		return false;
 	}
 	
-	void SubdivideMy (float thresholdArea) {
+	void SubdivideLargeTriangles (float thresholdArea) {
 		verts = _mesh.vertices;
 		trigs = _mesh.triangles;
 		uvs = _mesh.uv;

@@ -15,10 +15,10 @@ public class SoundPlayDestroy : MonoBehaviour
 
     void Start()
     {
-        string tmp = _audio.clip.ToString();
-        string str = tmp.Remove(tmp.Length - 24, 24);
+        string soundFile = _audio.clip.ToString();
+        string soundShortPath = soundFile.Remove(soundFile.Length - 24, 24);
 
-        World._console.AddLog("Play sound '" + str + "' (loop = " + _loop.ToString(World._culture) + ") and destroy AudioSource component.", false);
+        World._console.AddLog("Play sound '" + soundShortPath + "' (loop = " + _loop.ToString(World._culture) + ") and destroy AudioSource component.", false);
         _audioSource.clip = _audio.clip;
         _audioSource.volume = _audio.volume;
         _audioSource.loop = _loop;

@@ -202,71 +202,71 @@ public class Sounds {
 		_mainBgFadeDir=0;
 		_extraBgFadeDir=0;
 		
-		const bool FS = true;
+		const bool addToGlobalList = true;
 		if (category==Categories.HOUSE) {
-            LoadAudio("basement_hum", 0, FS);
-            LoadAudio("bathroom_hum", 0, FS);
-            LoadAudio("bathroom_rats", 0, FS);
-            LoadAudio("buka_roar_appear", 0, FS);
-            LoadAudio("buka_roar_appear_pause", 0, FS);
-            LoadAudio("camera_fly", 0, FS);
-            LoadAudio("clock_wind_up", 0, FS);
-            LoadAudio("diary_read", 0, FS);
-            LoadAudio("door_open_close", 0, FS);
-            LoadAudio("fire_hum", 0, FS);
-            LoadAudio("gramophone_music_1", 0, FS);
-            LoadAudio("hero_house_step_1a", 0, FS);
-            LoadAudio("hero_house_step_1b", 0, FS);
-            LoadAudio("ladder_approach", 0, FS);
-            LoadAudio("ladder_climb", 0, FS);
-            LoadAudio("light_turn_off", 0, FS);
-            LoadAudio("light_turn_on", 0, FS);
-            LoadAudio("new_room_clock", 0, FS);
-            LoadAudio("poltergeist_s1", 0, FS);
-            LoadAudio("poltergeist_s2", 0, FS);
-            LoadAudio("poltergeist_s3", 0, FS);
-            LoadAudio("poltergeist_b2", 0, FS);
-            LoadAudio("poltergeist_b5", 0, FS);
-            LoadAudio("poltergeist_us1", 0, FS);
-            LoadAudio("poltergeist_us2", 0, FS);
-            LoadAudio("poltergeist_ub1", 0, FS);
-            LoadAudio("poltergeist_ub2", 0, FS);
-            LoadAudio("poltergeist_ub3", 0, FS);
-            LoadAudio("repair_door", 0, FS);
-            LoadAudio("roof_hum", 0, FS);
-            LoadAudio("rooms_hum", 0, FS);
-            LoadAudio("ticking_clock", 0, FS);
-            LoadAudio("ventilator_hum", 0, FS);
-            LoadAudio("wake_up", 0, FS);
-            LoadAudioSet("buka_roar_zoom_out", 4, 0, 0, FS);
-            LoadAudioSet("door_close", 7, 4, 0, FS);
-            LoadAudioSet("door_open", 9, 5, 0, FS);
-            LoadAudioSet("floor_squeak", 7, 0, 0, FS);
-            LoadAudioSet("gramophone_music", 4, 2, 0, FS);
-            LoadAudioSet("invasion", 5, 0, 0, FS);
-            LoadAudioSet("knock_knock", 6, 0, 0, FS);
-            LoadAudioSet("lamp_flicker", 2, 0, 0, FS);
-            LoadAudioSet("lamp_sparks", 3, 0, 0, FS);
-            LoadAudioSet("light_break", 2, 0, 0, FS);
-            LoadAudioSet("poltergeist_disappear", 3, 0, 0, FS);
-            LoadAudioSet("radio_music", 6, 2, 0, FS);
-            LoadAudioSet("repair_light", 4, 0, 0, FS);
-            LoadAudioSet("thunder", 5, 0, 0, FS);
-            LoadAudio("clock_back_low", 0, FS);
-            LoadAudioSet("clock_back", 6, 0, 0, FS);
-            LoadAudioSet("interior_delayed_appear", 6, 0, 0, FS);
-            LoadAudio("dybovsky_sigh", 0, FS);
-            LoadAudioSet("violin", 8, 0, 0, FS);
+            LoadAudio("basement_hum", 0, addToGlobalList);
+            LoadAudio("bathroom_hum", 0, addToGlobalList);
+            LoadAudio("bathroom_rats", 0, addToGlobalList);
+            LoadAudio("buka_roar_appear", 0, addToGlobalList);
+            LoadAudio("buka_roar_appear_pause", 0, addToGlobalList);
+            LoadAudio("camera_fly", 0, addToGlobalList);
+            LoadAudio("clock_wind_up", 0, addToGlobalList);
+            LoadAudio("diary_read", 0, addToGlobalList);
+            LoadAudio("door_open_close", 0, addToGlobalList);
+            LoadAudio("fire_hum", 0, addToGlobalList);
+            LoadAudio("gramophone_music_1", 0, addToGlobalList);
+            LoadAudio("hero_house_step_1a", 0, addToGlobalList);
+            LoadAudio("hero_house_step_1b", 0, addToGlobalList);
+            LoadAudio("ladder_approach", 0, addToGlobalList);
+            LoadAudio("ladder_climb", 0, addToGlobalList);
+            LoadAudio("light_turn_off", 0, addToGlobalList);
+            LoadAudio("light_turn_on", 0, addToGlobalList);
+            LoadAudio("new_room_clock", 0, addToGlobalList);
+            LoadAudio("poltergeist_s1", 0, addToGlobalList);
+            LoadAudio("poltergeist_s2", 0, addToGlobalList);
+            LoadAudio("poltergeist_s3", 0, addToGlobalList);
+            LoadAudio("poltergeist_b2", 0, addToGlobalList);
+            LoadAudio("poltergeist_b5", 0, addToGlobalList);
+            LoadAudio("poltergeist_us1", 0, addToGlobalList);
+            LoadAudio("poltergeist_us2", 0, addToGlobalList);
+            LoadAudio("poltergeist_ub1", 0, addToGlobalList);
+            LoadAudio("poltergeist_ub2", 0, addToGlobalList);
+            LoadAudio("poltergeist_ub3", 0, addToGlobalList);
+            LoadAudio("repair_door", 0, addToGlobalList);
+            LoadAudio("roof_hum", 0, addToGlobalList);
+            LoadAudio("rooms_hum", 0, addToGlobalList);
+            LoadAudio("ticking_clock", 0, addToGlobalList);
+            LoadAudio("ventilator_hum", 0, addToGlobalList);
+            LoadAudio("wake_up", 0, addToGlobalList);
+            LoadAudioSet("buka_roar_zoom_out", 4, 0, 0, addToGlobalList);
+            LoadAudioSet("door_close", 7, 4, 0, addToGlobalList);
+            LoadAudioSet("door_open", 9, 5, 0, addToGlobalList);
+            LoadAudioSet("floor_squeak", 7, 0, 0, addToGlobalList);
+            LoadAudioSet("gramophone_music", 4, 2, 0, addToGlobalList);
+            LoadAudioSet("invasion", 5, 0, 0, addToGlobalList);
+            LoadAudioSet("knock_knock", 6, 0, 0, addToGlobalList);
+            LoadAudioSet("lamp_flicker", 2, 0, 0, addToGlobalList);
+            LoadAudioSet("lamp_sparks", 3, 0, 0, addToGlobalList);
+            LoadAudioSet("light_break", 2, 0, 0, addToGlobalList);
+            LoadAudioSet("poltergeist_disappear", 3, 0, 0, addToGlobalList);
+            LoadAudioSet("radio_music", 6, 2, 0, addToGlobalList);
+            LoadAudioSet("repair_light", 4, 0, 0, addToGlobalList);
+            LoadAudioSet("thunder", 5, 0, 0, addToGlobalList);
+            LoadAudio("clock_back_low", 0, addToGlobalList);
+            LoadAudioSet("clock_back", 6, 0, 0, addToGlobalList);
+            LoadAudioSet("interior_delayed_appear", 6, 0, 0, addToGlobalList);
+            LoadAudio("dybovsky_sigh", 0, addToGlobalList);
+            LoadAudioSet("violin", 8, 0, 0, addToGlobalList);
             if (House._level == 1)
             {
-                LoadAudioSet("murmur_home", 12, 0, 0, FS);
+                LoadAudioSet("murmur_home", 12, 0, 0, addToGlobalList);
                 if (House._visitHomeCount == 3)
                 {
-                    LoadAudio("diary_lost", 0, FS);
+                    LoadAudio("diary_lost", 0, addToGlobalList);
                 }
                 if (House._visitHomeCount == Buka._bukaAppearsAfterVisitHomeCount)
                 {
-                    LoadAudio("wake_buka_home", 0, FS);
+                    LoadAudio("wake_buka_home", 0, addToGlobalList);
                 }
 
                 if (World._developer)
@@ -287,44 +287,44 @@ public class Sounds {
                     pairAudio.beginAudio = ReadAudioSettings("hide_in_4");
                     pairAudio.endAudio = ReadAudioSettings("hide_out_4");
                     pairAudioList.Add(pairAudio);
-                    LoadAudioSet("hide_hum", 4, 2, 0, FS);
+                    LoadAudioSet("hide_hum", 4, 2, 0, addToGlobalList);
                     _pairClips["hide"] = pairAudioList;
                 }
             }
             else
             {
-                LoadAudio("bed_wheel", 0, FS);
-                LoadAudio("bed_appeared_" + World._resourcesLanguage, 30, FS);
-                LoadAudio("dashenka_cry", 0, FS);
-                LoadAudio("fear_eye_hum", 0, FS);
-                LoadAudio("portal_wind_hum", 0, FS);
-                LoadAudio("spider_step_a", 0, FS);
-                LoadAudio("spider_step_b", 0, FS);
-                LoadAudio("spring_hide_" + World._resourcesLanguage, 30, FS);
-                LoadAudio("sunrise", 0, FS);
-                LoadAudio("wake_buka_dreamhouse", 0, FS);
-                LoadAudioSet("footprints", 4, 0, 0, FS);
-                LoadAudioSet("hide_hum", 4, 2, 0, FS);
-                LoadAudioSet("interior_immediate_appear", 6, 0, 0, FS);
-                LoadAudioSet("murmur_dreamhouse", 50, 20, 0, FS);
-                LoadAudioSet("spring_laugh", 4, 2, 0, FS);
-                LoadAudioSet("teleport", 2, 0, 0, FS);
-                LoadAudioSet("twin_appeared_" + World._resourcesLanguage, 4, 0, _minPhraseInterval, FS);
+                LoadAudio("bed_wheel", 0, addToGlobalList);
+                LoadAudio("bed_appeared_" + World._resourcesLanguage, 30, addToGlobalList);
+                LoadAudio("dashenka_cry", 0, addToGlobalList);
+                LoadAudio("fear_eye_hum", 0, addToGlobalList);
+                LoadAudio("portal_wind_hum", 0, addToGlobalList);
+                LoadAudio("spider_step_a", 0, addToGlobalList);
+                LoadAudio("spider_step_b", 0, addToGlobalList);
+                LoadAudio("spring_hide_" + World._resourcesLanguage, 30, addToGlobalList);
+                LoadAudio("sunrise", 0, addToGlobalList);
+                LoadAudio("wake_buka_dreamhouse", 0, addToGlobalList);
+                LoadAudioSet("footprints", 4, 0, 0, addToGlobalList);
+                LoadAudioSet("hide_hum", 4, 2, 0, addToGlobalList);
+                LoadAudioSet("interior_immediate_appear", 6, 0, 0, addToGlobalList);
+                LoadAudioSet("murmur_dreamhouse", 50, 20, 0, addToGlobalList);
+                LoadAudioSet("spring_laugh", 4, 2, 0, addToGlobalList);
+                LoadAudioSet("teleport", 2, 0, 0, addToGlobalList);
+                LoadAudioSet("twin_appeared_" + World._resourcesLanguage, 4, 0, _minPhraseInterval, addToGlobalList);
 
                 string audioSetName;
                 if (House._visitHomeCount < Buka._bukaAppearsAfterVisitHomeCount)
                 {
                     audioSetName = "before_buka_" + World._resourcesLanguage;
-                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, FS);
+                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, addToGlobalList);
                 }
                 else
                 {
                     audioSetName = "after_buka_" + World._resourcesLanguage;
-                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, FS);
+                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, addToGlobalList);
                 }
 
                 audioSetName = "poltergeist_behind_" + World._resourcesLanguage;
-                LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, FS);
+                LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, addToGlobalList);
 
                 _pairClips = new Dictionary<string, List<PairAudio>>();
                 PairAudio pairAudio = new PairAudio();
@@ -390,16 +390,16 @@ public class Sounds {
                 else
                 {
                     audioSetName = "ph_" + _housePhase.ToString(World._culture) + "_enemy_switch_state_" + World._resourcesLanguage;
-                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, FS);
+                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, addToGlobalList);
 
                     audioSetName = "ph_" + _housePhase.ToString(World._culture) + "_enemy_meet_hero_" + World._resourcesLanguage;
-                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, FS);
+                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, addToGlobalList);
 
                     audioSetName = "ph_" + _housePhase.ToString(World._culture) + "_interior_wait_" + World._resourcesLanguage;
-                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, FS);
+                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, addToGlobalList);
 
                     audioSetName = "ph_" + _housePhase.ToString(World._culture) + "_repair_light_ghost_" + World._resourcesLanguage;
-                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, FS);
+                    LoadAudioSet(audioSetName, _soundsSetCount[audioSetName], _soundsRandomCount[audioSetName], 0, addToGlobalList);
                 }
             }
             
@@ -437,15 +437,15 @@ public class Sounds {
 			_houseKnockIndex=0;
 		}
 		else if (category==Categories.FOREST) {
-            LoadAudio("bird_fly_away", 0, FS);
-            LoadAudio("door_open_close", 0, FS);
-            LoadAudio("forest_house_hum", 0, FS);
-            LoadAudio("hero_forest_multi_steps", 0, FS);
-            LoadAudioSet("alt_forest_step", 13, 0, 0, FS);
-            LoadAudioSet("bird", 4, 0, 0, FS);
-            LoadAudioSet("hero_forest_step", 4, 0, 0, FS);
-            LoadAudioSet("murmur_dreamhouse", 50, 0, 0, FS);
-            LoadAudioSet("poltergeist_disappear", 3, 0, 0, FS);
+            LoadAudio("bird_fly_away", 0, addToGlobalList);
+            LoadAudio("door_open_close", 0, addToGlobalList);
+            LoadAudio("forest_house_hum", 0, addToGlobalList);
+            LoadAudio("hero_forest_multi_steps", 0, addToGlobalList);
+            LoadAudioSet("alt_forest_step", 13, 0, 0, addToGlobalList);
+            LoadAudioSet("bird", 4, 0, 0, addToGlobalList);
+            LoadAudioSet("hero_forest_step", 4, 0, 0, addToGlobalList);
+            LoadAudioSet("murmur_dreamhouse", 50, 0, 0, addToGlobalList);
+            LoadAudioSet("poltergeist_disappear", 3, 0, 0, addToGlobalList);
             
             List<Audio> scaryForestCollections=new List<Audio>();
             scaryForestCollections.Add(LoadAudio("buka_roar_forest",0,false));
@@ -461,18 +461,18 @@ public class Sounds {
             LoadDreamAudio();
 		}
 		else if (category==Categories.CORRIDOR) {
-            LoadAudio("corridor_buka_came", 0, FS);
-            LoadAudio("door_open_close", 0, FS);
-            LoadAudio("hero_house_step_1a", 0, FS);
-            LoadAudio("hero_house_step_1b", 0, FS);
-            LoadAudioSet("murmur_dreamhouse", 50, 0, 0, FS);
-            LoadAudioSet("poltergeist_disappear", 3, 0, 0, FS);
+            LoadAudio("corridor_buka_came", 0, addToGlobalList);
+            LoadAudio("door_open_close", 0, addToGlobalList);
+            LoadAudio("hero_house_step_1a", 0, addToGlobalList);
+            LoadAudio("hero_house_step_1b", 0, addToGlobalList);
+            LoadAudioSet("murmur_dreamhouse", 50, 0, 0, addToGlobalList);
+            LoadAudioSet("poltergeist_disappear", 3, 0, 0, addToGlobalList);
 
             if (World._resourcesLanguage=="RU") {
-                LoadAudioSet("winter_poem_RU",1,0,0,FS);
+                LoadAudioSet("winter_poem_RU",1,0,0,addToGlobalList);
 			}
 			else {
-                LoadAudioSet("winter_poem_EN",2,0,0,FS);
+                LoadAudioSet("winter_poem_EN",2,0,0,addToGlobalList);
 			}
 			
 			List<Audio> scaryCorridorCollections=new List<Audio>();
@@ -497,9 +497,9 @@ public class Sounds {
             LoadDreamAudio();
 		}
 		else if (category==Categories.CREDITS) {
-            LoadAudio("hero_forest_multi_steps", 0, FS);
-            LoadAudioSet("alt_forest_step", 13, 0, 0, FS);
-            LoadAudioSet("hero_forest_step", 4, 0, 0, FS);
+            LoadAudio("hero_forest_multi_steps", 0, addToGlobalList);
+            LoadAudioSet("alt_forest_step", 13, 0, 0, addToGlobalList);
+            LoadAudioSet("hero_forest_step", 4, 0, 0, addToGlobalList);
 		}
 	}
 	

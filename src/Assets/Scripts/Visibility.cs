@@ -22,7 +22,7 @@ public class Visibility : TransformBase {
 	public Shader _defaultShader;
 	public Shader _transparentShader;
 
-	private float _prevRealtimeSinceStartup2;
+	private float _prevRealtimeSinceStartup;
 
 	public Renderer _renderer;
 
@@ -30,7 +30,7 @@ public class Visibility : TransformBase {
 
 	public int _clockRoomIndex = -1;
 
-	public bool _disactivateGameObject;
+	public bool _deactivateGameObject;
 	public bool _destroyGameObject;
 
 	public enum Layers {
@@ -88,10 +88,10 @@ public class Visibility : TransformBase {
 			_alphaStart = _alphaTotal;
 			_alphaEnd = _alphaAI * _alphaWorld;
 			OnTransparent();
-			_prevRealtimeSinceStartup2 = Time.realtimeSinceStartup;
+			_prevRealtimeSinceStartup = Time.realtimeSinceStartup;
 			_visState = VisibilityStates.CHANGE;
 		} else if ((_alphaTotal == 0.0f) && (gameObject != null)) {
-			if (_disactivateGameObject) {
+			if (_deactivateGameObject) {
 				if (gameObject.activeSelf)
 					gameObject.SetActive(false);
 			} else if (_destroyGameObject) {
@@ -103,8 +103,8 @@ public class Visibility : TransformBase {
 
 	protected void UpdateChangeVisibility () {
 
-		float deltaTime = Time.realtimeSinceStartup - _prevRealtimeSinceStartup2;
-		_prevRealtimeSinceStartup2 = Time.realtimeSinceStartup;
+		float deltaTime = Time.realtimeSinceStartup - _prevRealtimeSinceStartup;
+		_prevRealtimeSinceStartup = Time.realtimeSinceStartup;
 
 		_visGrowTime += deltaTime;
 
@@ -207,7 +207,7 @@ public class Visibility : TransformBase {
 	protected virtual void OnInvisible () {
 
 		if (gameObject != null) {
-			if (_disactivateGameObject) {
+			if (_deactivateGameObject) {
 				if (gameObject.activeSelf)
 					gameObject.SetActive(false);
 			} else if (_destroyGameObject) {
