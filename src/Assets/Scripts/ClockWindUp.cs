@@ -11,7 +11,7 @@ public class ClockWindUp : MonoBehaviour
 
     private void Start()
     {
-        _fadeTime = _timeBonus / (_timeBonusSpeed);
+        _fadeTime = _timeBonus / _timeBonusSpeed;
         _hourHandRotate = House._houseDesc[_roomIndex]._clock.hourHandObject.AddComponent<SelfAxisRotate>();
         _hourHandRotate._eulerAngles = Vector3.down;
         _hourHandRotate._degreesPerSecond = 30.0f / _fadeTime;
@@ -34,7 +34,7 @@ public class ClockWindUp : MonoBehaviour
             House._houseDesc[_roomIndex]._clock.clockVisibility.SetAlphaDelayed(Visibility.Layers.LAYER_WORLD, 0.0f, 1.0f);
             Destroy(this);
             
-            World._console.AddLog("Time before the dawn has changed: " + ((Mathf.Round(House._levelTime * 100.0f)) / 100.0f).ToString(World._culture), false);
+            World._console.AddLog("Time before the dawn has changed: " + (Mathf.Round(House._levelTime * 100.0f) / 100.0f).ToString(World._culture), false);
 
             Sounds._clockBgSource.clip = null;
             
@@ -45,7 +45,7 @@ public class ClockWindUp : MonoBehaviour
             // после того как заведём часы, появится подсказка, что главная дверь открылась
             if ((House._level == 1) && (House._houseDesc[HouseBuilder._entranceDoorRoom]._entranceDoorState != 1) && !World._gameWin)
             {
-                Vector3 vector = new Vector3(House._houseDesc[HouseBuilder._entranceDoorRoom]._x + 1.0f, (House._houseDesc[HouseBuilder._entranceDoorRoom]._floor * 2.5f) + GameCamera._gameOffsetY, GameCamera._minZ);
+                Vector3 vector = new Vector3(House._houseDesc[HouseBuilder._entranceDoorRoom]._x + 1.0f, House._houseDesc[HouseBuilder._entranceDoorRoom]._floor * HouseBuilder._roomHeight + GameCamera._gameOffsetY, GameCamera._minZ);
                 TimeEvent.AddEvent(TimeEvent.EventTypes.PHRASE_ZOOM, "main_door_opened", 3.0f, vector, false);
             }
         }

@@ -696,7 +696,7 @@ public class GameCamera : MonoBehaviour {
 		_flyZoomTime += Time.realtimeSinceStartup - _prevRealtimeSinceStartup;
 		_prevRealtimeSinceStartup = Time.realtimeSinceStartup;
 
-		float coef = (_flyZoomTime / _flyZoomTimeConst);
+		float coef = _flyZoomTime / _flyZoomTimeConst;
 		if (coef >= 1f) {
 			_posX = _flyStartX;
 			_posY = _flyStartY;
@@ -842,14 +842,14 @@ public class GameCamera : MonoBehaviour {
 		_flashCameraFly = cameraFly;
 		if (_flashCameraFly) {
 			_flashTargetX = House._houseDesc[room]._x + House._houseDesc[room].Width()/2f;
-			_flashTargetY = House._houseDesc[room]._floor * 2.5f + _gameOffsetY;
+			_flashTargetY = House._houseDesc[room]._floor * HouseBuilder._roomHeight + _gameOffsetY;
 			
 			House._hud._view = HUD.ViewTypes.NOTHING;
 			
 			House._houseDesc[World._hero._currentRoom].ChangeInteriorObjectSelection(World._hero._currentActiveInteriorObject, false, false);
 			World._hero.ResetRoomTime();
 			
-			SwitchOnFly(_flashTargetX, _flashTargetY, _minZ, _rotateRadius, true);
+			SwitchOnFly(_flashTargetX, _flashTargetY, _minZ, 1.5f, true);
 			
 			Sounds._roomBgSource.Pause();
 			Sounds._clockBgSource.Pause();
@@ -972,8 +972,8 @@ public class GameCamera : MonoBehaviour {
 		var randomPointXMax = House._houseDesc[room]._x + House._houseDesc[room].Width();
 		randomPointX = UnityEngine.Random.Range(randomPointXMin + 0.5f, randomPointXMax - 0.5f);
 
-		var randomPointYMin = House._houseDesc[room]._floor * 2.5f;
-		var randomPointYMax = (House._houseDesc[room]._floor + 1) * 2.5f;
+		var randomPointYMin = House._houseDesc[room]._floor * HouseBuilder._roomHeight;
+		var randomPointYMax = (House._houseDesc[room]._floor + 1) * HouseBuilder._roomHeight;
 		randomPointY = UnityEngine.Random.Range(randomPointYMin + 0.5f, randomPointYMax - 0.5f);
 		
 		SwitchOnFly(randomPointX, randomPointY, _wanderZoom, 3f, false);

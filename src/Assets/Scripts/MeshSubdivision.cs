@@ -96,9 +96,6 @@ public class MeshSubdivision : MonoBehaviour {
 			int ind3 = trigs[i-2];
 			int ind2 = trigs[i-1];
 			int ind1 = trigs[i];	
-			int ind31 = i-2;
-			int ind21 = i-1;
-			int ind11 = i;
 		
 			Vector3 a = verts[ind3];
 			Vector3 b = verts[ind2];

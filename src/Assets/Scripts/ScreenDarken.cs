@@ -93,7 +93,7 @@ public class ScreenDarken : MonoBehaviour
             {
                 _alpha = _alphaEnd;
 
-                if (_alpha == 1d)
+                if (_alpha == 1f)
                 {
                     _darknessTime = _darknessTimeConst;
 

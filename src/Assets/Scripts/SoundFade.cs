@@ -61,8 +61,7 @@ public class SoundFade : MonoBehaviour
         if (_fadeTime > 0.0f)
         {
             _fadeTime -= Time.deltaTime;
-            float v = _audioSource.volume + _fadeDir * Time.deltaTime * _fadeSpeed;
-            _audioSource.volume = v;
+            _audioSource.volume += _fadeDir * Time.deltaTime * _fadeSpeed;
         }
         else
         {

@@ -775,8 +775,7 @@ public class Sounds {
 		
 		if (_mainBgFadeTime>0) {
 			_mainBgFadeTime-=deltaTime;
-			float newValue=_mainBgSource.volume+_mainBgFadeDir*deltaTime*_mainBgFadeSpeed;
-			_mainBgSource.volume=newValue;
+			_mainBgSource.volume+=_mainBgFadeDir*deltaTime*_mainBgFadeSpeed;
 		}
 		else if (_mainBgFadeDir==1) {
 			_mainBgSource.volume=_mainBgFadeVolume;
@@ -801,8 +800,7 @@ public class Sounds {
 		
 		if (_extraBgFadeTime>0) {
 			_extraBgFadeTime-=deltaTime;
-			float newValue=_extraBgSource.volume+_extraBgFadeDir*deltaTime*_extraBgFadeSpeed;
-			_extraBgSource.volume=newValue;
+			_extraBgSource.volume+=_extraBgFadeDir*deltaTime*_extraBgFadeSpeed;
 		}
 		else if (_extraBgFadeDir==1) {
 			_extraBgSource.volume=_extraBgFadeVolume;
