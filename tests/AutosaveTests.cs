@@ -116,7 +116,7 @@ public class AutosaveTests {
 			Dream._seenDreamsCount = 2;
 			Dream._unseenDreams = new List<int> { 1, 4 };
 			Diary._diaryEnabled = true;
-			Diary._childDairyPagesFoundCount = 2;
+			Diary._childDiaryPagesFoundCount = 2;
 			Corridor._corridorNumber = 3;
 			Timeline._heroHouseNumber = 1;
 			float houseLength = Timeline._housePoints[0].length;
@@ -154,7 +154,7 @@ public class AutosaveTests {
 			Assert.Equal(2, Dream._seenDreamsCount);
 			Assert.Equal(new List<int> { 1, 4 }, Dream._unseenDreams);
 			Assert.True(Diary._diaryEnabled);
-			Assert.Equal(2, Diary._childDairyPagesFoundCount);
+			Assert.Equal(2, Diary._childDiaryPagesFoundCount);
 			Assert.Equal(3, Corridor._corridorNumber);
 			Assert.Equal(1, Timeline._heroHouseNumber);
 			Assert.Equal(houseLength, Timeline._housePoints[0].length);

@@ -222,14 +222,14 @@ public class NightTests {
 			Assert.Contains("Close DIARY.", run.Log);
 			Assert.Equal(World.States.HOUSE, World._state);
 			// the sunrise pages, some of them the child's
-			for (int i = 0; i < 20 && Diary._childDairyPagesFoundCount == 0; i++) {
+			for (int i = 0; i < 20 && Diary._childDiaryPagesFoundCount == 0; i++) {
 				int mark = run.Log.Length;
 				TimeEvent.PlayOnEvent("sunrise_diary");
 				run.Input("wait 1.2");
 				TapUntil(run, mark, "Close DIARY.", 3);
 				HouseTests.QuietDown(run);
 			}
-			Assert.Equal(1, Diary._childDairyPagesFoundCount);
+			Assert.Equal(1, Diary._childDiaryPagesFoundCount);
 			Assert.Contains("GooglePlayServices: achievement 'YOUR_ACHIEVEMENT_ID_1' unlocked.", run.Log);
 			Assert.Contains("GooglePlayServices: achievement 'YOUR_ACHIEVEMENT_ID_2' incremented", run.Log);
 		});

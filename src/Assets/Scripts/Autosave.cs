@@ -67,7 +67,7 @@ public class Autosave {
 		Set("Buka", Str(Buka._bukaAppearsAfterVisitHomeCount) + "," + Str(Buka._bukaMovementRate) + "," + Str(Buka._prevBukaMovementRate));
 		Set("SeenDreams", Str(Dream._seenDreamsCount));
 		Set("UnseenDreams", string.Join(",", Dream._unseenDreams.ConvertAll(dream => Str(dream)).ToArray()));
-		Set("Diary", (Diary._diaryEnabled ? "1" : "0") + "," + Str(Diary._childDairyPagesFoundCount));
+		Set("Diary", (Diary._diaryEnabled ? "1" : "0") + "," + Str(Diary._childDiaryPagesFoundCount));
 		Set("CorridorNumber", Str(Corridor._corridorNumber));
 		// timeline
 		Set("TimelineHero", Str(Timeline._heroHouseNumber));
@@ -118,7 +118,7 @@ public class Autosave {
 			Dream._unseenDreams = new List<int>(Array.ConvertAll(Items(Get("UnseenDreams")), Int));
 			string[] diary = Items(Get("Diary"));
 			Diary._diaryEnabled = diary[0] == "1";
-			Diary._childDairyPagesFoundCount = Int(diary[1]);
+			Diary._childDiaryPagesFoundCount = Int(diary[1]);
 			Corridor._corridorNumber = Int(Get("CorridorNumber"));
 			Timeline._heroHouseNumber = Int(Get("TimelineHero"));
 			Timeline._housePoints = Points(Get("TimelineHouses"), Timeline.LinePointTypes.HOUSE);

@@ -8,7 +8,7 @@ public class Diary : MonoBehaviour
 	States _state;
 	static string _property;
 	public string _pageText;
-	public static int _childDairyPagesFoundCount;
+	public static int _childDiaryPagesFoundCount;
 	static ScreenDarken.Actions _diaryAction;
 	bool _waitForButtonUp;
 	float _startTime;
@@ -60,7 +60,7 @@ public class Diary : MonoBehaviour
 		{
 			if (property.StartsWith("child_page") && !property.StartsWith("child_page_end"))
 			{
-				_childDairyPagesFoundCount++;
+				_childDiaryPagesFoundCount++;
 				World.SetAchievement("YOUR_ACHIEVEMENT_ID_1", 100d, false);
 				World.SetAchievement("YOUR_ACHIEVEMENT_ID_2", 0d, true);
 				World.SetAchievement("YOUR_ACHIEVEMENT_ID_3", 0d, true);

@@ -874,7 +874,7 @@ public class GameCamera : MonoBehaviour {
 		}
 
 		
-		House._directionalLightTransform.eulerAngles = House._directionaLightFlashEulerAngles;
+		House._directionalLightTransform.eulerAngles = House._directionalLightFlashEulerAngles;
 		_flashIntensity = Lightning._lightnings[settings - 1];
 		
 		Sounds.PlaySingleSound(Sounds._soundsSource, Sounds.GetRandomAudio("thunder"));
@@ -900,7 +900,7 @@ public class GameCamera : MonoBehaviour {
 		else {
 			_state = States.HOUSE;
 			
-			House._directionalLightTransform.eulerAngles = House._directionaLightDefaultEulerAngles;
+			House._directionalLightTransform.eulerAngles = House._directionalLightDefaultEulerAngles;
 			House._directionalLight.color = House._directionalLightDefaultColor;
 			House._directionalLight.intensity = House._directionalLightDefaultIntensity;
 

@@ -21,7 +21,7 @@ public class GroundSidePlanes : GroundSpacesBase
 			if (!fillWholeSpace)
 			{
 				List<HouseBuilder.RoomSegment> mergedRoomSegments = HouseBuilder.EnumerateMergedRoomSegmentsOnFloor(houseDesc, -floorCounter);
-				freeRoomSegments = HouseBuilder.SubstractSegmentLists(_undergroundSegment, mergedRoomSegments, true);
+				freeRoomSegments = HouseBuilder.SubtractSegmentLists(_undergroundSegment, mergedRoomSegments, true);
 			}
 			else
 			{

@@ -16,7 +16,7 @@ public class GroundTopPlanes : GroundSpacesBase
 		if (!fillWholeSpace)
 		{
 			List<HouseBuilder.RoomSegment> mergedRoomSegments = HouseBuilder.EnumerateMergedRoomSegmentsOnFloor(houseDesc, 0);
-			freeRoomSegments = HouseBuilder.SubstractSegmentLists(_undergroundSegment, mergedRoomSegments, true);
+			freeRoomSegments = HouseBuilder.SubtractSegmentLists(_undergroundSegment, mergedRoomSegments, true);
 		}
 		else
 		{	

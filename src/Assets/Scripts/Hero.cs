@@ -1427,22 +1427,22 @@ public class Hero : Personage
 							{
 								House._houseDesc[_currentRoom]._newPoltergeistToHero = false;
 								poltergeistIn = true;
-								float poltevid = UnityEngine.Random.value;
+								float randomValue = UnityEngine.Random.value;
 								if (_animatedPoltergeistDelayTime == -1 && 
-									House._animatedPoltergeistProbability[roomPoltergeist.name] >= poltevid)
+									House._animatedPoltergeistProbability[roomPoltergeist.name] >= randomValue)
 								{
 									_waitForAnimatedPoltergeistToPlay = true;
 									_animatedPoltergeistDelayTime = UnityEngine.Random.Range(0.0f, PoltergeistCommon._animatedPoltergeistsMaxDelayTime);
 									if (World._showConsoleHints)
 										World._console.AddLog("Animated poltergeist " + roomPoltergeist.name.ToUpper() + 
 											" will possibly be activated in " + (Mathf.Round(_animatedPoltergeistDelayTime * 100.0f) / 100.0f).ToString(World._culture) +
-											" seconds (rnd = " + (Mathf.Round(poltevid * 100.0f) / 100.0f).ToString(World._culture) + ").", false);
+											" seconds (rnd = " + (Mathf.Round(randomValue * 100.0f) / 100.0f).ToString(World._culture) + ").", false);
 								}
 								else
 								if (_animatedPoltergeistDelayTime == -1 && World._showConsoleHints)
 								{
 									World._console.AddLog("Animated poltergeist " + roomPoltergeist.name.ToUpper() + 
-									" was NOT activated (rnd = " + (Mathf.Round(poltevid * 100.0f) / 100.0f).ToString(World._culture) + ").", false);				
+									" was NOT activated (rnd = " + (Mathf.Round(randomValue * 100.0f) / 100.0f).ToString(World._culture) + ").", false);				
 								}
 							}
 						}

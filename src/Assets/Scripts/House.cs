@@ -48,8 +48,8 @@ public class House {
 	public static Dictionary<string, float> _enemyProbability;
 	public static Dictionary<string, float> _animatedPoltergeistProbability;
 	public static Transform _directionalLightTransform;
-	public static Vector3 _directionaLightDefaultEulerAngles;
-	public static Vector3 _directionaLightFlashEulerAngles;
+	public static Vector3 _directionalLightDefaultEulerAngles;
+	public static Vector3 _directionalLightFlashEulerAngles;
 	public static Light _directionalLight;
 	public static Color _directionalLightDefaultColor;
 	public static float _directionalLightDefaultIntensity;
@@ -165,19 +165,19 @@ public class House {
 	    for (int level = 2; level <= _maxLevel; level++) {
 	      int roomsMaxCount = Convert.ToInt32(World.GetSetting(World._settings, "roomsMaxCount" + level.ToString(World._culture), "roomsMaxCountDefault"), World._culture);
 	      
-	      int houseRandomSeedTyr = _houseRandomSeeds[1] + (level - 1) * 10 - 1;
+	      int houseRandomSeedTry = _houseRandomSeeds[1] + (level - 1) * 10 - 1;
 	      int maxRoomsCount = 0;
-	      int houseRandomSeed = houseRandomSeedTyr;
+	      int houseRandomSeed = houseRandomSeedTry;
 	      List<Room> houseDesc = new List<Room>();
 	      for (int j = 0; j < 10; j++) {
 	        if (houseDesc.Count == roomsMaxCount) {
 	          break;
 	        }
-	        houseRandomSeedTyr++;
-	        houseDesc = HouseBuilder.CreateRandomHouseDesc(level, roomsMaxCount, 0, houseRandomSeedTyr);
+	        houseRandomSeedTry++;
+	        houseDesc = HouseBuilder.CreateRandomHouseDesc(level, roomsMaxCount, 0, houseRandomSeedTry);
 	        if (houseDesc.Count == roomsMaxCount || houseDesc.Count > maxRoomsCount) {
 	          maxRoomsCount = houseDesc.Count;
-	          houseRandomSeed = houseRandomSeedTyr;
+	          houseRandomSeed = houseRandomSeedTry;
 	        }
 	      }
 	      _houseRandomSeeds[level] = houseRandomSeed;
@@ -643,10 +643,10 @@ public class House {
 	        _directionalLightTransform.position = new Vector3(0, 28.51505f, -19.75331f);
 	        Vector3 eulerAngles = new Vector3(54.23063f, 186.4083f, 145.5269f);
 			_directionalLightTransform.eulerAngles = eulerAngles;
-			_directionaLightDefaultEulerAngles = eulerAngles;
+			_directionalLightDefaultEulerAngles = eulerAngles;
 			eulerAngles = new Vector3(50.32423f, 8.589065f, 334.9316f);
 			_directionalLightTransform.eulerAngles = eulerAngles;
-			_directionaLightFlashEulerAngles = eulerAngles;
+			_directionalLightFlashEulerAngles = eulerAngles;
 			_directionalLight = directionalLightObject.AddComponent<Light>();
 			_directionalLight.type = LightType.Directional;
 			Color directionalLightColor = new Color(5f / 255f, 17f / 255f, 22f / 255f);

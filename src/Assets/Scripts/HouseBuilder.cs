@@ -71,17 +71,17 @@ public class HouseBuilder {
 
       // Choose "towards room" (it should have free ladder).
       var freeLaddersRooms = GetRoomsWithoutLadders(houseDesc);
-      int towRoom;
+      int towardsRoom;
       if (freeLaddersRooms.Count>0) {
         int rand = _houseRandom.Next(0, freeLaddersRooms.Count);
-        towRoom = freeLaddersRooms[rand];
+        towardsRoom = freeLaddersRooms[rand];
         freeLaddersRooms.RemoveAt(rand);
       } else {
-        towRoom = _houseRandom.Next(0, houseDesc.Count);
+        towardsRoom = _houseRandom.Next(0, houseDesc.Count);
       }
 
       // Create random part of house (room + random free connection (left, right, top of bottom) + random prob).
-      BuildRoom newRoomParams = CreateRandomRoom(houseDesc, towRoom);
+      BuildRoom newRoomParams = CreateRandomRoom(houseDesc, towardsRoom);
 
       // Check that there is enough space for the new room, otherwise try once more from another room.
       bool spaceFound = false;
@@ -89,15 +89,15 @@ public class HouseBuilder {
         spaceFound = true;
       } else if (freeLaddersRooms.Count>0) {
         int rand = _houseRandom.Next(0, freeLaddersRooms.Count);
-        towRoom = freeLaddersRooms[rand];
+        towardsRoom = freeLaddersRooms[rand];
         freeLaddersRooms.RemoveAt(rand);
-        newRoomParams = CreateRandomRoom(houseDesc, towRoom);
+        newRoomParams = CreateRandomRoom(houseDesc, towardsRoom);
         if (CheckSpareSpace(houseDesc, newRoomParams.x, newRoomParams.floor, newRoomParams.type)) {
           spaceFound = true;
         }
       } else if (houseDesc.Count >= 2) {
-        towRoom = _houseRandom.Next(1, houseDesc.Count);
-        newRoomParams = CreateRandomRoom(houseDesc, towRoom);
+        towardsRoom = _houseRandom.Next(1, houseDesc.Count);
+        newRoomParams = CreateRandomRoom(houseDesc, towardsRoom);
         if (CheckSpareSpace(houseDesc, newRoomParams.x, newRoomParams.floor, newRoomParams.type)) {
           spaceFound = true;
         }
@@ -119,20 +119,20 @@ public class HouseBuilder {
           houseDesc.Add(new Room(newRoomParams.type, newRoomParams.x, newRoomParams.floor, string.Empty));
           switch (newRoomParams.dir) {
             case 0:
-              houseDesc[houseDesc.Count-1]._bottomNeighbours[newRoomParams.newPoint] = towRoom;
-              houseDesc[towRoom]._topNeighbours[newRoomParams.initPoint] = houseDesc.Count-1;
+              houseDesc[houseDesc.Count-1]._bottomNeighbours[newRoomParams.newPoint] = towardsRoom;
+              houseDesc[towardsRoom]._topNeighbours[newRoomParams.initPoint] = houseDesc.Count-1;
               break;
             case 1:
-              houseDesc[houseDesc.Count-1]._leftNeighbour = towRoom;
-              houseDesc[towRoom]._rightNeighbour = houseDesc.Count-1;
+              houseDesc[houseDesc.Count-1]._leftNeighbour = towardsRoom;
+              houseDesc[towardsRoom]._rightNeighbour = houseDesc.Count-1;
               break;
             case 2:
-              houseDesc[houseDesc.Count-1]._topNeighbours[newRoomParams.newPoint] = towRoom;
-              houseDesc[towRoom]._bottomNeighbours[newRoomParams.initPoint] = houseDesc.Count-1;
+              houseDesc[houseDesc.Count-1]._topNeighbours[newRoomParams.newPoint] = towardsRoom;
+              houseDesc[towardsRoom]._bottomNeighbours[newRoomParams.initPoint] = houseDesc.Count-1;
               break;
             case 3:
-              houseDesc[houseDesc.Count-1]._rightNeighbour = towRoom;
-              houseDesc[towRoom]._leftNeighbour = houseDesc.Count-1;
+              houseDesc[houseDesc.Count-1]._rightNeighbour = towardsRoom;
+              houseDesc[towardsRoom]._leftNeighbour = houseDesc.Count-1;
               break;
           }
         }
@@ -729,9 +729,9 @@ public class HouseBuilder {
       houseDesc[room]._poltergeistObjects.activeVisibility._renderer = poltergeist.renderer;
       if (roomInteriorSign == "s1") {
         GameObject lightObj = poltergeistTr.GetChild(0).gameObject;
-        Light litasss = lightObj.AddComponent<Light>();
-        litasss.range = 1f;
-        litasss.color = new Color(0.4627451f, 0.03137255f, 0.03137255f);
+        Light light = lightObj.AddComponent<Light>();
+        light.range = 1f;
+        light.color = new Color(0.4627451f, 0.03137255f, 0.03137255f);
       } else {
         houseDesc[room]._poltergeistObjects.activeVisibility.SetAlphaImmediate(Visibility.Layers.LAYER_WORLD, 0.0f);
         if (roomInteriorSign == "b2") {
@@ -812,11 +812,11 @@ public class HouseBuilder {
     return boundingBox;
   }
 
-  public static List<RoomSegment> SubstractSegmentLists(List<RoomSegment> s1, List<RoomSegment> s2, bool cut=true) {
+  public static List<RoomSegment> SubtractSegmentLists(List<RoomSegment> s1, List<RoomSegment> s2, bool cut=true) {
     List<RoomSegment> s = new List<RoomSegment>(s1);
     for (int i=0; i<s.Count; i++) {
       for (int j=0; j<s2.Count; j++) {
-        List<RoomSegment> result = SubstractSegments(s[i], s2[j], cut);
+        List<RoomSegment> result = SubtractSegments(s[i], s2[j], cut);
         if (result.Count == 1 
           && result[0].x1 == s[i].x1 
           && result[0].x2 == s[i].x2 
@@ -834,7 +834,7 @@ public class HouseBuilder {
     return s;
   }
 
-  private static List<RoomSegment> SubstractSegments(RoomSegment s1, RoomSegment s2, bool cutFlag=true) {
+  private static List<RoomSegment> SubtractSegments(RoomSegment s1, RoomSegment s2, bool cutFlag=true) {
 
     List<RoomSegment> segments = new List<RoomSegment>();
     if (SegmentsIntersect(s1, s2)) {
@@ -1003,7 +1003,7 @@ public class HouseBuilder {
     List<List<RoomSegment>> floors = EnumerateFloors(houseDesc);
     List<List<RoomSegment>> attics = EnumerateAttics(houseDesc);
     for (int i=0; i<attics.Count; i++) {
-      floors[i] = SubstractSegmentLists(floors[i], attics[i]);
+      floors[i] = SubtractSegmentLists(floors[i], attics[i]);
     }
 
     return floors;
@@ -1013,12 +1013,12 @@ public class HouseBuilder {
     List<List<RoomSegment>> floors = EnumerateFloors(houseDesc);
     
     for (int i=0; i<(floors.Count-1); i++) {
-      floors[i] = SubstractSegmentLists(floors[i], floors[i+1]);
+      floors[i] = SubtractSegmentLists(floors[i], floors[i+1]);
     }
 
     List<List<RoomSegment>> attics = EnumerateAttics(houseDesc);
     for (int i=0; i<attics.Count; i++) {
-      floors[i] = SubstractSegmentLists(floors[i], attics[i], false);
+      floors[i] = SubtractSegmentLists(floors[i], attics[i], false);
     }
 
     List<RoomSegment> roofs = new List<RoomSegment>();
@@ -1064,7 +1064,7 @@ public class HouseBuilder {
     List<List<RoomSegment>> floors = EnumerateFloors(houseDesc);
     List<List<RoomSegment>> floorsApartAttics = EnumerateFloorsExceptAttics(houseDesc);
     for (int i=floors.Count-1; i>0; i--) {
-      floors[i] = SubstractSegmentLists(floors[i], floorsApartAttics[i-1]);
+      floors[i] = SubtractSegmentLists(floors[i], floorsApartAttics[i-1]);
     }
 
     List<RoomSegment> bottomFloors = new List<RoomSegment>();
@@ -1169,10 +1169,10 @@ public class HouseBuilder {
 
   public static int GetRandomNonIsolatedRoom(List<Room> houseDesc) {
     HouseBuilder.SetRoomsIsolation(houseDesc, 0);
-    int rr = UnityEngine.Random.Range(0, houseDesc.Count);
+    int randomRoom = UnityEngine.Random.Range(0, houseDesc.Count);
     int shifted;
     for(int i=0; i<houseDesc.Count; i++) {
-      shifted = (rr+i)%houseDesc.Count;
+      shifted = (randomRoom+i)%houseDesc.Count;
       if (!houseDesc[shifted]._isolated) {
         return shifted;
       }
@@ -1301,9 +1301,9 @@ public class HouseBuilder {
       houseDesc = new List<Room>();
       using (StringReader lineReader = new StringReader(fileContents)) {
 
-        string hmm = lineReader.ReadLine();
-        string hmm2 = lineReader.ReadLine();
-        House.SetLevel(hmm, hmm2);
+        string propertiesStr = lineReader.ReadLine();
+        string poltergeistsSettingsStr = lineReader.ReadLine();
+        House.SetLevel(propertiesStr, poltergeistsSettingsStr);
 
         string inputLine;
         while ((inputLine = lineReader.ReadLine()) != null) {
