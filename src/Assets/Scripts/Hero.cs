@@ -279,7 +279,7 @@ public class Hero : Personage
 			if (World._state == World.States.HOUSE)
 			{
 	            _posX = House._houseDesc[_currentRoom]._x + _startRoomX;
-	            _posY = (float)House._houseDesc[_currentRoom]._floor * _floorHeight + _heightOverFloor;
+	            _posY = House._houseDesc[_currentRoom]._floor * _floorHeight + _heightOverFloor;
 			}
             else
 	        if (World._state == World.States.CORRIDOR)
@@ -339,7 +339,7 @@ public class Hero : Personage
 		{		
 			_currentRoom = 0;
 	        _posX = House._houseDesc[_currentRoom]._x + _startRoomX;
-	        _posY = (float)House._houseDesc[_currentRoom]._floor * _floorHeight + _heightOverFloor;
+	        _posY = House._houseDesc[_currentRoom]._floor * _floorHeight + _heightOverFloor;
 	        _posZ = _defaultHouseDepth;
 			ChangeCurrentRoom(0);			
 			_light.cullingMask = -1;
@@ -384,7 +384,7 @@ public class Hero : Personage
 				HeroWakeUp heroWakeUp = _actionObject.AddComponent<HeroWakeUp>();
 				heroWakeUp._awakenHero = this;
 				heroWakeUp._layer = _heroObject.layer;
-				heroWakeUp._roomPosition = new Vector3(House._houseDesc[_currentRoom]._x, (float)House._houseDesc[_currentRoom]._floor * _floorHeight, 0.0f);
+				heroWakeUp._roomPosition = new Vector3(House._houseDesc[_currentRoom]._x, House._houseDesc[_currentRoom]._floor * _floorHeight, 0.0f);
 				SetAlphaImmediate(Visibility.Layers.LAYER_AI, 0.0f);
 				_visState = Visibility.VisibilityStates.STABLE;
 				_state = Hero.States.WAKE_UP;
@@ -532,7 +532,7 @@ public class Hero : Personage
 		_invisibleActiveRoomPortal = PortalCommon.GetActivePortalInRoom(_currentRoom);
         _portalRoomTime = 0.0f;
         if (_invisibleActiveRoomPortal != -1)
-			_portalAppearsInRoomTime = (float)UnityEngine.Random.Range(House._portalAppearsInRoomTimeMin, House._portalAppearsInRoomTimeMax);
+			_portalAppearsInRoomTime = UnityEngine.Random.Range(House._portalAppearsInRoomTimeMin, House._portalAppearsInRoomTimeMax);
 		int previousPortal = PortalCommon.GetActivePortalInRoom(_previousRoom);
 		if (previousPortal != -1)
 			PortalCommon._portalScripts[previousPortal].SwitchOnDisappear();
@@ -1366,7 +1366,7 @@ public class Hero : Personage
 			{
 				_clockIsNear = true;
 				_nearClockPos = new Vector3(House._houseDesc[_currentRoom]._x + RoomCommon.GetRoomProperties(_currentRoom).clockX,
-					(float)House._houseDesc[_currentRoom]._floor * _floorHeight, RoomCommon.GetRoomProperties(_currentRoom).clockZ);
+					House._houseDesc[_currentRoom]._floor * _floorHeight, RoomCommon.GetRoomProperties(_currentRoom).clockZ);
 				if (_hidePlaceIsNear)
 				{
 					House._houseDesc[_currentRoom].ChangeInteriorObjectSelection(_currentActiveInteriorObject);
@@ -1732,7 +1732,7 @@ public class Hero : Personage
 		}
 		else
 		{
-			_climbStartY = (float)House._houseDesc[_currentRoom].Height() + (float)_floorHeight + _heightOverFloor;
+			_climbStartY = House._houseDesc[_currentRoom].Height() + _floorHeight + _heightOverFloor;
 			_ladderPosY = _climbStartY - _floorHeight;
 			_climbLadderTime = (_climbStartY - _posY) / _climbLadderSpeed;
 			if (World._crossFadeAnimation)
@@ -2020,8 +2020,7 @@ public class Hero : Personage
 		if (Sounds._mainBgSource.clip == Sounds._houseAudio.clip && Sounds._mainBgSource.volume != Sounds._houseAudio.volume && 
 			Sounds._mainBgFadeVolume != Sounds._houseAudio.volume)
 		{
-			float aftervolume = Sounds._houseAudio.volume;
-			Sounds.FadeMainBgSource(aftervolume, new Sounds.Audio());
+			Sounds.FadeMainBgSource(Sounds._houseAudio.volume, new Sounds.Audio());
 		}
 	}
 	
@@ -2063,7 +2062,7 @@ public class Hero : Personage
 	{		
 		_horDir = 1;
 		_posX = House._houseDesc[room]._x + House._houseDesc[room].Width() / 2.0f;
-        _posY = (float)House._houseDesc[room]._floor * _floorHeight + _heightOverFloor;
+        _posY = House._houseDesc[room]._floor * _floorHeight + _heightOverFloor;
         _posZ = _defaultHouseDepth;
 		_transform.position = new Vector3(_posX, _posY, _posZ);
         _transform.localScale = new Vector3(_horDir, 1.0f, 1.0f);
@@ -2673,12 +2672,12 @@ public class Hero : Personage
 					roomBgHum = Sounds._commonAudio["forest_crickets_hum"];
 				}
 				else
-				if (House._houseDesc[_currentRoom]._interiorSign == "ub2" && ((int)House._houseDesc[_currentRoom]._stage >= (int)RoomCommon.Stages.MEDIUM))
+				if (House._houseDesc[_currentRoom]._interiorSign == "ub2" && House._houseDesc[_currentRoom]._stage >= RoomCommon.Stages.MEDIUM)
 				{
 					roomBgHum = Sounds._audio["bathroom_hum"];
 				}
 				else
-				if (House._houseDesc[_currentRoom]._interiorSign == "us2" && ((int)House._houseDesc[_currentRoom]._stage >= (int)RoomCommon.Stages.MEDIUM))
+				if (House._houseDesc[_currentRoom]._interiorSign == "us2" && House._houseDesc[_currentRoom]._stage >= RoomCommon.Stages.MEDIUM)
 				{
 					roomBgHum = Sounds._audio["ventilator_hum"];
 				}

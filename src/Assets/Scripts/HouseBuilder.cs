@@ -598,7 +598,7 @@ public class HouseBuilder {
         roofObject.transform.parent = objRoofs.transform;
         roofObject.layer = LayerMask.NameToLayer("Roof");
         roofObject.renderer.receiveShadows = roofObject.renderer.castShadows = false;
-        int fullSegmentsCount = Mathf.FloorToInt(houseWidth / (float)_bigRoofWidth) - 1;
+        int fullSegmentsCount = Mathf.FloorToInt(houseWidth / _bigRoofWidth) - 1;
         int lastSegmentWidth = houseWidth % 8;
         if (lastSegmentWidth==0) {
           fullSegmentsCount -= 1;
@@ -674,7 +674,7 @@ public class HouseBuilder {
                                   new Vector3(bottomFloors[i].x1, bottomFloors[i].floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
         bottomObject.transform.parent = objBottomFloors.transform;
         bottomObject.renderer.receiveShadows = bottomObject.renderer.castShadows = false;
-        int fullSegmentsCount = Mathf.FloorToInt(houseWidth / (float)_bigBottomFloorWidth) - 1;
+        int fullSegmentsCount = Mathf.FloorToInt(houseWidth / _bigBottomFloorWidth) - 1;
         int lastSegmentWidth = houseWidth % 8;
         if (lastSegmentWidth==0) {
           fullSegmentsCount -= 1;
@@ -764,7 +764,7 @@ public class HouseBuilder {
   // Compares the given segment with the list of rooms. Returns true if there is enough space for a new room.
   public static bool CheckSpareSpace(List<Room> rooms, float x, int floor, int type, int roomToExclude=-1) {
 
-    float roomX1 = (float)x+1f/1000;
+    float roomX1 = x+1f/1000;
     float roomX2;
     if (type == 0) {
       roomX2 = x+_smallRoomWidth-1f/1000;

@@ -310,13 +310,13 @@ public class Room
     //LOW_DETAIL, MEDIUM_DETAIL, HIGH_DETAIL, FULL_DETAIL
     public Vector3 Begin()
 	{
-		return new Vector3(_x, _floor*2.5f, 3);
+		return new Vector3(_x, _floor * HouseBuilder._roomHeight, 3);
 	}
 
 	public float Width()
 	{
-		if(_type == 0) return 3;
-		else return 6;
+		if(_type == 0) return HouseBuilder._smallRoomWidth;
+		else return HouseBuilder._bigRoomWidth;
 	}
 
 	public float Middle()
@@ -326,7 +326,7 @@ public class Room
 
 	public float Height()
 	{
-		return _floor * 2.5f;
+		return _floor * HouseBuilder._roomHeight;
 	}
 	
 	public float ConnectPoint(int num)
@@ -390,16 +390,16 @@ public class Room
 
     public bool ChangePoltergeistState (bool state, bool includeAnimated = false)
     {
-        if (_interiorSign == "s1" && (int)_stage >= (int)RoomCommon.Stages.HIGH || 
-            _interiorSign == "s2" && (int)_stage >= (int)RoomCommon.Stages.HIGH || 
-            _interiorSign == "s3" && (int)_stage >= (int)RoomCommon.Stages.HIGH || 
-            _interiorSign == "b2" && (int)_stage >= (int)RoomCommon.Stages.HIGH || 
-            _interiorSign == "b5" && (int)_stage >= (int)RoomCommon.Stages.MEDIUM || 
-            _interiorSign == "us1" && (int)_stage >= (int)RoomCommon.Stages.HIGH || 
-            _interiorSign == "us2" && (int)_stage >= (int)RoomCommon.Stages.FULL ||
-            _interiorSign == "ub1"  && (int)_stage >= (int)RoomCommon.Stages.HIGH ||
-            _interiorSign == "ub2" && (int)_stage >= (int)RoomCommon.Stages.HIGH ||
-            _interiorSign == "ub3"  && (int)_stage >= (int)RoomCommon.Stages.HIGH
+        if (_interiorSign == "s1" && _stage >= RoomCommon.Stages.HIGH || 
+            _interiorSign == "s2" && _stage >= RoomCommon.Stages.HIGH || 
+            _interiorSign == "s3" && _stage >= RoomCommon.Stages.HIGH || 
+            _interiorSign == "b2" && _stage >= RoomCommon.Stages.HIGH || 
+            _interiorSign == "b5" && _stage >= RoomCommon.Stages.MEDIUM || 
+            _interiorSign == "us1" && _stage >= RoomCommon.Stages.HIGH || 
+            _interiorSign == "us2" && _stage >= RoomCommon.Stages.FULL ||
+            _interiorSign == "ub1"  && _stage >= RoomCommon.Stages.HIGH ||
+            _interiorSign == "ub2" && _stage >= RoomCommon.Stages.HIGH ||
+            _interiorSign == "ub3"  && _stage >= RoomCommon.Stages.HIGH
         )
         {
             if (_poltergeistObjects.animated == includeAnimated)
@@ -644,9 +644,9 @@ public class Room
 
         _interiorStageObjects = new InteriorStageObjects();
         _interiorStageObjects.objects = new Dictionary<RoomCommon.Stages, GameObject>();
-        _interiorStageObjects.objects[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.MEDIUM)), new Vector3(_x, _floor * 2.5f, 0), World._mostlyUsedQuaternion) as GameObject;
-        _interiorStageObjects.objects[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.HIGH)), new Vector3(_x, _floor * 2.5f, 0), World._mostlyUsedQuaternion) as GameObject;
-        _interiorStageObjects.objects[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.LOW)), new Vector3(_x, _floor * 2.5f, 0), World._mostlyUsedQuaternion) as GameObject;
+        _interiorStageObjects.objects[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.MEDIUM)), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._mostlyUsedQuaternion) as GameObject;
+        _interiorStageObjects.objects[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.HIGH)), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._mostlyUsedQuaternion) as GameObject;
+        _interiorStageObjects.objects[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.LOW)), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._mostlyUsedQuaternion) as GameObject;
         _interiorStageObjects.objects[RoomCommon.Stages.MEDIUM].layer = _interiorStageObjects.objects[RoomCommon.Stages.FULL].layer = _interiorStageObjects.objects[RoomCommon.Stages.HIGH].layer = _layer;
         _interiorStageObjects.objects[RoomCommon.Stages.MEDIUM].name = "interior_medium_" + index.ToString(World._culture);
         _interiorStageObjects.objects[RoomCommon.Stages.HIGH].name = "interior_high_" + index.ToString(World._culture);
@@ -671,12 +671,12 @@ public class Room
 
         if (_interiorSign == "b1")
         {
-            _interiorStageObjects.specialObject = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(_x, _floor * 2.5f, 0), World._mostlyUsedQuaternion) as GameObject;
+            _interiorStageObjects.specialObject = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._mostlyUsedQuaternion) as GameObject;
             _interiorStageObjects.specialObject.name = "bird_" + index.ToString(World._culture);
         }
         else if (_interiorSign == "s3")
         {
-            _interiorStageObjects.specialObject = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(_x, _floor * 2.5f, 0), World._mostlyUsedQuaternion) as GameObject;
+            _interiorStageObjects.specialObject = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._mostlyUsedQuaternion) as GameObject;
             _interiorStageObjects.specialObject.name = "radio_" + index.ToString(World._culture);
         }
         // only for exterior view !
@@ -782,7 +782,7 @@ public class Room
     {
         _clock = new Clock();
 
-        Vector3 clockPosition = new Vector3(_x + RoomCommon._roomSignProperties[_interiorSign].clockX, _floor * 2.5f, RoomCommon._roomSignProperties[_interiorSign].clockZ);
+        Vector3 clockPosition = new Vector3(_x + RoomCommon._roomSignProperties[_interiorSign].clockX, _floor * HouseBuilder._roomHeight, RoomCommon._roomSignProperties[_interiorSign].clockZ);
         _clock.clockObject = UnityEngine.Object.Instantiate(House._originals["clock"], clockPosition, World._mostlyUsedQuaternion) as GameObject;
         _clock.selectionObject = UnityEngine.Object.Instantiate(House._originals["clock_selection"], clockPosition, World._mostlyUsedQuaternion) as GameObject;
 

@@ -104,7 +104,7 @@ public class RoomCommon
                 roomProperties.poltergeist.startX = Convert.ToSingle(settings[xmlTag + "_poltergeist_start_x"], World._culture);
                 roomProperties.poltergeist.endX = Convert.ToSingle(settings[xmlTag + "_poltergeist_end_x"], World._culture);
                 roomProperties.poltergeist.stage = (Stages)Convert.ToInt32(settings[xmlTag + "_poltergeist_stage"], World._culture);
-                House._animatedPoltergeistProbability[poltergeistName] = (float)roomProperties.poltergeist.probability / 100f;
+                House._animatedPoltergeistProbability[poltergeistName] = roomProperties.poltergeist.probability / 100f;
             }
             roomProperties.clockX = Convert.ToSingle(World.GetSetting(settings, xmlTag + "_clock_x", "droom_clock_x"), World._culture);
             roomProperties.clockZ = Convert.ToSingle(World.GetSetting(settings, xmlTag + "_clock_z", "droom_clock_z"), World._culture);

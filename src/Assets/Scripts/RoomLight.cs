@@ -59,7 +59,7 @@ public class RoomLight
 
 					// Interior music
 					if (World._hero._newRoom && Sounds._musicDeviceSource == null && Sounds._onceBgSource == null &&
-					    (int)House._houseDesc [room]._stage >= (int)RoomCommon.Stages.HIGH) {
+					    House._houseDesc [room]._stage >= RoomCommon.Stages.HIGH) {
 
 						if ((House._houseDesc [room]._interiorSign == "b4" || House._houseDesc [room]._interiorSign == "s3") &&
 						    Random.value <= 0.3f) {
@@ -204,7 +204,7 @@ public class RoomLight
 				World._hero._nextRepairLightAudio = Sounds.GetRandomAudio("repair_light", World._hero._nextRepairLightAudio.clip);
 			}
 
-			float threshold = (float)House._houseDesc[room]._lightHealth / 100;
+			float threshold = House._houseDesc[room]._lightHealth / 100;
 
 			if (!World._simplifiedShaders) {
 				if (threshold > 1)
@@ -310,7 +310,7 @@ public class RoomLight
 		Transform transform = sparksPlane.transform;
 
 		transform.position = new Vector3 (House._houseDesc [room]._x + House._houseDesc [room].Width () * 0.5f,
-			House._houseDesc [room]._floor * 2.5f, 1.5f);
+			House._houseDesc [room]._floor * HouseBuilder._roomHeight, 1.5f);
 		transform.localScale = new Vector3 (House._houseDesc [room].Width () * 0.1f, 0.1f, 0.3f);
 		transform.parent = HouseBuilder._lightsTransform;
 

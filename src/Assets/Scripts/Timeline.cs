@@ -512,7 +512,7 @@ public class Timeline : GUIBase
     protected override void UpdateSizes()
     {
         _scaleY *= _flyScale;
-        float coef = ((float)Screen.height / _originalBackgroundHeight) * _flyScale;
+        float coef = Screen.height / _originalBackgroundHeight * _flyScale;
 
         _backgroundTextureSize.x = _scaleY * _originalBackgroundWidth;
         _backgroundTextureSize.y = _scaleY * _originalBackgroundHeight;
