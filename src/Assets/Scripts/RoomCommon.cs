@@ -57,15 +57,15 @@ public class RoomCommon
     public static void ReadRoomsSettings()
     {
         Dictionary<string, string> settings = new Dictionary<string, string>();
-        World.ReadSettings("rooms/" + "rooms", settings);
+        World.ReadSettings("rooms/rooms", settings);
 
-        string[] doorSigns = { "b1", "b2", "b3", "b4", "b5", "b6", "b7", "s1", "s2", "s3", "s4", "s5", "s6", "s7", "s8", "ub1", "ub2", "ub3", "ub4", "us1", "us2", "us3", "us4" };
+        string[] roomSigns = { "b1", "b2", "b3", "b4", "b5", "b6", "b7", "s1", "s2", "s3", "s4", "s5", "s6", "s7", "s8", "ub1", "ub2", "ub3", "ub4", "us1", "us2", "us3", "us4" };
 
         _roomSignProperties = new Dictionary<string, Properties>();
 
         House._animatedPoltergeistProbability = new Dictionary<string, float>();
 
-        foreach (string sign in doorSigns)
+        foreach (string sign in roomSigns)
         {
             string xmlTag = XmlTagString(sign);
             Properties roomProperties = new Properties();
@@ -81,17 +81,17 @@ public class RoomCommon
             roomProperties.interiorProbability.Add(Stages.MEDIUM, Convert.ToSingle(World.GetSetting(settings, xmlTag + "_stage_high_probability", "droom_stage_high_probability"), World._culture) / 100f);
             roomProperties.empty = Convert.ToBoolean(World.GetSetting(settings, xmlTag + "_empty", "droom_empty"), World._culture);
             roomProperties.hidePlaces = new Dictionary<string, InteriorObject>();
-            string doorName = string.Empty;
+            string hidePlaceName = string.Empty;
             int hideNumber = 1;
-            while (settings.TryGetValue(xmlTag + "_hide" + hideNumber + "_name", out doorName) == true)
+            while (settings.TryGetValue(xmlTag + "_hide" + hideNumber + "_name", out hidePlaceName) == true)
             {
-                InteriorObject ho = new InteriorObject();
-                ho.startX = Convert.ToSingle(settings[xmlTag + "_hide" + hideNumber + "_start_x"], World._culture);
-                ho.endX = Convert.ToSingle(settings[xmlTag + "_hide" + hideNumber + "_end_x"], World._culture);
-                ho.hideType = settings[xmlTag + "_hide" + hideNumber + "_type"];
-                ho.stage = (Stages)Convert.ToInt32(settings[xmlTag + "_hide" + hideNumber + "_stage"], World._culture);
-                ho.selectionPrefab = settings[xmlTag + "_hide" + hideNumber + "_selection_prefab"];
-                roomProperties.hidePlaces[doorName] = ho;
+                InteriorObject hidePlace = new InteriorObject();
+                hidePlace.startX = Convert.ToSingle(settings[xmlTag + "_hide" + hideNumber + "_start_x"], World._culture);
+                hidePlace.endX = Convert.ToSingle(settings[xmlTag + "_hide" + hideNumber + "_end_x"], World._culture);
+                hidePlace.hideType = settings[xmlTag + "_hide" + hideNumber + "_type"];
+                hidePlace.stage = (Stages)Convert.ToInt32(settings[xmlTag + "_hide" + hideNumber + "_stage"], World._culture);
+                hidePlace.selectionPrefab = settings[xmlTag + "_hide" + hideNumber + "_selection_prefab"];
+                roomProperties.hidePlaces[hidePlaceName] = hidePlace;
                 hideNumber++;
             }
             roomProperties.poltergeist = new Poltergeist();
@@ -146,6 +146,6 @@ public class RoomCommon
 
     private static string XmlTagString(string sign)
     {
-        return sign.Insert((sign.Length - 1), "room");
+        return sign.Insert(sign.Length - 1, "room");
     }
 }

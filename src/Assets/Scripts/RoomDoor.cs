@@ -5,7 +5,7 @@ public class RoomDoor
 {
     #region Variables
     public static float _transferDoorProbability = 0f;
-    private static bool _transferDoorShaked;
+    private static bool _transferDoorShaken;
     #endregion
 
     #region Functions
@@ -25,7 +25,7 @@ public class RoomDoor
         if (House._houseDesc[room]._doorHealth == 0f)
         {
             Sounds.PlayContinuousSound(World._hero._audioSource, Sounds._audio["repair_door"], false, true);
-            _transferDoorShaked = false;
+            _transferDoorShaken = false;
             if (House._transferDoorsEnabled && House._houseDesc[room]._doorTransferTime <= 0f && Random.value <= _transferDoorProbability)
             {
                 House._houseDesc[room]._doorTransferTime = Random.Range(20f, 40f);
@@ -42,16 +42,16 @@ public class RoomDoor
                     World._hero.BreakOpeningDoor(true);
                     World._console.AddLog("Event OPEN_TRANSFER_DOOR has occured.");
                     TimeEvent.PlayOnEvent("open_transfer_door");
-                    TimeEvent.EventCount tmpec = TimeEvent._runEventCount["open_transfer_door"];
-                    tmpec.count++;
-                    TimeEvent._runEventCount["open_transfer_door"] = tmpec;
+                    TimeEvent.EventCount ec = TimeEvent._runEventCount["open_transfer_door"];
+                    ec.count++;
+                    TimeEvent._runEventCount["open_transfer_door"] = ec;
                     World._gameCamera._shake = false;
                     return -1;
                 }
             }
-            else if (House._houseDesc[room]._doorHealth >= 25f && !_transferDoorShaked)
+            else if (House._houseDesc[room]._doorHealth >= 25f && !_transferDoorShaken)
             {
-                _transferDoorShaked = true;
+                _transferDoorShaken = true;
                 World._gameCamera.SwitchOnShake(0.7f, 0.05f, 0.4f, 0.1f, 0.15f);
                 Sounds.PlaySingleSound(Sounds._soundsSource, Sounds._audio["portal_open"]);
             }
@@ -142,14 +142,14 @@ public class RoomDoor
         }
         else
         {
-            List<HouseBuilder.RoomPoint> rps = PathFinding.FindFloorPath(houseDesc, room);
-            if (rps.Count >= 4)
+            List<HouseBuilder.RoomPoint> floorPath = PathFinding.FindFloorPath(houseDesc, room);
+            if (floorPath.Count >= 4)
             {
                 float heroPosRoomX = World._hero._posX - houseDesc[World._hero._currentRoom]._x;
-                int pathIndex = PathFinding.FindPathIndexByRoom(new HouseBuilder.RoomPoint(room, 0f), rps);
+                int pathIndex = PathFinding.FindPathIndexByRoom(new HouseBuilder.RoomPoint(room, 0f), floorPath);
                 if (pathIndex >= 2)
                 {
-                    int closeBeforeRoom = rps[pathIndex - 1].room;
+                    int closeBeforeRoom = floorPath[pathIndex - 1].room;
                     if (World._hero._currentRoom == closeBeforeRoom && heroPosRoomX >= 0.8f || (World._hero._currentRoom == houseDesc[closeBeforeRoom]._leftNeighbour && heroPosRoomX <= houseDesc[World._hero._currentRoom].Width() - 0.8f || (World._hero._currentRoom != closeBeforeRoom && World._hero._currentRoom != houseDesc[closeBeforeRoom]._leftNeighbour)))
                     {
                         CloseDoor(closeBeforeRoom);
@@ -162,9 +162,9 @@ public class RoomDoor
                         CloseDoor(room);
                     }
                 }
-                if (pathIndex <= rps.Count - 3)
+                if (pathIndex <= floorPath.Count - 3)
                 {
-                    int closeAfterRoom = rps[pathIndex + 2].room;
+                    int closeAfterRoom = floorPath[pathIndex + 2].room;
                     if (World._hero._currentRoom == closeAfterRoom && heroPosRoomX <= houseDesc[World._hero._currentRoom].Width() - 0.8f || (World._hero._currentRoom == houseDesc[closeAfterRoom]._rightNeighbour && heroPosRoomX >= 0.8f || (World._hero._currentRoom != closeAfterRoom && World._hero._currentRoom != houseDesc[closeAfterRoom]._rightNeighbour)))
                     {
                         CloseDoor(closeAfterRoom);
@@ -228,8 +228,7 @@ public class RoomDoor
             }
             else
             {
-                float randomDecide = Random.value;
-                if (randomDecide <= 0.5f)
+                if (Random.value <= 0.5f)
                 {
                     if (heroPosRoomX >= 0.8f && CloseDoor(World._hero._currentRoom))
                     {

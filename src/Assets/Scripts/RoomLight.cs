@@ -215,8 +215,8 @@ public class RoomLight
 
 				if (threshold > 0.95f)
 					threshold = 0.95f;
-				else if (threshold < _twinklePauseTimeConst)
-					threshold = _twinklePauseTimeConst;
+				else if (threshold < 0.05f)
+					threshold = 0.05f;
 
 				House._hud._sandClockMaterial.SetFloat ("_Cutoff", threshold);
 				House._hud._sandClockMaterialDown.SetFloat ("_Cutoff", 1f - threshold);
@@ -237,7 +237,7 @@ public class RoomLight
 				House._hud._sandClockMaterial.SetFloat ("_Threshold", 0f);
 			else {
 
-				House._hud._sandClockMaterial.SetFloat ("_Cutoff", _twinklePauseTimeConst);
+				House._hud._sandClockMaterial.SetFloat ("_Cutoff", 0.05f);
 				House._hud._sandClockMaterialDown.SetFloat ("_Cutoff", 0.95f);
 			}
 
