@@ -43,11 +43,9 @@ public class HeroWakeUp : MonoBehaviour
 		_sitObject		= Instantiate(House._originals["hero_wake_up_sit"], 	_roomPosition, World._mostlyUsedQuaternion) as GameObject;
 		_slippersObject	= Instantiate(House._originals["hero_wake_up_sneakers"],_roomPosition, World._mostlyUsedQuaternion) as GameObject;
 
-		Transform layBodyTransform		= _layObject.transform;
-		Transform wakeUpTransform 		= _transform;
-		_slippersObject.transform.parent= wakeUpTransform;
-		_sitObject.transform.parent 	= wakeUpTransform;
-		layBodyTransform.parent 		= wakeUpTransform;
+		_slippersObject.transform.parent= _transform;
+		_sitObject.transform.parent 	= _transform;
+		_layObject.transform.parent 	= _transform;
 
 		_layObject.layer	 	= _layer;
 		_sitObject.layer 		= _layer;

@@ -98,7 +98,7 @@ public class PathFinding {
 		//create path
 		for ( int i=0; i<roomPath.Count-1; i++ ) {
 			if ( houseDesc[ roomPath[i] ]._floor < houseDesc[ roomPath[i+1] ]._floor ) {
-				float snx = 0.0f;
+				float nearestStairPos = 0.0f;
 				float distance = 1000.0f;
 				for ( int j=0; j<houseDesc[ roomPath[i] ]._topNeighbours.Length; j++ ) {
 					if ( houseDesc[ roomPath[i] ]._topNeighbours[j] == roomPath[i+1] ) {
@@ -106,11 +106,11 @@ public class PathFinding {
 						float tmpDistance = Mathf.Abs( path[path.Count-1].x - stairPos );
 						if ( tmpDistance < distance ) {
 							distance = tmpDistance;
-							snx = stairPos;
+							nearestStairPos = stairPos;
 						}
 					}
 				}
-				roomPoint.x = snx;
+				roomPoint.x = nearestStairPos;
 				roomPoint.room = roomPath[i];
 
 				//check if we need to go a bit to the left or right to climb the ladder
@@ -126,7 +126,7 @@ public class PathFinding {
 					}
 				}
 
-				_prevLadderPoint = houseDesc[roomPoint.room]._x + snx;
+				_prevLadderPoint = houseDesc[roomPoint.room]._x + nearestStairPos;
 				path.Add(roomPoint);
 
 				float screenX = houseDesc[roomPoint.room]._x+roomPoint.x;
@@ -136,7 +136,7 @@ public class PathFinding {
 			}
 
 			if ( houseDesc[ roomPath[i] ]._floor > houseDesc[ roomPath[i+1] ]._floor ) {
-				float snx = 0.0f;
+				float nearestStairPos = 0.0f;
 				float distance = 1000.0f;
 				for ( int j=0; j<houseDesc[ roomPath[i] ]._bottomNeighbours.Length; j++ ) {
 					if ( houseDesc[ roomPath[i] ]._bottomNeighbours[j] == roomPath[i+1] ) {
@@ -144,11 +144,11 @@ public class PathFinding {
 						float tmpDistance = Mathf.Abs( path[path.Count-1].x - stairPos );
 						if ( tmpDistance < distance ) {
 							distance = tmpDistance;
-							snx = stairPos;
+							nearestStairPos = stairPos;
 						}
 					}
 				}
-				roomPoint.x = snx;
+				roomPoint.x = nearestStairPos;
 				roomPoint.room = roomPath[i];
 				
 				//check if we need to go a bit to the left or right to climb the ladder
@@ -163,7 +163,7 @@ public class PathFinding {
 						roomPoint.x -= offsetX;
 					}
 				}
-				_prevLadderPoint = houseDesc[roomPoint.room]._x + snx;
+				_prevLadderPoint = houseDesc[roomPoint.room]._x + nearestStairPos;
 				path.Add(roomPoint);
 				
 				float screenX = houseDesc[roomPoint.room]._x+roomPoint.x;
