@@ -364,8 +364,8 @@ public class HouseTests {
 			NewGame(run);
 			float z = World._gameCamera._posZ;
 			run.Input("touch 600 450", "touch 1000 450", "move 900 450", "move 700 450");
-			for (int i = 0; i < 60 && !TimeEvent._manualZoomOutOccured; i++) run.Input("frames 3");
-			Assert.True(TimeEvent._manualZoomOutOccured);
+			for (int i = 0; i < 60 && !TimeEvent._manualZoomOutOccurred; i++) run.Input("frames 3");
+			Assert.True(TimeEvent._manualZoomOutOccurred);
 			Assert.True(World._gameCamera._posZ < z);
 			run.Input("release", "wait 3");
 			Assert.Equal(z, World._gameCamera._posZ);

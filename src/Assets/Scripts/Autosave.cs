@@ -90,7 +90,7 @@ public class Autosave {
 		}
 		Set("Counters", string.Join(",", items.ToArray()));
 		bool[] flags = { TimeEvent._firstPhraseOnHomeRoomPlayed, TimeEvent._firstPhraseOnHomeWakePlayed, TimeEvent._firstPhraseOnBukaWakePlayed,
-			TimeEvent._manualZoomOutOnBukaOccured, TimeEvent._manualZoomOutOccured, TimeEvent._corridorBukaCameMusicPlayed, TimeEvent._winterPoemPlayed };
+			TimeEvent._manualZoomOutOnBukaOccurred, TimeEvent._manualZoomOutOccurred, TimeEvent._corridorBukaCameMusicPlayed, TimeEvent._winterPoemPlayed };
 		Set("Flags", string.Join(",", Array.ConvertAll(flags, flag => flag ? "1" : "0")));
 		PlayerPrefs.Save();
 		World._console.AddLog("Autosave: level " + Str(House._level) + " saved.");
@@ -148,8 +148,8 @@ public class Autosave {
 			TimeEvent._firstPhraseOnHomeRoomPlayed = flags[0] == "1";
 			TimeEvent._firstPhraseOnHomeWakePlayed = flags[1] == "1";
 			TimeEvent._firstPhraseOnBukaWakePlayed = flags[2] == "1";
-			TimeEvent._manualZoomOutOnBukaOccured = flags[3] == "1";
-			TimeEvent._manualZoomOutOccured = flags[4] == "1";
+			TimeEvent._manualZoomOutOnBukaOccurred = flags[3] == "1";
+			TimeEvent._manualZoomOutOccurred = flags[4] == "1";
 			TimeEvent._corridorBukaCameMusicPlayed = flags[5] == "1";
 			TimeEvent._winterPoemPlayed = flags[6] == "1";
 		} catch (Exception e) {

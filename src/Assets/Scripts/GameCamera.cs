@@ -389,9 +389,9 @@ public class GameCamera : MonoBehaviour {
 		
 		_transform.position = new Vector3(_posX, _posY, _posZ);
 		_coefZ = (_posZ - _minZ) / (_maxZ - _minZ);
-		if (!TimeEvent._manualZoomOutOccured) {
+		if (!TimeEvent._manualZoomOutOccurred) {
 			if (_coefZ >= 0.1f) {
-				TimeEvent._manualZoomOutOccured = true;
+				TimeEvent._manualZoomOutOccurred = true;
 			}
 		}
 
@@ -400,15 +400,15 @@ public class GameCamera : MonoBehaviour {
 				if (_coefZ >= 0.3f) {
 					_checkBukaCoefZ = false;
 					if (Sounds._bukaSource == null) {
-						if (!TimeEvent._manualZoomOutOnBukaOccured || (Random.value <= 0.25f)) {
+						if (!TimeEvent._manualZoomOutOnBukaOccurred || (Random.value <= 0.25f)) {
 							var soundPlayDestroyScr = World._gameCamera.gameObject.AddComponent<SoundPlayDestroy>();
-							if (!TimeEvent._manualZoomOutOnBukaOccured)
+							if (!TimeEvent._manualZoomOutOnBukaOccurred)
 								soundPlayDestroyScr._audio = Sounds._audio["buka_roar_appear_pause"];
 							else //play random
 								soundPlayDestroyScr._audio = Sounds.GetRandomAudio("buka_roar_zoom_out");
 							Sounds._bukaSource = soundPlayDestroyScr._audioSource;
 							Sounds._soundPlayDestroyHandlers.Add(soundPlayDestroyScr);
-							TimeEvent._manualZoomOutOnBukaOccured = true;
+							TimeEvent._manualZoomOutOnBukaOccurred = true;
 						}
 					}
 				}

@@ -947,7 +947,7 @@ public class Hero : Personage
 			if (World._developer || TimeEvent._firstPhraseOnHomeWakePlayed && TimeEvent._firstPhraseOnHomeRoomPlayed)
 			{
 				Tutorial.Reset();
-				if (!TimeEvent._manualZoomOutOccured && House._level == 1 && House._visitHomeCount >= 2 && 
+				if (!TimeEvent._manualZoomOutOccurred && House._level == 1 && House._visitHomeCount >= 2 && 
 				    House._houseTime >= 10.0f && House._houseTime <= 20.0f && World._mobile)
 				{
 					Tutorial.Add(Tutorial.TutorialTypes.MOBILE_ZOOM_OUT);

@@ -969,8 +969,8 @@ public class House {
 			_totalDawnTime -= delta;
 			if (_dawnFadeTime < _dawnFadeTimeConst) {
 				_dawnFadeTime += delta;
-				float temp = _dawnFadeTime * _dawnFadeSpeed;
-				_dawnRenderer.material.color = new Color(_dawnRenderer.material.color.r, _dawnRenderer.material.color.g, _dawnRenderer.material.color.b, temp);
+				float alpha = _dawnFadeTime * _dawnFadeSpeed;
+				_dawnRenderer.material.color = new Color(_dawnRenderer.material.color.r, _dawnRenderer.material.color.g, _dawnRenderer.material.color.b, alpha);
 			}
 			if (_dawnMoveTime < _dawnMoveTimeConst) {
 				_dawnMoveTime += delta;

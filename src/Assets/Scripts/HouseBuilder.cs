@@ -247,9 +247,7 @@ public class HouseBuilder {
       floor = rooms[index]._floor;
     }
 
-    BuildRoom r = new BuildRoom(dir, width, floor, x, initPoint, newPoint);
-
-    return r;
+    return new BuildRoom(dir, width, floor, x, initPoint, newPoint);
   }
 
   private static List<int> GetRoomsWithoutLadders(List<Room> houseDesc) {

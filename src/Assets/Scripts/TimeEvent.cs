@@ -96,8 +96,8 @@ public class TimeEvent
     public static bool _firstPhraseOnHomeWakePlayed;
     public static bool _firstPhraseOnHomeRoomPlayed;
     public static bool _firstPhraseOnBukaWakePlayed;
-    public static bool _manualZoomOutOccured;
-    public static bool _manualZoomOutOnBukaOccured;
+    public static bool _manualZoomOutOccurred;
+    public static bool _manualZoomOutOnBukaOccurred;
     public static bool _winterPoemPlayed;
     public static bool _corridorBukaCameMusicPlayed;
 
@@ -513,7 +513,7 @@ public class TimeEvent
 
         foreach (var pair in _resetableCounters) _counters[pair.Key] = new List<int>(pair.Value);
 
-        if (!_manualZoomOutOccured)
+        if (!_manualZoomOutOccurred)
         {
             _runEventCount["tutorial_zoom_out_win"] = new EventCount(10);
             _runEventCount["tutorial_zoom_out_mac"] = new EventCount(10);
@@ -542,7 +542,7 @@ public class TimeEvent
 
         ResetCounters();
 
-        _firstPhraseOnHomeRoomPlayed = _firstPhraseOnHomeWakePlayed = _firstPhraseOnBukaWakePlayed = _manualZoomOutOnBukaOccured = _manualZoomOutOccured = _corridorBukaCameMusicPlayed = _winterPoemPlayed = false;
+        _firstPhraseOnHomeRoomPlayed = _firstPhraseOnHomeWakePlayed = _firstPhraseOnBukaWakePlayed = _manualZoomOutOnBukaOccurred = _manualZoomOutOccurred = _corridorBukaCameMusicPlayed = _winterPoemPlayed = false;
     }
 
     public static void ResetEventTime()
