@@ -533,18 +533,18 @@ public class HouseBuilder {
         houseDesc[i]._lightOnObject.renderer.enabled = false;
       // Light objects.
       var lightObj = new GameObject("light_" + i.ToString(World._culture));
-      var LightOnTransform = lightObj.transform;
-      LightOnTransform.parent = _lightsTransform;
+      var lightTransform = lightObj.transform;
+      lightTransform.parent = _lightsTransform;
       houseDesc[i]._lights = new Light[roomProperties.lightCount];
       houseDesc[i]._sparksTransform = new Transform[roomProperties.lightCount];
       for (int j=0; j<roomProperties.lightCount; j++) {
-        Transform o = houseDesc[i]._lightOnObject.transform.Find("light"+(j+1).ToString(World._culture));
-        Transform o2 = houseDesc[i]._lightOnObject.transform.Find("sparks"+(j+1).ToString(World._culture));
-        o.gameObject.layer = houseDesc[i]._layer;
+        Transform lightPoint = houseDesc[i]._lightOnObject.transform.Find("light"+(j+1).ToString(World._culture));
+        Transform sparksPoint = houseDesc[i]._lightOnObject.transform.Find("sparks"+(j+1).ToString(World._culture));
+        lightPoint.gameObject.layer = houseDesc[i]._layer;
         GameObject childLight = new GameObject("light_" + i.ToString(World._culture) + "_" + j.ToString(World._culture));          
         Transform childLightTrans = childLight.transform;
-        childLightTrans.position = o.position;
-        childLightTrans.parent = LightOnTransform;
+        childLightTrans.position = lightPoint.position;
+        childLightTrans.parent = lightTransform;
         Light l = childLight.AddComponent<Light>();
         // Light component.
           l.range        = roomProperties.lights[j].range;
@@ -570,7 +570,7 @@ public class HouseBuilder {
             l.intensity = roomProperties.lights[j].intensity / 2;
           }
         houseDesc[i]._lights[j] = l;
-        houseDesc[i]._sparksTransform[j] = o2;
+        houseDesc[i]._sparksTransform[j] = sparksPoint;
       }
     }
 

@@ -237,8 +237,8 @@ public class Room
 
         if (House._poltergeistsEnabled)
         {
-            RoomCommon.Properties type = RoomCommon._roomSignProperties[_interiorSign];
-            if (type.poltergeist.name != string.Empty) _hasPoltergeist = true;   // SAVE
+            RoomCommon.Properties roomProperties = RoomCommon._roomSignProperties[_interiorSign];
+            if (roomProperties.poltergeist.name != string.Empty) _hasPoltergeist = true;   // SAVE
         }
 
         _poltergeistObjects = new PoltergeistObjects();
@@ -348,24 +348,24 @@ public class Room
 
     public List<int> EnumerateNeighbours(bool leftRight = true, bool upDown = true) // only left/right; up/down
 	{
-		List<int> nb = new List<int>();
+		List<int> neighbours = new List<int>();
 
 		if(leftRight)
 		{
-			if(_leftNeighbour != -1) nb.Add(_leftNeighbour);
-			if(_rightNeighbour != -1) nb.Add(_rightNeighbour);
+			if(_leftNeighbour != -1) neighbours.Add(_leftNeighbour);
+			if(_rightNeighbour != -1) neighbours.Add(_rightNeighbour);
 		}
 
 		if(upDown)
 		{
 			for(int i = 0; i < _topNeighbours.Length; i++)
 			{
-				if(_topNeighbours[i] != -1) nb.Add(_topNeighbours[i]);
-				if(_bottomNeighbours[i] != -1) nb.Add(_bottomNeighbours[i]);
+				if(_topNeighbours[i] != -1) neighbours.Add(_topNeighbours[i]);
+				if(_bottomNeighbours[i] != -1) neighbours.Add(_bottomNeighbours[i]);
 			}
 		}
 
-		return nb;
+		return neighbours;
 	}
 
 	public bool IsNeighbour (int roomToCheck)
