@@ -310,7 +310,7 @@ public class Room
     //LOW_DETAIL, MEDIUM_DETAIL, HIGH_DETAIL, FULL_DETAIL
     public Vector3 Begin()
 	{
-		return new Vector3(_x, _floor * HouseBuilder._roomHeight, 3);
+		return new Vector3(_x, _floor*HouseBuilder._roomHeight, 3);
 	}
 
 	public float Width()
