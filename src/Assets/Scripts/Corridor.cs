@@ -15,8 +15,8 @@ public class Corridor
 		
 		public CorridorLevel(int levelNumber)
         {
-			object1 = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + levelNumber.ToString(World._culture)), new Vector3(0, 0, 0), World._mostlyUsedQuaternion) as GameObject;
-			object2 = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + levelNumber.ToString(World._culture)), new Vector3(_corridorWidth, 0, 0), World._mostlyUsedQuaternion) as GameObject;
+			object1 = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + levelNumber.ToString(World._culture)), new Vector3(0, 0, 0), World._modelRotation) as GameObject;
+			object2 = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/corridor" + levelNumber.ToString(World._culture)), new Vector3(_corridorWidth, 0, 0), World._modelRotation) as GameObject;
 			object1.renderer.castShadows = object2.renderer.castShadows = false;
 			
 			object1.name = "corridor_" + levelNumber.ToString(World._culture) + "_1";
@@ -38,8 +38,8 @@ public class Corridor
             object1.SetActive(show);
             object2.SetActive(show);
 			
-			closedDoor = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/doorway_corridor" + levelNumber.ToString(World._culture)), new Vector3(0, 0, 0), World._mostlyUsedQuaternion) as GameObject;
-			openedDoor = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/doorway_corridor" + levelNumber.ToString(World._culture) + "_open"), new Vector3(0, 0, 0), World._mostlyUsedQuaternion) as GameObject;
+			closedDoor = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/doorway_corridor" + levelNumber.ToString(World._culture)), new Vector3(0, 0, 0), World._modelRotation) as GameObject;
+			openedDoor = UnityEngine.Object.Instantiate(Resources.Load("House/Corridor/doorway_corridor" + levelNumber.ToString(World._culture) + "_open"), new Vector3(0, 0, 0), World._modelRotation) as GameObject;
 			closedDoor.renderer.castShadows = openedDoor.renderer.castShadows = false;
 			
 			closedDoor.name = "door_" + levelNumber.ToString(World._culture) + "_closed";
@@ -151,7 +151,7 @@ public class Corridor
 					door = _corridorLevels[levelNumber].openedDoor;
 				}
 				
-               	cObject.obj = UnityEngine.Object.Instantiate(door, new Vector3(posX, 0, 0), World._mostlyUsedQuaternion) as GameObject;
+               	cObject.obj = UnityEngine.Object.Instantiate(door, new Vector3(posX, 0, 0), World._modelRotation) as GameObject;
 				cObject.obj.transform.parent = _corridorLevels[levelNumber].transform1.parent;
 				cObject.obj.SetActive(true);
 				
@@ -193,7 +193,7 @@ public class Corridor
         {
 			if (cObject.obj == null)
             {
-				GameObject poltergeist = UnityEngine.Object.Instantiate(_poltergeistObjects[cObject.type].obj, new Vector3(posX, 0, PoltergeistBase._defaultDepth), World._mostlyUsedQuaternion) as GameObject;
+				GameObject poltergeist = UnityEngine.Object.Instantiate(_poltergeistObjects[cObject.type].obj, new Vector3(posX, 0, PoltergeistBase._defaultDepth), World._modelRotation) as GameObject;
 				poltergeist.SetActive(true);
                 poltergeist.name = levelNumber.ToString(World._culture) + "_" + _poltergeistObjects[cObject.type].name;
 				cObject = new CorridorObject(poltergeist,
@@ -244,7 +244,7 @@ public class Corridor
 		
 		public CorridorPoltergeist(string prefab, string nameNew, float newHalfWidth)
         {
-            obj = UnityEngine.Object.Instantiate(Resources.Load("Poltergeists/" + prefab), new Vector3(0, 0, 0), World._mostlyUsedQuaternion) as GameObject;
+            obj = UnityEngine.Object.Instantiate(Resources.Load("Poltergeists/" + prefab), new Vector3(0, 0, 0), World._modelRotation) as GameObject;
 			obj.transform.parent = _originalObjectsTransform;
 			obj.SetActive(false);
 			

@@ -81,7 +81,7 @@ public class Dashenka : Personage {
 
 		World._console.AddLog("Create DASHENKA object.");
 
-		GameObject gameObject = Instantiate(House._originals["dashenka"], Vector3.zero, World._mostlyUsedQuaternion) as GameObject;
+		GameObject gameObject = Instantiate(House._originals["dashenka"], Vector3.zero, World._modelRotation) as GameObject;
 
 		gameObject.transform.parent = House._houseTransform;
 		gameObject.name = "dashenka";

@@ -458,7 +458,7 @@ public class Dream : BehaviourBase
             posZ = -0.5f;
         }
 
-        GameObject cloudObject = Instantiate(Resources.Load("Dreams/House/dom_cloud" + type.ToString(World._culture)), new Vector3(_cloudFlyHorDist, posY, posZ), World._mostlyUsedQuaternion) as GameObject;
+        GameObject cloudObject = Instantiate(Resources.Load("Dreams/House/dom_cloud" + type.ToString(World._culture)), new Vector3(_cloudFlyHorDist, posY, posZ), World._modelRotation) as GameObject;
         cloudObject.transform.parent = _dreamImageTransform;
         InterpolatedMove move = cloudObject.AddComponent<InterpolatedMove>();
         move._moveBeginPosX = _cloudFlyHorDist;
@@ -483,7 +483,7 @@ public class Dream : BehaviourBase
         float posX = UnityEngine.Random.Range(_leftLeafPosX, _rightLeafPosX);
         float posY = -495.5f;
         float scaleValue = UnityEngine.Random.Range(_leafScaleMin, _leafScaleMax);
-        GameObject leafObject = Instantiate(Resources.Load("Dreams/House/dom_leaf" + type.ToString(World._culture)), new Vector3(posX, posY, _leafPosZ), World._mostlyUsedQuaternion) as GameObject;
+        GameObject leafObject = Instantiate(Resources.Load("Dreams/House/dom_leaf" + type.ToString(World._culture)), new Vector3(posX, posY, _leafPosZ), World._modelRotation) as GameObject;
         Transform transform = leafObject.transform;
         transform.parent = _dreamImageTransform;
         transform.localScale = new Vector3(scaleValue, scaleValue, scaleValue);

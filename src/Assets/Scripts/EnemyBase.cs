@@ -563,7 +563,7 @@ public class EnemyBase : Personage
             for (int k = 0; k < _path.Count; k++)
             {
                 _roomObjects[_path[k].room] = new ObjectMaterial(GetFootprintsName(_path[k].room), _path[k].room, _footprintsDepth,
-                    World._mostlyUsedQuaternion, _horDir);
+                    World._modelRotation, _horDir);
             }
         }
     }

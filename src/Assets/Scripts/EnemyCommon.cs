@@ -87,7 +87,7 @@ public class EnemyCommon
 		{
 			GameObject enemyObject = (GameObject)GameObject.Instantiate(House._originals["spider"],
 				new Vector3(x, House._houseDesc[room]._floor * HouseBuilder._roomHeight, EnemyBase._defaultDepth),
-				World._mostlyUsedQuaternion);
+				World._modelRotation);
 			enemyObject.transform.localRotation = Quaternion.AngleAxis(180f, new Vector3(0f, 1f, 0f));
 			enemyObject.name = "spider_" + _enemies.Count.ToString(World._culture);
 			enemyObject.transform.parent = _enemiesTransform;
@@ -136,7 +136,7 @@ public class EnemyCommon
 		{
 			GameObject enemyObject = (GameObject)GameObject.Instantiate(House._originals["bed"],
 				new Vector3(x, House._houseDesc[room]._floor * HouseBuilder._roomHeight, EnemyBase._defaultDepth),
-				World._mostlyUsedQuaternion);
+				World._modelRotation);
 			enemyObject.name = "bed_" + _enemies.Count.ToString(World._culture);
 			enemyObject.transform.parent = _enemiesTransform;
 			

@@ -50,8 +50,8 @@ public class Forest
             minZ = newMinZ;
             deltaDistFromCamera = newDeltaDistFromCamera;
             distFromCamera = minZ + deltaDistFromCamera;
-            GameObject layer1 = UnityEngine.Object.Instantiate(Resources.Load("Forest/forest_" + name), new Vector3(0, newY, newZ), World._mostlyUsedQuaternion) as GameObject;
-            GameObject layer2 = UnityEngine.Object.Instantiate(Resources.Load("Forest/forest_" + name), new Vector3(width, newY, newZ), World._mostlyUsedQuaternion) as GameObject;
+            GameObject layer1 = UnityEngine.Object.Instantiate(Resources.Load("Forest/forest_" + name), new Vector3(0, newY, newZ), World._modelRotation) as GameObject;
+            GameObject layer2 = UnityEngine.Object.Instantiate(Resources.Load("Forest/forest_" + name), new Vector3(width, newY, newZ), World._modelRotation) as GameObject;
             objectMoved = false;
             prevHeroDirOnMove = +1;
             transform1 = layer1.transform;
@@ -114,7 +114,7 @@ public class Forest
             if (fObject.obj == null)
             {
                 GameObject newObject = UnityEngine.Object.Instantiate(_poltergeistObjects[fObject.type].obj, new Vector3(posX, _forestLevels[levelNumber][0].endY + _forestPos[levelNumber].personageY,
-                    _forestLevels[levelNumber][0].endZ + _forestPos[levelNumber].personageZ), World._mostlyUsedQuaternion) as GameObject;
+                    _forestLevels[levelNumber][0].endZ + _forestPos[levelNumber].personageZ), World._modelRotation) as GameObject;
                 newObject.name = levelNumber.ToString(World._culture) + "_" + _poltergeistObjects[fObject.type].name;
                 fObject = new ForestObject(newObject, fObject.type, levelNumber);
                 segment = new Vector2(posX - _poltergeistObjects[fObject.type].halfWidth, posX + _poltergeistObjects[fObject.type].halfWidth);
@@ -148,7 +148,7 @@ public class Forest
 
         public ForestObject(String name, int levelNumber)
         {
-            obj = UnityEngine.Object.Instantiate(_originals[name], new Vector3(0, 0, 0), World._mostlyUsedQuaternion) as GameObject;
+            obj = UnityEngine.Object.Instantiate(_originals[name], new Vector3(0, 0, 0), World._modelRotation) as GameObject;
             transform = obj.transform;
             transform.parent = _forestTransform.Find("Level" + levelNumber.ToString(World._culture));
             deltaY = _forestLevels[levelNumber][0].deltaY;
@@ -220,7 +220,7 @@ public class Forest
         public ForestPoltergeist(String prefab, String nameNew, float newHalfWidth)
         {
             obj = UnityEngine.Object.Instantiate(Resources.Load("Poltergeists/" + prefab), new Vector3(0, 0, 0), 
-                World._mostlyUsedQuaternion) as GameObject;
+                World._modelRotation) as GameObject;
             obj.transform.parent = _originalTransform;
             name = nameNew;
             halfWidth = newHalfWidth;

@@ -2101,7 +2101,7 @@ public class Hero : Personage
 		if (RoomCommon.GetRoomProperties(_currentRoom).hidePlaces[_currentActiveInteriorObject].hideType == "stand")
 		{
 			hideObjectName = "hero_hide_stand";
-        	rotation = World._mostlyUsedQuaternion;
+        	rotation = World._modelRotation;
 			poseType = HeroHide.PoseTypes.STAND;
 		}
 		else

@@ -39,9 +39,9 @@ public class HeroWakeUp : MonoBehaviour
 
 	private void Start()
 	{
-		_layObject		= Instantiate(House._originals["hero_wake_up_lay"], 	_roomPosition, World._mostlyUsedQuaternion) as GameObject;
-		_sitObject		= Instantiate(House._originals["hero_wake_up_sit"], 	_roomPosition, World._mostlyUsedQuaternion) as GameObject;
-		_slippersObject	= Instantiate(House._originals["hero_wake_up_sneakers"],_roomPosition, World._mostlyUsedQuaternion) as GameObject;
+		_layObject		= Instantiate(House._originals["hero_wake_up_lay"], 	_roomPosition, World._modelRotation) as GameObject;
+		_sitObject		= Instantiate(House._originals["hero_wake_up_sit"], 	_roomPosition, World._modelRotation) as GameObject;
+		_slippersObject	= Instantiate(House._originals["hero_wake_up_sneakers"],_roomPosition, World._modelRotation) as GameObject;
 
 		_slippersObject.transform.parent= _transform;
 		_sitObject.transform.parent 	= _transform;

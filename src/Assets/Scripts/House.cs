@@ -950,7 +950,7 @@ public class House {
 		_dawnFadeTime = _dawnMoveTime = 0f;
 		_prevRealtimeSinceStartup = Time.realtimeSinceStartup;
 		
-		GameObject dawnObject = UnityEngine.Object.Instantiate(_originals["dawn"], new Vector3(0, -_dawnStartY, 450), World._mostlyUsedQuaternion) as GameObject;
+		GameObject dawnObject = UnityEngine.Object.Instantiate(_originals["dawn"], new Vector3(0, -_dawnStartY, 450), World._modelRotation) as GameObject;
 		_dawnTransform = dawnObject.transform;
 		_dawnTransform.parent = _houseTransform;
 		_dawnRenderer = dawnObject.renderer;

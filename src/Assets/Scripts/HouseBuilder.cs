@@ -270,7 +270,7 @@ public class HouseBuilder {
 
   public static void OpenEntranceDoor(List<Room> houseDesc) {
     UnityEngine.Object.Destroy(_entranceDoorObject);
-    _entranceDoorObject = UnityEngine.Object.Instantiate(Resources.Load("House/Entrance/out_door_open"), new Vector3(houseDesc[_entranceDoorRoom]._x, houseDesc[_entranceDoorRoom]._floor * HouseBuilder._roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject; 
+    _entranceDoorObject = UnityEngine.Object.Instantiate(Resources.Load("House/Entrance/out_door_open"), new Vector3(houseDesc[_entranceDoorRoom]._x, houseDesc[_entranceDoorRoom]._floor * HouseBuilder._roomHeight, 0f), World._modelRotation) as GameObject; 
     _entranceDoorObject.name = "final_door";
     _entranceDoorObject.transform.parent = houseDesc[_entranceDoorRoom]._interiorTransform;
     _entranceDoorObject.layer = houseDesc[_entranceDoorRoom]._layer;
@@ -367,7 +367,7 @@ public class HouseBuilder {
       else 
         fileName = "Room/halfres/" + houseDesc[i].WallsString(false) + "_halfres";
 
-      obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + fileName), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;  
+      obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + fileName), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._modelRotation) as GameObject;  
       obj.transform.parent = tWalls;
       obj.layer = houseDesc[i]._layer;
       obj.name = "walls_" + i.ToString(World._culture);
@@ -382,7 +382,7 @@ public class HouseBuilder {
       else
         fileName = "Room/halfres/" + houseDesc[i].FloorString(false) + "_halfres";
 
-      obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + fileName), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;  
+      obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + fileName), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._modelRotation) as GameObject;  
       obj.transform.parent = tFloors;
       obj.layer = houseDesc[i]._layer;
       obj.name = "floor_" + i.ToString(World._culture);
@@ -400,7 +400,7 @@ public class HouseBuilder {
       else
         fileName = "Room/halfres/" + houseDesc[i].CeilingString(false) + "_halfres";
 
-      obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + fileName), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;  
+      obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + fileName), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._modelRotation) as GameObject;  
       obj.transform.parent = tCeilings; 
       obj.layer = houseDesc[i]._layer;
       obj.name = "ceiling_" + i.ToString(World._culture);
@@ -454,7 +454,7 @@ public class HouseBuilder {
           string path = resourcesPath + "Selection/";
           RoomCommon.InteriorObject iObj = kvp.Value;
           path += iObj.selectionPrefab;
-          GameObject selectObj = UnityEngine.Object.Instantiate(Resources.Load(path), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;  
+          GameObject selectObj = UnityEngine.Object.Instantiate(Resources.Load(path), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._modelRotation) as GameObject;  
           selectObj.transform.parent = houseDesc[i]._interiorTransform;
           selectObj.name = kvp.Key + "_selection_" + i.ToString(World._culture);
           Renderer renderer = selectObj.renderer;
@@ -480,13 +480,13 @@ public class HouseBuilder {
         if (houseDesc[i]._topNeighbours[j] != -1) {
 
           // (Bottom) - "LOWER" part of the ladder [i]
-            obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Stairs/stair_bottom"), new Vector3(houseDesc[i]._x + houseDesc[i].ConnectPoint(j), houseDesc[i]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject; 
+            obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Stairs/stair_bottom"), new Vector3(houseDesc[i]._x + houseDesc[i].ConnectPoint(j), houseDesc[i]._floor * _roomHeight, 0f), World._modelRotation) as GameObject; 
             obj.transform.parent = tLadders;
             obj.layer = houseDesc[i]._layer; 
             obj.renderer.receiveShadows = false;
 
           // (Top) - "UPPER" part of the ladder [topNeighbour]
-            obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Stairs/stair_top"), new Vector3(houseDesc[i]._x + houseDesc[i].ConnectPoint(j), houseDesc[i]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+            obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Stairs/stair_top"), new Vector3(houseDesc[i]._x + houseDesc[i].ConnectPoint(j), houseDesc[i]._floor * _roomHeight, 0f), World._modelRotation) as GameObject;
             obj.transform.parent = tLadders;
             obj.layer = houseDesc[houseDesc[i]._topNeighbours[j]]._layer;
             obj.renderer.receiveShadows = false; 
@@ -497,11 +497,11 @@ public class HouseBuilder {
 
       // --DOORS--
       if (houseDesc[i]._leftNeighbour != -1) {
-        obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Doors/" + houseDesc[i].DoorwayString() + "_right"), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject; 
+        obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Doors/" + houseDesc[i].DoorwayString() + "_right"), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._modelRotation) as GameObject; 
         obj.name = "right_doorway_" + i.ToString(World._culture);
         obj.transform.parent = tDoorways; obj.layer = houseDesc[i]._layer; obj.renderer.castShadows = false;
 
-        obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Doors/" + houseDesc[i].DoorwayString() + "_left"), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;   
+        obj = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Doors/" + houseDesc[i].DoorwayString() + "_left"), new Vector3(houseDesc[i]._x, houseDesc[i]._floor * _roomHeight, 0f), World._modelRotation) as GameObject;   
         obj.name = "left_doorway_" + i.ToString(World._culture);
         obj.transform.parent = tDoorways; obj.layer = houseDesc[houseDesc[i]._leftNeighbour]._layer; obj.renderer.castShadows = false;
 
@@ -516,7 +516,7 @@ public class HouseBuilder {
       }
       
       // Turned OFF light.
-      houseDesc[i]._lightOffObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Furniture/" + houseDesc[i].LightString("off")), new Vector3(houseDesc[i].GetLightX(), houseDesc[i]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+      houseDesc[i]._lightOffObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Furniture/" + houseDesc[i].LightString("off")), new Vector3(houseDesc[i].GetLightX(), houseDesc[i]._floor * _roomHeight, 0f), World._modelRotation) as GameObject;
       houseDesc[i]._lightOffObject.transform.parent   = _lightsOffTransform; 
       houseDesc[i]._lightOffObject.name = "light_off_" + i.ToString(World._culture);
       houseDesc[i]._lightOffObject.layer = houseDesc[i]._layer;
@@ -525,7 +525,7 @@ public class HouseBuilder {
       if (houseDesc[i]._lightState == Room.LightStates.ON)
         houseDesc[i]._lightOffObject.renderer.enabled = false;
       // Turned ON light.
-      houseDesc[i]._lightOnObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Furniture/" + houseDesc[i].LightString("on")), new Vector3(houseDesc[i].GetLightX(), houseDesc[i]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+      houseDesc[i]._lightOnObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Furniture/" + houseDesc[i].LightString("on")), new Vector3(houseDesc[i].GetLightX(), houseDesc[i]._floor * _roomHeight, 0f), World._modelRotation) as GameObject;
       houseDesc[i]._lightOnObject.transform.parent  = _lightsOnTransform; 
       houseDesc[i]._lightOnObject.name = "light_on_" + i.ToString(World._culture);
       houseDesc[i]._lightOnObject.renderer.receiveShadows = houseDesc[i]._lightOnObject.renderer.castShadows = false; 
@@ -574,7 +574,7 @@ public class HouseBuilder {
       }
     }
 
-    _entranceDoorObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Entrance/out_door"), new Vector3(houseDesc[_entranceDoorRoom]._x, houseDesc[_entranceDoorRoom]._floor * HouseBuilder._roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject; 
+    _entranceDoorObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Entrance/out_door"), new Vector3(houseDesc[_entranceDoorRoom]._x, houseDesc[_entranceDoorRoom]._floor * HouseBuilder._roomHeight, 0f), World._modelRotation) as GameObject; 
     _entranceDoorObject.name = "final_door";
     _entranceDoorObject.transform.parent = houseDesc[_entranceDoorRoom]._interiorTransform;
     _entranceDoorObject.layer = houseDesc[_entranceDoorRoom]._layer;
@@ -584,7 +584,7 @@ public class HouseBuilder {
     for (int i=0; i<roofs.Count; i++) {
       int houseWidth = (int)((roofs[i].x2-roofs[i].x1)/_smallRoomWidth*_smallRoofWidth+0.5);
       if (houseWidth<=8) {
-        GameObject roofObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Roof/" + RoofString(roofs[i], houseWidth)), new Vector3(roofs[i].x1, (roofs[i].floor+1) * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+        GameObject roofObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Roof/" + RoofString(roofs[i], houseWidth)), new Vector3(roofs[i].x1, (roofs[i].floor+1) * _roomHeight, 0f), World._modelRotation) as GameObject;
         roofObject.transform.parent = objRoofs.transform;
         roofObject.layer = LayerMask.NameToLayer("Roof");
         roofObject.renderer.receiveShadows = roofObject.renderer.castShadows = false;
@@ -592,7 +592,7 @@ public class HouseBuilder {
         RoomSegment fullSegment = new RoomSegment();
         fullSegment.cut1 = roofs[i].cut1;
         fullSegment.cut2 = true;
-        GameObject roofObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Roof/" + RoofString(fullSegment, 8)), new Vector3(roofs[i].x1, (roofs[i].floor+1) * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+        GameObject roofObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Roof/" + RoofString(fullSegment, 8)), new Vector3(roofs[i].x1, (roofs[i].floor+1) * _roomHeight, 0f), World._modelRotation) as GameObject;
         roofObject.transform.parent = objRoofs.transform;
         roofObject.layer = LayerMask.NameToLayer("Roof");
         roofObject.renderer.receiveShadows = roofObject.renderer.castShadows = false;
@@ -604,7 +604,7 @@ public class HouseBuilder {
         }
         int j = 1;
         for (; j<=fullSegmentsCount; j++) {
-          roofObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Roof/roof8_00"), new Vector3(roofs[i].x1+j*6, (roofs[i].floor+1) * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+          roofObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Roof/roof8_00"), new Vector3(roofs[i].x1+j*6, (roofs[i].floor+1) * _roomHeight, 0f), World._modelRotation) as GameObject;
           roofObject.transform.parent = objRoofs.transform;
           roofObject.layer = LayerMask.NameToLayer("Roof");
           roofObject.renderer.receiveShadows = roofObject.renderer.castShadows = false;
@@ -614,7 +614,7 @@ public class HouseBuilder {
         lastSegment.cut1 = true;
         lastSegment.cut2 = roofs[i].cut2;
         roofObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Roof/" + RoofString(lastSegment, lastSegmentWidth)), 
-                                  new Vector3(roofs[i].x1+j*6, (lastSegment.floor+1) * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+                                  new Vector3(roofs[i].x1+j*6, (lastSegment.floor+1) * _roomHeight, 0f), World._modelRotation) as GameObject;
         roofObject.transform.parent = objRoofs.transform;
         roofObject.layer = LayerMask.NameToLayer("Roof");
         roofObject.renderer.receiveShadows = roofObject.renderer.castShadows = false;
@@ -632,7 +632,7 @@ public class HouseBuilder {
         } else {
           wallName = "wall_attic_outdoor";
         }
-          GameObject wall = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "WallOutdoor/" + wallName), new Vector3(floorSegments[j].x1, floorSegments[j].floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+          GameObject wall = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "WallOutdoor/" + wallName), new Vector3(floorSegments[j].x1, floorSegments[j].floor * _roomHeight, 0f), World._modelRotation) as GameObject;
           wall.transform.parent = objOutdoorWalls.transform;
           wall.layer = LayerMask.NameToLayer("Roof");
           wall.renderer.receiveShadows = wall.renderer.castShadows = false;
@@ -644,7 +644,7 @@ public class HouseBuilder {
         } else {
           wallName = "wall_attic_outdoor";
         }
-          wall = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "WallOutdoor/" + wallName), new Vector3(floorSegments[j].x2, floorSegments[j].floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+          wall = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "WallOutdoor/" + wallName), new Vector3(floorSegments[j].x2, floorSegments[j].floor * _roomHeight, 0f), World._modelRotation) as GameObject;
           wall.transform.localScale = new Vector3(-1, 1, 1);
           wall.transform.parent = objOutdoorWalls.transform;
           wall.layer = LayerMask.NameToLayer("Roof");
@@ -661,7 +661,7 @@ public class HouseBuilder {
       int houseWidth = (int)((bottomFloors[i].x2-bottomFloors[i].x1)/_smallRoomWidth*_smallBottomFloorWidth+0.5);
       if (houseWidth<=8) {
         GameObject bottomObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Bottom/" + BottomFloorString(bottomFloors[i], houseWidth)), 
-                            new Vector3(bottomFloors[i].x1, bottomFloors[i].floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+                            new Vector3(bottomFloors[i].x1, bottomFloors[i].floor * _roomHeight, 0f), World._modelRotation) as GameObject;
         bottomObject.transform.parent = objBottomFloors.transform;
         bottomObject.renderer.receiveShadows = bottomObject.renderer.castShadows = false;
       } else {
@@ -669,7 +669,7 @@ public class HouseBuilder {
         fullSegment.cut1 = bottomFloors[i].cut1;
         fullSegment.cut2 = true;
         GameObject bottomObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Bottom/" + BottomFloorString(fullSegment, 8)), 
-                                  new Vector3(bottomFloors[i].x1, bottomFloors[i].floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+                                  new Vector3(bottomFloors[i].x1, bottomFloors[i].floor * _roomHeight, 0f), World._modelRotation) as GameObject;
         bottomObject.transform.parent = objBottomFloors.transform;
         bottomObject.renderer.receiveShadows = bottomObject.renderer.castShadows = false;
         int fullSegmentsCount = Mathf.FloorToInt(houseWidth / _bigBottomFloorWidth) - 1;
@@ -681,7 +681,7 @@ public class HouseBuilder {
         int j = 1;
         for (; j<=fullSegmentsCount; j++) {
           bottomObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Bottom/bottom8_00"), 
-                                    new Vector3(bottomFloors[i].x1+j*6, bottomFloors[i].floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+                                    new Vector3(bottomFloors[i].x1+j*6, bottomFloors[i].floor * _roomHeight, 0f), World._modelRotation) as GameObject;
           bottomObject.transform.parent = objBottomFloors.transform;
           bottomObject.renderer.receiveShadows = bottomObject.renderer.castShadows = false;
         }
@@ -690,7 +690,7 @@ public class HouseBuilder {
         lastSegment.cut1 = true;
         lastSegment.cut2 = bottomFloors[i].cut2;
         bottomObject = UnityEngine.Object.Instantiate(Resources.Load(resourcesPath + "Bottom/" + BottomFloorString(lastSegment, lastSegmentWidth)), 
-                                    new Vector3(bottomFloors[i].x1+j*6, lastSegment.floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+                                    new Vector3(bottomFloors[i].x1+j*6, lastSegment.floor * _roomHeight, 0f), World._modelRotation) as GameObject;
         bottomObject.transform.parent = objBottomFloors.transform;
         bottomObject.renderer.receiveShadows = bottomObject.renderer.castShadows = false;
       }
@@ -701,11 +701,11 @@ public class HouseBuilder {
   }
 
   public static GameObject CreateClosedDoor(List<Room> houseDesc, int room) {
-    GameObject obj = UnityEngine.Object.Instantiate(Resources.Load("House/Doors/" + houseDesc[room].DoorString() + "_right"), new Vector3(houseDesc[room]._x, houseDesc[room]._floor * _roomHeight, 1.87f), World._mostlyUsedQuaternion) as GameObject; 
+    GameObject obj = UnityEngine.Object.Instantiate(Resources.Load("House/Doors/" + houseDesc[room].DoorString() + "_right"), new Vector3(houseDesc[room]._x, houseDesc[room]._floor * _roomHeight, 1.87f), World._modelRotation) as GameObject; 
     obj.name = "door_right_" + room.ToString(World._culture);
     obj.transform.parent = _doorsTransform; obj.layer = houseDesc[room]._layer; obj.renderer.castShadows = false;
 
-    obj = UnityEngine.Object.Instantiate(Resources.Load("House/Doors/" + houseDesc[room].DoorString() + "_left"), new Vector3(houseDesc[room]._x, houseDesc[room]._floor * _roomHeight, 1.87f), World._mostlyUsedQuaternion) as GameObject;  
+    obj = UnityEngine.Object.Instantiate(Resources.Load("House/Doors/" + houseDesc[room].DoorString() + "_left"), new Vector3(houseDesc[room]._x, houseDesc[room]._floor * _roomHeight, 1.87f), World._modelRotation) as GameObject;  
     obj.name = "door_left_" + room.ToString(World._culture);
     obj.transform.parent = _doorsTransform; obj.layer = houseDesc[houseDesc[room]._leftNeighbour]._layer; obj.renderer.castShadows = false;
 
@@ -714,7 +714,7 @@ public class HouseBuilder {
 
   private static void CreateRoomPoltergeist(List<Room> houseDesc, int room, string prefabPath, bool active, bool animated=false, float offsetX=0) {
     GameObject poltergeist = UnityEngine.Object.Instantiate(Resources.Load(prefabPath), 
-                               new Vector3(houseDesc[room]._x + offsetX, houseDesc[room]._floor * _roomHeight, 0f), World._mostlyUsedQuaternion) as GameObject;
+                               new Vector3(houseDesc[room]._x + offsetX, houseDesc[room]._floor * _roomHeight, 0f), World._modelRotation) as GameObject;
     Transform poltergeistTr = poltergeist.transform;
     poltergeistTr.parent = houseDesc[room]._interiorTransform;
     poltergeist.layer = houseDesc[room]._layer;

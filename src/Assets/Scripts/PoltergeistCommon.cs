@@ -390,7 +390,7 @@ public class PoltergeistCommon
             {   // create the poltergeist
                 World._console.AddLog("Poltergeist " + ptgName.ToUpper() + " has occured (room " + room.room.ToString(World._culture) + ").", false);
                 Vector3 pos = new Vector3(House._houseDesc[room.room]._x + room.x, House._houseDesc[room.room]._floor * HouseBuilder._roomHeight + PoltergeistStatic._heightOverFloor, PoltergeistBase._defaultDepth);
-                GameObject obj = (GameObject)UnityEngine.Object.Instantiate(House._originals[ptgName], pos, World._mostlyUsedQuaternion);
+                GameObject obj = (GameObject)UnityEngine.Object.Instantiate(House._originals[ptgName], pos, World._modelRotation);
                 obj.transform.parent = PoltergeistCommon._poltergeistsTransform; // inside of poltergeists gameobject
                 obj.name = ptgName;
 

@@ -109,7 +109,7 @@ public class Portal : BehaviourBase {
 		_room = room;
 		House._houseDesc[room]._portalIndex = _index;
 		_breachObject = UnityEngine.Object.Instantiate(House._originals["portal"], 
-			new Vector3(House._houseDesc[room].Middle(), House._houseDesc[room].Height(), _depth), World._mostlyUsedQuaternion) as GameObject;
+			new Vector3(House._houseDesc[room].Middle(), House._houseDesc[room].Height(), _depth), World._modelRotation) as GameObject;
 		_breachObject.name = "breach_" + room.ToString(World._culture);
 		_breachObject.layer = House._houseDesc[room]._layer;
 		_breachTransform = _breachObject.transform;

@@ -644,9 +644,9 @@ public class Room
 
         _interiorStageObjects = new InteriorStageObjects();
         _interiorStageObjects.objects = new Dictionary<RoomCommon.Stages, GameObject>();
-        _interiorStageObjects.objects[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.MEDIUM)), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._mostlyUsedQuaternion) as GameObject;
-        _interiorStageObjects.objects[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.HIGH)), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._mostlyUsedQuaternion) as GameObject;
-        _interiorStageObjects.objects[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.LOW)), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._mostlyUsedQuaternion) as GameObject;
+        _interiorStageObjects.objects[RoomCommon.Stages.MEDIUM] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.MEDIUM)), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._modelRotation) as GameObject;
+        _interiorStageObjects.objects[RoomCommon.Stages.HIGH] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.HIGH)), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._modelRotation) as GameObject;
+        _interiorStageObjects.objects[RoomCommon.Stages.FULL] = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/" + FurnitureString(RoomCommon.Stages.LOW)), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._modelRotation) as GameObject;
         _interiorStageObjects.objects[RoomCommon.Stages.MEDIUM].layer = _interiorStageObjects.objects[RoomCommon.Stages.FULL].layer = _interiorStageObjects.objects[RoomCommon.Stages.HIGH].layer = _layer;
         _interiorStageObjects.objects[RoomCommon.Stages.MEDIUM].name = "interior_medium_" + index.ToString(World._culture);
         _interiorStageObjects.objects[RoomCommon.Stages.HIGH].name = "interior_high_" + index.ToString(World._culture);
@@ -671,12 +671,12 @@ public class Room
 
         if (_interiorSign == "b1")
         {
-            _interiorStageObjects.specialObject = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._mostlyUsedQuaternion) as GameObject;
+            _interiorStageObjects.specialObject = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/bfurnitures1_bird"), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._modelRotation) as GameObject;
             _interiorStageObjects.specialObject.name = "bird_" + index.ToString(World._culture);
         }
         else if (_interiorSign == "s3")
         {
-            _interiorStageObjects.specialObject = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._mostlyUsedQuaternion) as GameObject;
+            _interiorStageObjects.specialObject = UnityEngine.Object.Instantiate(Resources.Load("House/Furniture/sfurniture3_object"), new Vector3(_x, _floor * HouseBuilder._roomHeight, 0), World._modelRotation) as GameObject;
             _interiorStageObjects.specialObject.name = "radio_" + index.ToString(World._culture);
         }
         // only for exterior view !
@@ -783,8 +783,8 @@ public class Room
         _clock = new Clock();
 
         Vector3 clockPosition = new Vector3(_x + RoomCommon._roomSignProperties[_interiorSign].clockX, _floor * HouseBuilder._roomHeight, RoomCommon._roomSignProperties[_interiorSign].clockZ);
-        _clock.clockObject = UnityEngine.Object.Instantiate(House._originals["clock"], clockPosition, World._mostlyUsedQuaternion) as GameObject;
-        _clock.selectionObject = UnityEngine.Object.Instantiate(House._originals["clock_selection"], clockPosition, World._mostlyUsedQuaternion) as GameObject;
+        _clock.clockObject = UnityEngine.Object.Instantiate(House._originals["clock"], clockPosition, World._modelRotation) as GameObject;
+        _clock.selectionObject = UnityEngine.Object.Instantiate(House._originals["clock_selection"], clockPosition, World._modelRotation) as GameObject;
 
         _clock.clockObject.name = "clock_" + index.ToString(World._culture);
         _clock.selectionObject.name = "clock_selection_" + index.ToString(World._culture);

@@ -83,7 +83,7 @@ public class World : MonoBehaviour {
 	public static Console _console;
 	public static Hero _hero;
 	
-	public static Quaternion _mostlyUsedQuaternion = Quaternion.AngleAxis(180, new Vector3(0, 1, 0)) * Quaternion.AngleAxis(270, new Vector3(1, 0, 0));
+	public static Quaternion _modelRotation = Quaternion.AngleAxis(180, new Vector3(0, 1, 0)) * Quaternion.AngleAxis(270, new Vector3(1, 0, 0));
 	public static Color _defaultAmbientLight = new Color(24.0f / 255.0f, 24.0f / 255.0f, 34.0f / 255.0f);
 	public static bool _halfResourcesTextures = false;
 	public static bool _crossFadeAnimation = true;
