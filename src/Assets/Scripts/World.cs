@@ -30,7 +30,7 @@ public class World : MonoBehaviour {
 		}
 		
 		public void RecalcSize() {
-			this.style.fontSize = Mathf.RoundToInt((float)Screen.height / this.divider);
+			this.style.fontSize = Mathf.RoundToInt(Screen.height / this.divider);
 			if (this.outlineStyle != null) {
 				this.outlineStyle.fontSize = this.style.fontSize;
 			}
@@ -138,13 +138,13 @@ public class World : MonoBehaviour {
 			}
 			
 			if (Application.platform == RuntimePlatform.Android && !World._developer && !World._developmentBuild) {
-				string bundleVersionStr = GooglePlayDownloader.GetExpansionFilePath();
-				if (bundleVersionStr == null) {
+				string expansionFilePath = GooglePlayDownloader.GetExpansionFilePath();
+				if (expansionFilePath == null) {
 					Debug.Log("External storage is not available!");
 				}
 				else {
-					string mainPath = GooglePlayDownloader.GetMainOBBPath(bundleVersionStr);
-					string patchPath = GooglePlayDownloader.GetPatchOBBPath(bundleVersionStr);
+					string mainPath = GooglePlayDownloader.GetMainOBBPath(expansionFilePath);
+					string patchPath = GooglePlayDownloader.GetPatchOBBPath(expansionFilePath);
 					if (mainPath == null || patchPath == null) {
 						GooglePlayDownloader.FetchOBB();
 					}
@@ -190,24 +190,20 @@ public class World : MonoBehaviour {
 				if (World._language == "RU") {
 					World._resourcesLanguage = "RU";
 					
-					World.StyleStruct disclaimerStyle = World._styles[Styles.DISCLAIMER];
-					GUIStyle disclaimerGUI = disclaimerStyle.style;
-					var mistralFont = Resources.Load("Fonts/IrinaCTT") as Font;
-					World._styles[Styles.SUBTITLES].outlineStyle.font = mistralFont;
-					World._styles[Styles.SUBTITLES].style.font = mistralFont;
-					World._styles[Styles.MENU].style.font = mistralFont;
-					disclaimerGUI.font = mistralFont;
+					var font = Resources.Load("Fonts/IrinaCTT") as Font;
+					World._styles[Styles.SUBTITLES].outlineStyle.font = font;
+					World._styles[Styles.SUBTITLES].style.font = font;
+					World._styles[Styles.MENU].style.font = font;
+					World._styles[Styles.DISCLAIMER].style.font = font;
 				}
 				else {
 					World._resourcesLanguage = "EN";
 					
-					World.StyleStruct disclaimerStyle = World._styles[Styles.DISCLAIMER];
-					GUIStyle disclaimerGUI = disclaimerStyle.style;
-					var itc = Resources.Load("Fonts/KGLoveSomebody") as Font;
-					World._styles[Styles.SUBTITLES].outlineStyle.font = itc;
-					World._styles[Styles.SUBTITLES].style.font = itc;
-					World._styles[Styles.MENU].style.font = itc;
-					disclaimerGUI.font = itc;
+					var font = Resources.Load("Fonts/KGLoveSomebody") as Font;
+					World._styles[Styles.SUBTITLES].outlineStyle.font = font;
+					World._styles[Styles.SUBTITLES].style.font = font;
+					World._styles[Styles.MENU].style.font = font;
+					World._styles[Styles.DISCLAIMER].style.font = font;
 				}
 			}
 			World._console.AddLog("Current language = " + World._language + ".");
@@ -276,12 +272,11 @@ public class World : MonoBehaviour {
 	}
 
 	void SetGuiStyles() {
-		float menuSize = 25.0f;
 		World._styles = new Dictionary<Styles, StyleStruct>();
 		World._styles[Styles.LABELS] = new StyleStruct(this._guiSkin.GetStyle("labels"), 20.0f);
 		World._styles[Styles.CONSOLE_BOX] = new StyleStruct(this._guiSkin.GetStyle("console_box"), 0.0f);
 		World._styles[Styles.CONSOLE_TEXT] = new StyleStruct(this._guiSkin.GetStyle("console_text"), 0.0f);
-		World._styles[Styles.DISCLAIMER] = new StyleStruct(this._guiSkin.GetStyle("disclaimer"), menuSize);
+		World._styles[Styles.DISCLAIMER] = new StyleStruct(this._guiSkin.GetStyle("disclaimer"), 25.0f);
 		World._styles[Styles.MENU] = new StyleStruct(this._guiSkin.GetStyle("menu"), 50.0f);
 		World._styles[Styles.MENU_JOYSTICK] = new StyleStruct(this._guiSkin.GetStyle("menu_joystick"), 50.0f);
 		World._styles[Styles.TREE_PLEDGERS] = new StyleStruct(this._guiSkin.GetStyle("tree_pledgers"), 40.0f);
@@ -300,7 +295,7 @@ public class World : MonoBehaviour {
 		float subtitleSize = 25.0f;
 		if (Screen.dpi != 0.0f) {
 			//pixels in 25 DP
-			float pixels = subtitleSize * (float)Screen.height / 900.0f;
+			float pixels = subtitleSize * Screen.height / 900.0f;
 			//height in cm
 			float height = pixels / Screen.dpi * 2.54f;
 			//height must be at least 1.8 mm
@@ -499,8 +494,7 @@ public class World : MonoBehaviour {
 	public static void SwitchOnMainMenu() {
 		UnityEngine.Object.Destroy(MainMenu._mainMenuObject);
 		if (World._state == States.FOREST && Forest._credits) {
-			var gameStarted = World._gameWin = World._gameOver = false;
-			World._gameStarted = gameStarted;
+			World._gameStarted = World._gameWin = World._gameOver = false;
 			ScreenDarken.Run(ScreenDarken.Actions.MAIN_MENU);
 		}
 		else {
@@ -709,7 +703,7 @@ public class World : MonoBehaviour {
 		Transform mobileControlsTr = World._mobileControlsObject.transform;
 		World._touchPadObject = new GameObject("TouchPadObject");
 		World._touchPadObject.transform.parent = mobileControlsTr;
-		var touchPad = World._touchPadObject.AddComponent<TouchControl>();
+		World._touchPadObject.AddComponent<TouchControl>();
 		if (World._hero != null) {
 			World._hero.AssignMobileControlProperty();
 		}
