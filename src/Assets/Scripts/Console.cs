@@ -136,10 +136,8 @@ public class Console: MonoBehaviour
 		{
 			#region COMMANDS REGISTER & PROCESSING
 
-			char input;
-			foreach (char c in Input.inputString)
+			foreach (char input in Input.inputString)
 			{
-				input = c;
 				if (input == '\b')							//Backspace.
 				{
 					if (_currentCommand.Length != 0)
@@ -239,10 +237,10 @@ public class Console: MonoBehaviour
 
 			for (int i = _beginLog; i >= _endLog; i--)
 			{
-				float iez = _currentCommandY - (World._styles[World.Styles.CONSOLE_TEXT].style.fontSize + _stringsDist) * (_beginLog - i + 1); 
+				float logY = _currentCommandY - (World._styles[World.Styles.CONSOLE_TEXT].style.fontSize + _stringsDist) * (_beginLog - i + 1); 
 
 				GUI.Label(new Rect(_offsetX,
-					iez,
+					logY,
 					Screen.width,
 					World._styles[World.Styles.CONSOLE_TEXT].style.fontSize), _log[i].text,
 					World._styles[World.Styles.CONSOLE_TEXT].style);
@@ -257,10 +255,10 @@ public class Console: MonoBehaviour
 			{
 				if (_log[i].time > 0)
 				{
-					float iez = Screen.height - (World._styles[World.Styles.CONSOLE_TEXT].style.fontSize + _stringsDist) * (_beginLog - i + 1);
+					float logY = Screen.height - (World._styles[World.Styles.CONSOLE_TEXT].style.fontSize + _stringsDist) * (_beginLog - i + 1);
 
 					GUI.Label(new Rect(_offsetX,
-					iez,
+					logY,
 					Screen.width,
 					World._styles[World.Styles.CONSOLE_TEXT].style.fontSize), _log[i].text,
 					World._styles[World.Styles.CONSOLE_TEXT].style);
@@ -508,13 +506,13 @@ public class Console: MonoBehaviour
 					return;
 				}
 
-				int v = -1;
+				int viewType = -1;
 
 				if (commandParams.Count == 1)
 				{
-					v = Convert.ToInt32(commandParams[0], World._culture);
+					viewType = Convert.ToInt32(commandParams[0], World._culture);
 
-					if ((v < 0) || (v > HUD._viewTypesCount))
+					if ((viewType < 0) || (viewType > HUD._viewTypesCount))
 					{
 						AddLog("View type can vary only from 0 to " + HUD._viewTypesCount.ToString(World._culture) + ".");
 						
@@ -526,11 +524,11 @@ public class Console: MonoBehaviour
 
 				if (World._state == World.States.HOUSE)
 				{
-					House._hud.ChangeViewType(v);
+					House._hud.ChangeViewType(viewType);
 				}
 				else if (World._state == World.States.MAIN_MENU)
 				{
-					if (v > 0)
+					if (viewType > 0)
 					{
 						MainMenu._mainMenuScript.ShowInterface(true);
 					}
@@ -541,7 +539,7 @@ public class Console: MonoBehaviour
 				}
 				else if (World._state == World.States.DREAM)
 				{
-					if (v > 0)
+					if (viewType > 0)
 					{
 						Dream._dreamScript.ShowInterface(true);
 					}
@@ -553,7 +551,7 @@ public class Console: MonoBehaviour
 
 				#region If view type is HIGH - show last commands.
 
-				if ((v > 1) && (World._consoleEnabled))
+				if ((viewType > 1) && (World._consoleEnabled))
 				{
 					ShowLastCommands(true);
 				}
@@ -820,8 +818,8 @@ public class Console: MonoBehaviour
 				}
 				else if (commandParams.Count == 1)
 				{
-					int t = Convert.ToInt32(commandParams[0], World._culture);
-					if ((t < 0) || (t > 2))
+					int type = Convert.ToInt32(commandParams[0], World._culture);
+					if ((type < 0) || (type > 2))
 					{
 						AddLog("Final type can vary only from 0 to 2.");
 
@@ -830,15 +828,15 @@ public class Console: MonoBehaviour
 						return;
 					}
 
-					if (t == 0)
+					if (type == 0)
 					{
 						Movie.Play(Movie.SceneNames.MAX_HEADACHE, true);
 					}
-					else if (t == 1)
+					else if (type == 1)
 					{
 						Movie.Play(Movie.SceneNames.STAY_IN_HOUSE, true);
 					}
-					else if (t == 2)
+					else if (type == 2)
 					{
 						Movie.Play(Movie.SceneNames.MEET_GIRL, true);
 					}
@@ -873,19 +871,19 @@ public class Console: MonoBehaviour
 				}
 				else if (commandParams.Count == 1)
 				{
-					int t = Convert.ToInt32(commandParams[0], World._culture);
-					if ((t < 1) || (t > 2))
+					int type = Convert.ToInt32(commandParams[0], World._culture);
+					if ((type < 1) || (type > 2))
 					{
 						AddLog("Introduction type can vary only from 1 to 2.");
 						HelpIntro(false);
 						return;
 					}
 
-					if (t == 1)
+					if (type == 1)
 					{
 						Movie.Play(Movie.SceneNames.HARD_WORK, false);
 					}
-					else if (t == 2)
+					else if (type == 2)
 					{
 						Movie.Play(Movie.SceneNames.LOST_DIARY, false);
 					}
@@ -920,8 +918,8 @@ public class Console: MonoBehaviour
 				}
 				else if (commandParams.Count == 1)
 				{
-					int t = Convert.ToInt32(commandParams[0], World._culture);
-					if ((t < 1) || (t > 2))
+					int type = Convert.ToInt32(commandParams[0], World._culture);
+					if ((type < 1) || (type > 2))
 					{
 						AddLog("Buka type can vary only from 1 to 2.");
 						
@@ -930,7 +928,7 @@ public class Console: MonoBehaviour
 						return;
 					}
 
-					Buka.CreateBukaObject(t);
+					Buka.CreateBukaObject(type);
 				}
 
 				if (_consoleRunning)
@@ -962,15 +960,15 @@ public class Console: MonoBehaviour
 					return;
 				}
 
-				int t = 1;
+				int type = 1;
 				if (commandParams.Count == 0)
 				{
 					ScreenDarken.Run(ScreenDarken.Actions.BEGIN_DREAM);
 				}
 				else if (commandParams.Count == 1)
 				{
-					t = Convert.ToInt32(commandParams[0], World._culture);
-					if ((t < 1) || (t > Dream._dreamTypesCount))
+					type = Convert.ToInt32(commandParams[0], World._culture);
+					if ((type < 1) || (type > Dream._dreamTypesCount))
 					{
 						AddLog("Dream type can vary only from 1 to 8.");
 						HelpDream(false);
@@ -981,7 +979,7 @@ public class Console: MonoBehaviour
 					ScreenDarken.Run(ScreenDarken.Actions.BEGIN_DREAM);
 				}
 
-				ScreenDarken.SetDreamType(t - 1);
+				ScreenDarken.SetDreamType(type - 1);
 
 				if (_consoleRunning)
 				{
@@ -1027,8 +1025,8 @@ public class Console: MonoBehaviour
 				}
 				else if (commandParams.Count == 1)
 				{
-					int t = Convert.ToInt32(commandParams[0], World._culture);
-					if ((t < 1) || (t > 13))
+					int type = Convert.ToInt32(commandParams[0], World._culture);
+					if ((type < 1) || (type > 13))
 					{
 						AddLog("Poltergeist type can vary only from 1 to 13.");
 						
@@ -1038,7 +1036,7 @@ public class Console: MonoBehaviour
 					}
 
 					//Generate ball of leaves & branches.
-					if (t == 1)
+					if (type == 1)
 					{
 						if (House._originals.ContainsKey("leaves_branches_ball_big"))
 						{
@@ -1049,7 +1047,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 2)
+					else if (type == 2)
 					{
 						if (House._originals.ContainsKey("leaves_branches_ball_small"))
 						{
@@ -1062,7 +1060,7 @@ public class Console: MonoBehaviour
 					}
 
 					//Generate typical static object.
-					if (t == 3)
+					if (type == 3)
 					{
 						if (House._originals.ContainsKey("box_man"))
 						{
@@ -1073,7 +1071,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 4)
+					else if (type == 4)
 					{
 						if (House._originals.ContainsKey("hive"))
 						{
@@ -1084,7 +1082,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 5)
+					else if (type == 5)
 					{
 						if (House._originals.ContainsKey("leaves_face"))
 						{
@@ -1095,7 +1093,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 6)
+					else if (type == 6)
 					{
 						if (House._originals.ContainsKey("leaves_man_1"))
 						{
@@ -1106,7 +1104,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 7)
+					else if (type == 7)
 					{
 						if (House._originals.ContainsKey("leaves_man_2"))
 						{
@@ -1117,7 +1115,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 8)
+					else if (type == 8)
 					{
 						if (House._originals.ContainsKey("leaves_man_3"))
 						{
@@ -1128,7 +1126,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 9)
+					else if (type == 9)
 					{
 						if (House._originals.ContainsKey("leaves_man_4"))
 						{
@@ -1139,7 +1137,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 10)
+					else if (type == 10)
 					{
 						if (House._originals.ContainsKey("leaves_man_5"))
 						{
@@ -1150,7 +1148,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 11)
+					else if (type == 11)
 					{
 						if (House._originals.ContainsKey("masks"))
 						{
@@ -1161,7 +1159,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 12)
+					else if (type == 12)
 					{
 						if (House._originals.ContainsKey("sack_man"))
 						{
@@ -1172,7 +1170,7 @@ public class Console: MonoBehaviour
 							AddLog("This type is not available in current house.");
 						}
 					}
-					else if (t == 13)
+					else if (type == 13)
 					{
 						if (House._originals.ContainsKey("spider_ptg"))
 						{
@@ -1237,14 +1235,14 @@ public class Console: MonoBehaviour
 					return;
 				}
 
-				string dt = "child_page_01_RU";
+				string diaryPage = "child_page_01_RU";
 
 				if ((commandParams.Count == 1) && (commandParams[0] != string.Empty))
 				{
-					dt = commandParams[0];
+					diaryPage = commandParams[0];
 				}
 
-				if (Diary.Run(dt, ScreenDarken.Actions.NONE))
+				if (Diary.Run(diaryPage, ScreenDarken.Actions.NONE))
 				{
 					if (_consoleRunning)
 					{
