@@ -224,7 +224,7 @@ public class HUD : GUIBase
             if (_pauseIcon != null)
             {
                 _pauseIconRect = new Rect(Screen.width - _pauseIcon.width - _controlIconPos.x * _scaleY, _controlIconPos.y * _scaleY, 
-                    (float)_pauseIcon.width, (float)_pauseIcon.height);                  
+                    _pauseIcon.width, _pauseIcon.height);                  
             }
             if (World._state == World.States.HOUSE)
             {
@@ -232,16 +232,16 @@ public class HUD : GUIBase
                 {
                     _ladderDownIconRect = new Rect(Screen.width - _ladderDownIcon.width - _controlIconPos.x * _scaleY + _controlIconOffset.x * _scaleY,
                         Screen.height - _ladderDownIcon.height - _controlIconPos.y * _scaleY + _controlIconOffset.y * _scaleY,
-                        (float)_ladderDownIcon.width, (float)_ladderDownIcon.height);
+                        _ladderDownIcon.width, _ladderDownIcon.height);
                     _ladderUpIconRect = new Rect(Screen.width - _ladderUpIcon.width - _controlIconPos.x * _scaleY + _controlIconOffset.x * _scaleY, 
                         _ladderDownIconRect.y - _ladderUpIcon.height - _controlIconPos.y * _scaleY,
-                        (float)_ladderUpIcon.width, (float)_ladderUpIcon.height);
+                        _ladderUpIcon.width, _ladderUpIcon.height);
                     _hideIconRect = new Rect(_controlIconPos.x * _scaleY,
                         Screen.height - _hideIcon.height - _controlIconPos.y * _scaleY + _controlIconOffset.y * _scaleY,
-                        (float)_hideIcon.width, (float)_hideIcon.height);
+                        _hideIcon.width, _hideIcon.height);
                     _doorIconRect = new Rect(_controlIconPos.x * _scaleY, 
                         _hideIconRect.y - _doorIcon.height - _controlIconPos.y * _scaleY, 
-                        (float)_doorIcon.width, (float)_doorIcon.height);
+                        _doorIcon.width, _doorIcon.height);
                 }
             }
         }
@@ -289,7 +289,7 @@ public class HUD : GUIBase
         if (House._visitHomeCount >= Buka._bukaAppearsAfterVisitHomeCount)
         {            
             _bukaBarTexture = Resources.Load("Interface/Bars/headache_tex") as Texture2D;
-            _bukaBarWidth = _bukaBarTexture.width * (float)Screen.width / 1600.0f;
+            _bukaBarWidth = _bukaBarTexture.width * (float)Screen.width / _originalScreenWidth;
             _bukaBarHeight = _bukaBarWidth * _bukaBarTexture.height / _bukaBarTexture.width;
             _bukaBarOffsetX = _screenCenterX - _bukaBarWidth / 2.0f;
             Shader shader = Shader.Find("Custom/Bars/BarGradientAlpha");
@@ -502,11 +502,11 @@ public class HUD : GUIBase
             _prevRealtimeSinceStartup = Time.realtimeSinceStartup;
             _showClockDecreaseTime += deltaTime;
             float passedFraction = _showClockDecreaseTime / _showClockDecreaseTimeConst;
-            float realClockDecraseRate = 0.0f;
+            float realClockDecreaseRate = 0.0f;
             float lightEffect = 0.0f;
             if (passedFraction >= 1.0f)
             {
-                realClockDecraseRate = _clockDecreaseRateEnd;
+                realClockDecreaseRate = _clockDecreaseRateEnd;
                 lightEffect = _clockDecreaseLightEnd;
                 if (_clockDecreaseRateEnd > _clockDecreaseRateBegin)
                 {
@@ -523,10 +523,10 @@ public class HUD : GUIBase
             }
             else
             {
-                realClockDecraseRate = _clockDecreaseRateBegin + (_clockDecreaseRateEnd - _clockDecreaseRateBegin) * passedFraction;
+                realClockDecreaseRate = _clockDecreaseRateBegin + (_clockDecreaseRateEnd - _clockDecreaseRateBegin) * passedFraction;
                 lightEffect = _clockDecreaseLightBegin + (_clockDecreaseLightEnd - _clockDecreaseLightBegin) * passedFraction;
             }
-            _clockDecreaseMaterial.SetFloat("_Threshold", 1.1f - realClockDecraseRate * 1.1f);
+            _clockDecreaseMaterial.SetFloat("_Threshold", 1.1f - realClockDecreaseRate * 1.1f);
             _clockDecreaseMaterial.SetVector("_ResultColor", new Vector4(lightEffect, 0.0f, 0.0f, 1.0f));
         }
 
@@ -610,14 +610,14 @@ public class HUD : GUIBase
         {   
             if (World._developmentBuild)
             {
-	            GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset1, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
+	            GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset1, 100.0f, World._styles[World.Styles.LABELS].style.fontSize),
 	                "Level: " + House._level.ToString(World._culture), World._styles[World.Styles.LABELS].style);
-	            GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset2, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
+	            GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset2, 100.0f, World._styles[World.Styles.LABELS].style.fontSize),
 	                "Visit home: " + House._visitHomeCount.ToString(World._culture), World._styles[World.Styles.LABELS].style);
-	            GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset3, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
+	            GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset3, 100.0f, World._styles[World.Styles.LABELS].style.fontSize),
 	                "Time: " + Mathf.Floor(House._houseTime) + " s", World._styles[World.Styles.LABELS].style);
-	            GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset4, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
-	                "Insanity: " + Mathf.RoundToInt(World._hero._insanity * _originalScreenTopOffset3), World._styles[World.Styles.LABELS].style);
+	            GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset4, 100.0f, World._styles[World.Styles.LABELS].style.fontSize),
+	                "Insanity: " + Mathf.RoundToInt(World._hero._insanity * 100.0f), World._styles[World.Styles.LABELS].style);
             }
 
             _ladderUpIconOn = _ladderDownIconOn = _openDoorIconOn = _breakOpeningDoorIconOn = _hideIconOn = false;
@@ -677,7 +677,7 @@ public class HUD : GUIBase
 
             if (Event.current.type.Equals(EventType.repaint))
             {
-                Graphics.DrawTexture(new Rect(0.0f, 0.0f, (float)Screen.width, (float)Screen.height), 
+                Graphics.DrawTexture(new Rect(0.0f, 0.0f, Screen.width, Screen.height), 
                     _insanityRootsTexture, _clockDecreaseMaterial);
             }
             if (House._level != 1 || (House._level == 1 && World._gameCamera._coefZ >= _bukaBarCoefZ))
@@ -685,7 +685,7 @@ public class HUD : GUIBase
                 ShowBukaBar();
             }            
 
-            GUIUtility.ScaleAroundPivot(new Vector2(_clockScale.x, _clockScale.y), _clockPivot);
+            GUIUtility.ScaleAroundPivot(_clockScale, _clockPivot);
             if (World._simplifiedShaders)
             {
                 Graphics.DrawTexture(new Rect(_clockPos.x, _clockPos.y, _clockGradientTexture.width, _clockGradientTexture.height), _clockGradientTexture);
@@ -748,7 +748,7 @@ public class HUD : GUIBase
                     }
                     if (!World._joystickConnected)
                     {
-                        float coef = Screen.height / 900.0f;
+                        float coef = Screen.height / _originalScreenHeight;
                         if (_tutorial == Tutorial.TutorialTypes.REPAIR_LIGHT || _tutorial == Tutorial.TutorialTypes.TURN_ON_LIGHT)
                         {
                             float freq = 0.5f;
@@ -861,10 +861,10 @@ public class HUD : GUIBase
         {
             if (World._developer)
             {            
-                GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset2, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
+                GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset2, 100.0f, World._styles[World.Styles.LABELS].style.fontSize),
                     "Time: " + Mathf.Floor(Corridor._corridorTime) + " s", World._styles[World.Styles.LABELS].style);
-                GUI.Label(new Rect(_screenLeftOffsetX, _screenTopOffset2, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
-                    "Insanity: " + Mathf.RoundToInt(World._hero._insanity * _originalScreenTopOffset3), World._styles[World.Styles.LABELS].style);
+                GUI.Label(new Rect(_screenLeftOffsetX, _screenTopOffset2, 100.0f, World._styles[World.Styles.LABELS].style.fontSize),
+                    "Insanity: " + Mathf.RoundToInt(World._hero._insanity * 100.0f), World._styles[World.Styles.LABELS].style);
             }
             if (World._mobile && World._gameInputEnabled && !World._joystickConnected)
             {
@@ -913,10 +913,10 @@ public class HUD : GUIBase
         {
             if (World._developer)
             {
-                GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset2, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
+                GUI.Label(new Rect(Screen.width - _screenRightOffsetX, _screenTopOffset2, 100.0f, World._styles[World.Styles.LABELS].style.fontSize),
                     "Time: " + Mathf.Floor(Forest._forestTime) + " s", World._styles[World.Styles.LABELS].style);
-                GUI.Label(new Rect(_screenLeftOffsetX, _screenTopOffset2, _originalScreenTopOffset3, World._styles[World.Styles.LABELS].style.fontSize),
-                    "Insanity: " + Mathf.RoundToInt(World._hero._insanity * _originalScreenTopOffset3), World._styles[World.Styles.LABELS].style);
+                GUI.Label(new Rect(_screenLeftOffsetX, _screenTopOffset2, 100.0f, World._styles[World.Styles.LABELS].style.fontSize),
+                    "Insanity: " + Mathf.RoundToInt(World._hero._insanity * 100.0f), World._styles[World.Styles.LABELS].style);
             }
             if (World._mobile && World._gameInputEnabled && !World._joystickConnected)
             {
@@ -953,7 +953,7 @@ public class HUD : GUIBase
         if (_clockDecreaseRateBegin < clockDecreaseRate)
         {
             _clockDecreaseRateEnd = clockDecreaseRate;
-            _clockDecreaseLightEnd = _bukaBarCoefZ;
+            _clockDecreaseLightEnd = 0.2f;
             _showClockDecrease = true;
             _showClockDecreaseTime = 0.0f;
             if (clockDecreaseRate == 1.0f)
@@ -982,7 +982,7 @@ public class HUD : GUIBase
     {
         if (Event.current.type.Equals(EventType.repaint))
         {
-            Graphics.DrawTexture(new Rect(0.0f, 0.0f, (float)Screen.width, (float)Screen.height), _insanityRootsTexture, _insanityRootsMaterial);
+            Graphics.DrawTexture(new Rect(0.0f, 0.0f, Screen.width, Screen.height), _insanityRootsTexture, _insanityRootsMaterial);
         }
     }
 
@@ -1005,7 +1005,7 @@ public class HUD : GUIBase
                 {
 					if (Tutorial._tutorials[_tutorial].text != String.Empty)
 					{
-						DrawOutlinedText(new Rect(_subtitlesX, _tutorialY, _subtitlesWidth, (float)Screen.height), Tutorial._tutorials[_tutorial].text, World.Styles.TUTORIAL);
+						DrawOutlinedText(new Rect(_subtitlesX, _tutorialY, _subtitlesWidth, Screen.height), Tutorial._tutorials[_tutorial].text, World.Styles.TUTORIAL);
 					}
                 }
             }
@@ -1018,7 +1018,7 @@ public class HUD : GUIBase
         {
             if (Hero._speaking && World._gameCamera._onHeroSpeaking)
             {
-                DrawOutlinedText(new Rect(_subtitlesX, _subtitlesY, _subtitlesWidth, (float)Screen.height), World._hero._spokenText, World.Styles.SUBTITLES);
+                DrawOutlinedText(new Rect(_subtitlesX, _subtitlesY, _subtitlesWidth, Screen.height), World._hero._spokenText, World.Styles.SUBTITLES);
             }
         }
     }
