@@ -187,13 +187,8 @@ public class MainMenu : GUIBase
 			_menuStyle = World._styles[World.Styles.MENU].style;
 		}
 		
-		float _originalConfirmNoOffSet;
-		
-		_originalConfirmNoOffSet = _originalConfirmWidth / 2f;
-		
-		
-		_originalConfirmYesOffsetX = _originalConfirmNoOffSet - _originalConfirmButtonWidth;
-		_originalConfirmNoOffsetX = _originalConfirmNoOffSet;
+		_originalConfirmYesOffsetX = _originalConfirmWidth / 2f - _originalConfirmButtonWidth;
+		_originalConfirmNoOffsetX = _originalConfirmWidth / 2f;
 		
 		UpdateScale();
 	}
@@ -209,18 +204,18 @@ public class MainMenu : GUIBase
 				_achievementsActive = false;
 			}
 		
-			foreach(Touch _touch in Input.touches)
+			foreach(Touch touch in Input.touches)
 			{
 				//Check if it was pressed on icon, prevent continous pressing
 				if(_achievementsActive)
 				{
 					//Check if icon was released
-					if(!ScreenRectContainsPoint(_achievementsIconRect, _touch.position))
+					if(!ScreenRectContainsPoint(_achievementsIconRect, touch.position))
 					{
 						_achievementsActive = false;
 					}
 				}
-				else if(_touch.phase == TouchPhase.Began && ScreenRectContainsPoint(_achievementsIconRect, _touch.position))
+				else if(touch.phase == TouchPhase.Began && ScreenRectContainsPoint(_achievementsIconRect, touch.position))
 				{
 					GooglePlayServices.ShowAchievementsUI();
 					_achievementsActive = true;
@@ -228,7 +223,7 @@ public class MainMenu : GUIBase
 				
 				if(!World._joystickConnected)
 				{
-					if(_touch.phase == TouchPhase.Began && ScreenRectContainsPoint(_buttonsIconRect, _touch.position))
+					if(touch.phase == TouchPhase.Began && ScreenRectContainsPoint(_buttonsIconRect, touch.position))
 					{
 						World._buttonsEnabled = !World._buttonsEnabled;
 					}
@@ -236,8 +231,7 @@ public class MainMenu : GUIBase
 			}
 		}
 		
-		bool _pauseMenuOpen = Achievements._overlayEnabled;
-		if(World._joystickConnected && !_pauseMenuOpen)
+		if(World._joystickConnected && !Achievements._overlayEnabled)
 		{
 			_joystickActionButtonPressed = false;
 			if(_waitForActionJoystickButtonUp)
@@ -360,11 +354,11 @@ public class MainMenu : GUIBase
 				_exitY = _scaleY * _originalExitY;
 			}
 			
-			float _mainHeight = _scaleY * _originalMainHeight;
-			float _groupHeight = _mainHeight / 2;
+			float mainHeight = _scaleY * _originalMainHeight;
+			float groupHeight = mainHeight / 2;
 			
 			_mainGroupX = _screenCenterX - _mainButtonWidth / 2;
-			_mainGroupY = _screenCenterY - _groupHeight;
+			_mainGroupY = _screenCenterY - groupHeight;
 		}
 		else if(_state == States.NEW_GAME_CONFIRM || _state == States.EXIT_CONFIRM)
 		{		
@@ -377,11 +371,11 @@ public class MainMenu : GUIBase
 			_confirmYesOffsetX = _scaleX * _originalConfirmYesOffsetX;
 			_confirmNoOffsetX = _scaleX * _originalConfirmNoOffsetX;
 			
-			float _confirmHeight = _confirmButtonOffsetY + _scaleY * _originalButtonHeight;
-			float _groupHeight = _confirmHeight / 2;
+			float confirmHeight = _confirmButtonOffsetY + _scaleY * _originalButtonHeight;
+			float groupHeight = confirmHeight / 2;
 			
 			_confirmGroupX = _screenCenterX - _confirmWidth / 2;
-			_confirmGroupY = _screenCenterY - _groupHeight;
+			_confirmGroupY = _screenCenterY - groupHeight;
 		}
 		
 		_achievementsIconRect = new Rect(_mobileIconPos.x * _scaleY, _mobileIconPos.y * _scaleY, _achievementsIcon.width, _achievementsIcon.height);
@@ -444,25 +438,25 @@ public class MainMenu : GUIBase
 	{	
 		GUI.BeginGroup(new Rect(_mainGroupX, _mainGroupY, Screen.width, Screen.height));
 		
-		Color _unselectedColor = new Color(0.5f, 0.5f, 0.5f);
-		Color _selectedColor =  new Color(1, 1, 1);
-		int _buttonCount = 0;
+		Color unselectedColor = new Color(0.5f, 0.5f, 0.5f);
+		Color selectedColor =  new Color(1, 1, 1);
+		int buttonCount = 0;
 		
 		if(_originalContinueY != -1)
 		{
 			if(World._joystickConnected)
 			{
-				if(_buttonCount == _currentSelectedVerticalMenuItem)
+				if(buttonCount == _currentSelectedVerticalMenuItem)
 				{
-					GUI.color = _selectedColor;
+					GUI.color = selectedColor;
 				}
 				else
 				{
-					GUI.color = _unselectedColor;
+					GUI.color = unselectedColor;
 				}
 			}
 			if(GUI.Button(new Rect(0, _continueY, _mainButtonWidth, _buttonHeight), _continue, _menuStyle) ||
-				(_joystickActionButtonPressed && _buttonCount == _currentSelectedVerticalMenuItem))
+				(_joystickActionButtonPressed && buttonCount == _currentSelectedVerticalMenuItem))
 			{
 				if(_clickEnabled)
 				{
@@ -479,22 +473,22 @@ public class MainMenu : GUIBase
 					_clickEnabled = false;
 				}
 			}
-			_buttonCount++;
+			buttonCount++;
 		}
 		
 		if(World._joystickConnected)
 		{
-			if(_buttonCount == _currentSelectedVerticalMenuItem)
+			if(buttonCount == _currentSelectedVerticalMenuItem)
 			{
-				GUI.color = _selectedColor;
+				GUI.color = selectedColor;
 			}
 			else
 			{
-				GUI.color = _unselectedColor;
+				GUI.color = unselectedColor;
 			}
 		}
 		if(GUI.Button(new Rect(0, _newGameY, _mainButtonWidth, _buttonHeight), _newGame, _menuStyle) ||
-			(_joystickActionButtonPressed && _buttonCount == _currentSelectedVerticalMenuItem))
+			(_joystickActionButtonPressed && buttonCount == _currentSelectedVerticalMenuItem))
 		{
 			if(_clickEnabled)
 			{
@@ -513,23 +507,23 @@ public class MainMenu : GUIBase
 				Sounds.PlaySingleSound(Sounds._soundsSource, Sounds.GetRandomCommonAudio("click_aka_sanity"));
 			}
 		}
-		_buttonCount++;
+		buttonCount++;
 		
 		if(_originalCreditsY != -1)
 		{
 			if(World._joystickConnected)
 			{
-				if(_buttonCount == _currentSelectedVerticalMenuItem)
+				if(buttonCount == _currentSelectedVerticalMenuItem)
 				{
-					GUI.color = _selectedColor;
+					GUI.color = selectedColor;
 				}
 				else
 				{
-					GUI.color = _unselectedColor;
+					GUI.color = unselectedColor;
 				}
 			}
 			if(GUI.Button(new Rect(0, _creditsY, _mainButtonWidth, _buttonHeight), _credits, _menuStyle) ||
-				(_joystickActionButtonPressed && _buttonCount == _currentSelectedVerticalMenuItem))
+				(_joystickActionButtonPressed && buttonCount == _currentSelectedVerticalMenuItem))
 			{
 				if(_clickEnabled && World._creditsEnabled)
 				{
@@ -539,24 +533,24 @@ public class MainMenu : GUIBase
 					_clickEnabled = false;
 				}
 			}
-			_buttonCount++;
+			buttonCount++;
 		}
 		
 		if(_originalExitY != -1)
 		{
 			if(World._joystickConnected)
 			{
-				if(_buttonCount == _currentSelectedVerticalMenuItem)
+				if(buttonCount == _currentSelectedVerticalMenuItem)
 				{
-					GUI.color = _selectedColor;
+					GUI.color = selectedColor;
 				}
 				else
 				{
-					GUI.color = _unselectedColor;
+					GUI.color = unselectedColor;
 				}
 			}
 			if(GUI.Button(new Rect(0, _exitY, _mainButtonWidth, _buttonHeight), _exit, _menuStyle) ||
-				(_joystickActionButtonPressed && _buttonCount == _currentSelectedVerticalMenuItem))
+				(_joystickActionButtonPressed && buttonCount == _currentSelectedVerticalMenuItem))
 			{
 				if(_clickEnabled)
 				{
@@ -567,7 +561,7 @@ public class MainMenu : GUIBase
 					Sounds.PlaySingleSound(Sounds._soundsSource, Sounds.GetRandomCommonAudio("click_aka_sanity"));
 				}
 			}
-			_buttonCount++;
+			buttonCount++;
 		}
 		
 		GUI.EndGroup();
@@ -575,7 +569,7 @@ public class MainMenu : GUIBase
 	
 	private void UpdateChangeLanguage()
 	{
-		float _height = 0;
+		float height = 0;
 		
 		if(Input.GetKeyUp(KeyCode.Escape))
 		{
@@ -589,7 +583,7 @@ public class MainMenu : GUIBase
 		
 		GUI.BeginGroup(new Rect(_mainGroupX, _mainGroupY, Screen.width, Screen.height));
 		
-		if(GUI.Button(new Rect(0, _height, _mainButtonWidth, _buttonHeight), World._strings["menuLanguageEnglish_" + World._language], World._styles[World.Styles.MENU].style))
+		if(GUI.Button(new Rect(0, height, _mainButtonWidth, _buttonHeight), World._strings["menuLanguageEnglish_" + World._language], World._styles[World.Styles.MENU].style))
 		{
 			if(_clickEnabled)
 			{
@@ -618,9 +612,9 @@ public class MainMenu : GUIBase
 				}
 			}
 		}
-		_height += _originalButtonHeight * _scaleY;
+		height += _originalButtonHeight * _scaleY;
 		
-		if(GUI.Button(new Rect(0, _height, _mainButtonWidth, _buttonHeight), World._strings["menuLanguageGerman_" + World._language], World._styles[World.Styles.MENU].style))
+		if(GUI.Button(new Rect(0, height, _mainButtonWidth, _buttonHeight), World._strings["menuLanguageGerman_" + World._language], World._styles[World.Styles.MENU].style))
 		{
 			if(_clickEnabled)
 			{
@@ -649,9 +643,9 @@ public class MainMenu : GUIBase
 				}
 			}
 		}
-		_height += _originalButtonHeight * _scaleY;
+		height += _originalButtonHeight * _scaleY;
 		
-		if(GUI.Button(new Rect(0, _height, _mainButtonWidth, _buttonHeight), World._strings["menuLanguagePolish_" + World._language], World._styles[World.Styles.MENU].style))
+		if(GUI.Button(new Rect(0, height, _mainButtonWidth, _buttonHeight), World._strings["menuLanguagePolish_" + World._language], World._styles[World.Styles.MENU].style))
 		{
 			if(_clickEnabled)
 			{
@@ -680,9 +674,9 @@ public class MainMenu : GUIBase
 				}
 			}
 		}
-		_height += _originalButtonHeight * _scaleY;
+		height += _originalButtonHeight * _scaleY;
 		
-		if(GUI.Button(new Rect(0, _height, _mainButtonWidth, _buttonHeight), World._strings["menuLanguageRussian_" + World._language], World._styles[World.Styles.MENU].style))
+		if(GUI.Button(new Rect(0, height, _mainButtonWidth, _buttonHeight), World._strings["menuLanguageRussian_" + World._language], World._styles[World.Styles.MENU].style))
 		{
 			if(_clickEnabled)
 			{
@@ -711,9 +705,9 @@ public class MainMenu : GUIBase
 				}
 			}
 		}
-		_height += _originalButtonHeight * _scaleY;
+		height += _originalButtonHeight * _scaleY;
 		
-		if(GUI.Button(new Rect(0, _height, _mainButtonWidth, _buttonHeight), World._strings["menuLanguageJapan_" + World._language], World._styles[World.Styles.MENU].style))
+		if(GUI.Button(new Rect(0, height, _mainButtonWidth, _buttonHeight), World._strings["menuLanguageJapan_" + World._language], World._styles[World.Styles.MENU].style))
 		{
 			if(_clickEnabled)
 			{
@@ -742,7 +736,7 @@ public class MainMenu : GUIBase
 				}
 			}
 		}
-		_height += _originalButtonHeight * _scaleY;
+		height += _originalButtonHeight * _scaleY;
 		
 		GUI.EndGroup();
 	}
@@ -750,12 +744,12 @@ public class MainMenu : GUIBase
 	
 	private void UpdateNewGameConfirm()
 	{
-		Color _unselectedColor = new Color(0.5f, 0.5f, 0.5f);
-		Color _selectedColor = new Color(1, 1, 1);
+		Color unselectedColor = new Color(0.5f, 0.5f, 0.5f);
+		Color selectedColor = new Color(1, 1, 1);
 		
 		GUI.BeginGroup(new Rect(_confirmGroupX, _confirmGroupY, Screen.width, Screen.height));
 		
-		GUI.color = _unselectedColor;
+		GUI.color = unselectedColor;
 		GUI.Label(new Rect(_confirmTextOffsetX, 0, _confirmWidth, _confirmQuestionHeight), _newGameConfirm, _menuStyle);
 		
 		
@@ -763,11 +757,11 @@ public class MainMenu : GUIBase
 		{
 			if(_currentSelectedHorizontalMenuItem == 0)
 			{
-				GUI.color = _selectedColor;
+				GUI.color = selectedColor;
 			}
 			else
 			{
-				GUI.color = _unselectedColor;
+				GUI.color = unselectedColor;
 			}
 		}
 		if(GUI.Button(new Rect(_confirmYesOffsetX, _confirmButtonOffsetY, _confirmButtonWidth, _buttonHeight), _yes, _menuStyle) ||
@@ -785,11 +779,11 @@ public class MainMenu : GUIBase
 		{
 			if(_currentSelectedHorizontalMenuItem == 1)
 			{
-				GUI.color = _selectedColor;
+				GUI.color = selectedColor;
 			}
 			else
 			{
-				GUI.color = _unselectedColor;
+				GUI.color = unselectedColor;
 			}
 		}
 		if(GUI.Button(new Rect(_confirmNoOffsetX, _confirmButtonOffsetY, _confirmButtonWidth, _buttonHeight), _no, _menuStyle) ||
@@ -809,23 +803,23 @@ public class MainMenu : GUIBase
 	
 	private void UpdateExitConfirm()
 	{
-		Color _unselectedColor = new Color(0.5f, 0.5f, 0.5f);
-		Color _selectedColor = new Color(1, 1, 1);
+		Color unselectedColor = new Color(0.5f, 0.5f, 0.5f);
+		Color selectedColor = new Color(1, 1, 1);
 		
 		GUI.BeginGroup(new Rect(_confirmGroupX, _confirmGroupY, Screen.width, Screen.height));
 		
-		GUI.color = _unselectedColor;
+		GUI.color = unselectedColor;
 		GUI.Label(new Rect(_confirmTextOffsetX, 0, _confirmWidth, World._styles[World.Styles.MENU].style.fontSize), _exitConfirm, _menuStyle);
 		
 		if(World._joystickConnected)
 		{
 			if(_currentSelectedHorizontalMenuItem == 0)
 			{
-				GUI.color = _selectedColor;
+				GUI.color = selectedColor;
 			}
 			else
 			{
-				GUI.color = _unselectedColor;
+				GUI.color = unselectedColor;
 			}
 		}
 		if(GUI.Button(new Rect(_confirmYesOffsetX, _confirmButtonOffsetY, _confirmButtonWidth, _buttonHeight), _yes, _menuStyle) ||
@@ -844,11 +838,11 @@ public class MainMenu : GUIBase
 		{
 			if(_currentSelectedHorizontalMenuItem == 1)
 			{
-				GUI.color = _selectedColor;
+				GUI.color = selectedColor;
 			}
 			else
 			{
-				GUI.color = _unselectedColor;
+				GUI.color = unselectedColor;
 			}
 		}
 		if(GUI.Button(new Rect(_confirmNoOffsetX, _confirmButtonOffsetY, _confirmButtonWidth, _buttonHeight), _no, _menuStyle) ||
