@@ -351,7 +351,7 @@ public class TouchControl : MonoBehaviour {
 					}
 				}
 				
-				var collideSwipeDelayTime = true;
+				var swipeDelayTimePassed = true;
 				
 				if (_touchInfoByID.ContainsKey(touch.fingerId))
 				{
@@ -359,7 +359,7 @@ public class TouchControl : MonoBehaviour {
 					curTouch.timeElapsed += Time.deltaTime;
 					if (curTouch.timeElapsed < _swipeDelayTime)
 					{
-						collideSwipeDelayTime = false;
+						swipeDelayTimePassed = false;
 					}
 					
 					_touchInfoByID[touch.fingerId] = curTouch;
@@ -381,7 +381,7 @@ public class TouchControl : MonoBehaviour {
 					if (World._state == World.States.HOUSE && ((House._hud._openDoorIconOn && GUIBase.ScreenRectContainsPoint(House._hud._doorIconRect, touch.position)) || (House._hud._breakOpeningDoorIconOn && GUIBase.ScreenRectContainsPoint(House._hud._doorIconRect, touch.position)) || (House._hud._hideIconOn && GUIBase.ScreenRectContainsPoint(House._hud._hideIconRect, touch.position)) || (House._hud._ladderUpIconOn && GUIBase.ScreenRectContainsPoint(House._hud._ladderUpIconRect, touch.position)) || (House._hud._ladderDownIconOn && GUIBase.ScreenRectContainsPoint(House._hud._ladderDownIconRect, touch.position))))
 					{
 					}
-					else if (!collideSwipeDelayTime || _touchInfoByID.Count > 1 || touch.fingerId == _verSwipeFingerID || touch.fingerId == _clickFingerID)
+					else if (!swipeDelayTimePassed || _touchInfoByID.Count > 1 || touch.fingerId == _verSwipeFingerID || touch.fingerId == _clickFingerID)
 					{
 						Position = Vector2.zero;
 						OpenDoorPosition = Vector2.zero;			

@@ -37,17 +37,17 @@ public class Tutorial
             if(nameNew != string.Empty)
             {
                 name = "tutorial_" + nameNew;
-                string name_temp = name;
+                string stringName = name;
                 if(World._joystickConnected)
-                    name_temp += "_joystick";
+                    stringName += "_joystick";
                 else
                 {
                     if(World._mobile)
-                        name_temp += "_mobile";
+                        stringName += "_mobile";
                 }
-                name_temp = name_temp + "_" + World._language;
-                if(World._strings.ContainsKey(name_temp))
-                    text = World._strings[name_temp];
+                stringName = stringName + "_" + World._language;
+                if(World._strings.ContainsKey(stringName))
+                    text = World._strings[stringName];
                 else
                     text = World._strings[name + "_" + World._language];
             }
@@ -109,9 +109,9 @@ public class Tutorial
     {
         for(int i = 0; i < _tutorials.Count; i++)
         {
-            TutorialStruct tutorial_temp = _tutorials[_tutorials.Keys.ElementAt(i)];
-            tutorial_temp.ResizeIcon();
-            _tutorials[_tutorials.Keys.ElementAt(i)] = tutorial_temp;
+            TutorialStruct tutorial = _tutorials[_tutorials.Keys.ElementAt(i)];
+            tutorial.ResizeIcon();
+            _tutorials[_tutorials.Keys.ElementAt(i)] = tutorial;
         }
     }
     public static void Reset()
