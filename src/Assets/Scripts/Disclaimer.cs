@@ -94,9 +94,9 @@ public class Disclaimer : GUIBase
         World._gameCamera.SwitchOnBlackBg(false);
 
         _scriptObject = new GameObject("Disclaimer");
-        Disclaimer sc = _scriptObject.AddComponent<Disclaimer>();
+        Disclaimer disclaimer = _scriptObject.AddComponent<Disclaimer>();
 
-        sc._text = World._strings[property];
+        disclaimer._text = World._strings[property];
     }
 
     public static void Stop()

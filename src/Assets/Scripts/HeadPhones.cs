@@ -85,8 +85,8 @@ public class HeadPhones : GUIBase
     {
         _textureWidth = _scaleY * _originalTextureWidth;
         _textureHeight = _scaleY * _originalTextureHeight;
-        _textureX = _screenCenterX - (_textureWidth / 2.0f);
-        _textureY = _screenCenterY - (_textureHeight / 2.0f);
+        _textureX = _screenCenterX - _textureWidth / 2.0f;
+        _textureY = _screenCenterY - _textureHeight / 2.0f;
     }
 
     private void SwitchOnPhones()
