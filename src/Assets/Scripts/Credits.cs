@@ -134,48 +134,44 @@ public class Credits : GUIBase
 			GUI.color = new Color(1f, 1f, 1f, alpha);
 			int pledgerId = Forest._creditsBackerIndex.Value;
 			string[] texts = Forest._pledgers[pledgerId].Split(new string[1]{"###"}, System.StringSplitOptions.None);
-			string name = texts[0];
-			name = name.Trim();
-			string line1 = texts[1];
-			line1 = line1.Trim();
-			string line2 = texts[2];
-			line2 = line2.Trim();
+			string name = texts[0].Trim();
+			string line1 = texts[1].Trim();
+			string line2 = texts[2].Trim();
 			if (_treeTexIndex != pledgerId % 32)
 			{
 				_treeTexIndex = pledgerId % 32;
 				_treeTex = Resources.Load("Credits/tree" + (_treeTexIndex + 1).ToString()) as Texture2D;
 			}
-			float scaleX = Screen.width / _originalScreenWidth;
 			float scaleY = Screen.height / _originalScreenHeight;
 			
 			// фон бумаги
-			float tempWidth = Screen.width / 2 - 319f * scaleY;
-			float tempHeight = 0f * scaleY;
-			float tempTopY = 640f * scaleY;
-			float tempBottomY = _originalScreenHeight * scaleY;
-			GUI.DrawTexture(new Rect(tempWidth, tempHeight, tempTopY, tempBottomY), _paperBackTex);
+			float x = Screen.width / 2 - 319f * scaleY;
+			float y = 0f * scaleY;
+			float width = 640f * scaleY;
+			float height = _originalScreenHeight * scaleY;
+			GUI.DrawTexture(new Rect(x, y, width, height), _paperBackTex);
 			
 			// дерево
-			tempWidth = Screen.width / 2 - 195f * scaleY;
-			tempHeight = 34f * scaleY;
-			tempTopY = 410f * scaleY;
-			tempBottomY = 410f * scaleY;
-			GUI.DrawTexture(new Rect(tempWidth, tempHeight, tempTopY, tempBottomY), _treeTex);
+			x = Screen.width / 2 - 195f * scaleY;
+			y = 34f * scaleY;
+			width = 410f * scaleY;
+			height = 410f * scaleY;
+			GUI.DrawTexture(new Rect(x, y, width, height), _treeTex);
 			
 			// имя
-			tempWidth = Screen.width / 2 - 295f * scaleY;
-			tempHeight = (434f) * scaleY;
-			tempTopY = 610f * scaleY;
-			tempBottomY = 200f * scaleY;
-			GUI.Label(new Rect(tempWidth, tempHeight, tempTopY, tempBottomY), name, World._styles[World.Styles.CREDITS_TREE_NAME].style);
+			x = Screen.width / 2 - 295f * scaleY;
+			y = 434f * scaleY;
+			width = 610f * scaleY;
+			height = 200f * scaleY;
+			GUI.Label(new Rect(x, y, width, height), name, World._styles[World.Styles.CREDITS_TREE_NAME].style);
 			
 			// описание
-			tempWidth = Screen.width / 2 - 185f * scaleY;
-			tempHeight = (534f) * scaleY;
-			tempTopY = 410f * scaleY;
-			tempBottomY = 410f * scaleY;
+			x = Screen.width / 2 - 185f * scaleY;
+			y = 534f * scaleY;
+			width = 410f * scaleY;
+			height = 410f * scaleY;
 			string pledgerDescription = line1 + "\n" + line2;
-			GUI.Label(new Rect(tempWidth, tempHeight, tempTopY, tempBottomY), pledgerDescription, World._styles[World.Styles.CREDITS_TREE].style);
+			GUI.Label(new Rect(x, y, width, height), pledgerDescription, World._styles[World.Styles.CREDITS_TREE].style);
 			
 			GUI.color = new Color(1f, 1f, 1f, 1f);
 		}
@@ -222,7 +218,7 @@ public class Credits : GUIBase
 
 		public void ScaleAndMove()
 		{
-			topY = (Screen.height) * prevTopY / prevScreenHeight;
+			topY = Screen.height * prevTopY / prevScreenHeight;
 			if (Input.GetKey(KeyCode.Space))
 				topY -= _fastScrollSpeed * Time.deltaTime;
 			else
